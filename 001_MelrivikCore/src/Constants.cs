@@ -1,0 +1,94 @@
+namespace Melrivik.Core
+{
+    /// <summary>
+    /// Service addresses, login client ids and in-app product ids shared by the platform projects.
+    /// Product id strings have to match the ids registered in the stores, so changing one here
+    /// breaks that purchase.
+    /// </summary>
+    public class Constants
+    {
+        public static readonly string SERVER_URL = "http://203.0.113.10:5000";
+        public const string PRIVACY_POLICY_URL = "http://www.vocabapp.example/privacy-policy";
+        public const string TERMS_OF_USE_URL = "http://www.vocabapp.example/terms-of-use";
+        public static readonly System.Guid LANGUAGE_ID = System.Guid.Parse("bb3d026e-1e71-4f85-8af5-d82d186d3f72");
+        public static readonly string FEED_URL = "http://vocabapp.example/atom.xml";
+        public static readonly string EMAIL = "kontakt@vocabapp.example";
+        public static readonly int VOICE_RECOGNIZER_ID = 1211;
+        public static readonly string FACEBOOK_ID = "YOUR_FACEBOOK_APP_ID";
+        public static readonly string GOOGLE_LOGIN_URL_ANDROID = "com.googleusercontent.apps.YOUR_ANDROID_CLIENT_ID:/oauth2redirect";
+        public static readonly string GOOGLE_LOGIN_ID_ANDROID = "YOUR_ANDROID_CLIENT_ID.apps.googleusercontent.com";
+        public static readonly string GOOGLE_LOGIN_URL_IOS = "com.googleusercontent.apps.YOUR_IOS_CLIENT_ID:/oauth2redirect";
+        public static readonly string GOOGLE_LOGIN_ID_IOS = "YOUR_IOS_CLIENT_ID.apps.googleusercontent.com";
+        public static readonly string COINS_12500 = "product_coins_12500";
+        public static readonly string COINS_5000 = "product_coins_5000";
+        public static readonly string COINS_2000 = "product_coins_2000";
+        public static readonly string COINS_900 = "product_coins_900";
+        public static readonly string COINS_450 = "product_coins_450";
+        public static readonly string VIP_1 = "product_vip_1";
+        public static readonly string VIP_6 = "product_vip_6";
+        public static readonly string VIP_12 = "product_vip_12";
+        public static readonly int GIFT_HOURS = 8;
+    }
+
+    public class PositionEventArgs : System.EventArgs
+    {
+        public int Position { get; set; }
+
+        public PositionEventArgs(int position)
+        {
+            Position = position;
+        }
+    }
+
+    public class IsCorrectEventArgs : System.EventArgs
+    {
+        public bool IsCorrect { get; set; }
+
+        public IsCorrectEventArgs(bool isCorrect)
+        {
+            IsCorrect = isCorrect;
+        }
+    }
+
+    public static class ExtensionMethods
+    {
+        /// <summary>
+        /// Lower-cases first so that only the lower-case Polish letters need replacing; "Łódź"
+        /// becomes "lodz". The result is meant for comparisons, not for display.
+        /// </summary>
+        public static string RemovePolishChars(this string str)
+        {
+            return str.ToLower().Replace("ą", "a").Replace("ę", "e").Replace("ć", "c").Replace("ś", "s").Replace("ź", "z").Replace("ż", "z").Replace("ó", "o").Replace("ł", "l").Replace("ń", "n");
+        }
+
+        /// <summary>
+        /// In-place Fisher–Yates shuffle that draws each index from a cryptographic random byte
+        /// instead of System.Random.
+        /// </summary>
+        public static void Shuffle<T>(this System.Collections.Generic.IList<T> list)
+        {
+            var provider = new System.Security.Cryptography.RNGCryptoServiceProvider();
+
+            int n = list.Count;
+            while (n > 1)
+            {
+                byte[] box = new byte[1];
+                // Rejection sampling keeps the modulo unbiased. For n = 10, 255 / 10 = 25, so only
+                // bytes below 250 are kept, and each of the 10 results comes from exactly 25 byte
+                // values.
+                do
+                {
+                    provider.GetBytes(box);
+                }
+                while (!(box[0] < n * (255 / n)));
+                int k = (box[0] % n);
+                // Swaps the chosen item into the last unshuffled slot, so the tail of the list is
+                // final after each pass.
+                n--;
+                T value = list[k];
+                list[k] = list[n];
+                list[n] = value;
+            }
+        }
+    }
+}

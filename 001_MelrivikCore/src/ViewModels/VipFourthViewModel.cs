@@ -1,0 +1,16 @@
+using Melrivik.Data.Ef;
+using Microsoft.Extensions.Logging;
+using MvvmCross.Navigation;
+
+namespace Melrivik.Core.ViewModels
+{
+    /// <summary>
+    /// Its only behaviour is what BaseViewModel gives it.
+    /// </summary>
+    public class VipFourthViewModel : BaseViewModel
+    {
+        public VipFourthViewModel(ILoggerFactory logProvider, IMvxNavigationService navigationService) : base(logProvider, navigationService)
+        {
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Melrivik.Core.ViewModels;
+
+namespace Melrivik.Droid.Views
+{
+    /// <summary>
+    /// The fixed Java name keeps the fragment restorable by the fragment manager.
+    /// </summary>
+    [Register("melrivik.droid.views.MainLearnFragment")]
+    public class MainLearnFragment : BaseFragment<MainLearnViewModel>
+    {
+        protected override int FragmentId => Resource.Layout.fragment_main_learn;
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            return base.OnCreateView(inflater, container, savedInstanceState);
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using Android.App;
+using Android.Content.PM;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using AndroidX.AppCompat.Content.Res;
+using AndroidX.AppCompat.Widget;
+using AndroidX.RecyclerView.Widget;
+using Melrivik.Core.Common;
+using Melrivik.Core.ViewModels;
+using Melrivik.Data.Models.Enums;
+using Melrivik.Data.Services;
+using Melrivik.Droid.Common;
+using Melrivik.Droid.Controls;
+using CheeseBind;
+using CircularSeekBar;
+using FFImageLoading;
+using FFImageLoading.Views;
+using Google.Android.Material.FloatingActionButton;
+using Google.Android.Material.ProgressIndicator;
+using MvvmCross.DroidX.RecyclerView;
+using System;
+using static Android.Accounts.Account;
+using static Android.Icu.Text.CaseMap;
+using static Android.Renderscripts.Sampler;
+using static AndroidX.Core.View.Accessibility.AccessibilityViewCommand;
+using static AndroidX.RecyclerView.Widget.RecyclerView;
+using static Melrivik.Core.Services.RestService<Melrivik.Core.Interfaces.IUserService>;
+using static Xamarin.Essentials.Permissions;
+
+namespace Melrivik.Droid.Views
+{
+    [Activity(ScreenOrientation = ScreenOrientation.Portrait)]
+    public class UserProfileActivity : BaseActivity<UserProfileViewModel>
+    {
+        [BindView(Resource.Id.ToolbarTop)]
+        Toolbar toolbar;
+
+        [BindView(Resource.Id.RecyclerView)]
+        MvxRecyclerView recyclerView;
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+
+            SetContentView(Resource.Layout.activity_user_profile);
+
+            SetToolbar(toolbar, true);
+
+            OptimizeRecyclerView(recyclerView);
+
+            // Three equal columns of achievements; the height set by
+            // UpdateRecyclerViewEvent_Handler assumes this span count of 3.
+            var gridLayoutManager = new GridLayoutManager(this, 3, LinearLayoutManager.Vertical, false);
+            gridLayoutManager.AutoMeasureEnabled = true;
+            recyclerView.SetLayoutManager(gridLayoutManager);
+
+            // Both handlers are removed in OnDestroy, so the view model does not keep this
+            // activity alive after it closes.
+            ViewModel.RefreshMenuEvent += RefreshMenuEvent_Handler;
+            ViewModel.UpdateRecyclerViewEvent += UpdateRecyclerViewEvent_Handler;
+        }
+
+        protected override void OnDestroy()
+        {
+            ViewModel.RefreshMenuEvent -= RefreshMenuEvent_Handler;
+            ViewModel.UpdateRecyclerViewEvent -= UpdateRecyclerViewEvent_Handler;
+
+            base.OnDestroy();
+        }
+
+        public override bool OnCreateOptionsMenu(IMenu menu)
+        {
+            // The block/report menu appears only on another user's profile; on the user's own
+            // profile the menu stays empty.
+            if (ViewModel.userProfile.User.Id != ViewModel.userService.UserId)
+            {
+                MenuInflater.Inflate(Resource.Menu.menu_more, menu);
+                // Item 0 of menu_more is taken to be the block item; its title flips to unblock
+                // when the user is already blocked.
+                menu.GetItem(0).SetTitle(ViewModel.IsBlockedUser ? "Odblokuj użytkownika" : "Zablokuj użytkownika");
+            }
+
+            return base.OnCreateOptionsMenu(menu);
+        }
+
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            switch (item.ItemId)
+            {
+                case Resource.Id.block: ViewModel.BlockUser(); break;
+                case Resource.Id.report: ViewModel.ReportUser(); break;
+            }
+
+            return base.OnOptionsItemSelected(item);
+        }
+
+        private void RefreshMenuEvent_Handler(object sender, EventArgs e)
+        {
+            RunOnUiThread(() =>
+            {
+                // Triggers OnCreateOptionsMenu again so the block title follows IsBlockedUser
+                // after it changes.
+                InvalidateOptionsMenu();
+            });
+        }
+
+        private void UpdateRecyclerViewEvent_Handler(object sender, EventArgs e)
+        {
+            RunOnUiThread(() =>
+            {
+                var layoutParams = recyclerView.LayoutParameters;
+                // Integer division drops a partial last row: 7 achievements give 7/3 = 2 rows, so
+                // 2*100+15 = 215 dp, and the seventh item falls below that height.
+                layoutParams.Height = AndroidHelper.ConvertDpToPx(this, (ViewModel.Achievements.Count / 3) * 100 + 15);
+                recyclerView.LayoutParameters = layoutParams;
+            });
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using AndroidX.Transitions;
+using Melrivik.Core.ViewModels;
+
+namespace Melrivik.Droid.Views
+{
+    /// <summary>
+    /// The fixed Java name keeps the fragment restorable by the fragment manager.
+    /// </summary>
+    [Register("melrivik.droid.views.VipFirstFragment")]
+    public class VipFirstFragment : BaseFragment<VipFirstViewModel>
+    {
+        protected override int FragmentId => Resource.Layout.fragment_vip_first;
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            return base.OnCreateView(inflater, container, savedInstanceState);
+        }
+    }
+}
