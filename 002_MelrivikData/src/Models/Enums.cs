@@ -97,7 +97,8 @@ namespace Melrivik.Data.Models
         public enum OS
         {
             Android,
-            iOS
+            iOS,
+            UWP
         }
 
         public enum ProductType
@@ -147,6 +148,7 @@ namespace Melrivik.Data.Models
             WaitingForCompletion,
             DuelChallenge,
             NotExist,
+            NotSupported,
         }
 
         public enum Role

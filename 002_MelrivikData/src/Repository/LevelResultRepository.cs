@@ -1,5 +1,5 @@
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using SQLite;
 using System;
 using System.Collections.Generic;

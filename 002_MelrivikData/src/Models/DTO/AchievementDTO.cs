@@ -1,5 +1,5 @@
 using System;
-using Melrivik.Data.Enums;
+using static Melrivik.Data.Models.Enums;
 
 namespace Melrivik.Data.Models.DTO
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Melrivik.Data.Enums;
+using static Melrivik.Data.Models.Enums;
 
 namespace Melrivik.Data.Models.DTO
 {

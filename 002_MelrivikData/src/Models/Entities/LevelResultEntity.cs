@@ -1,5 +1,5 @@
 using System;
-using Melrivik.Data.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using SQLite;
 

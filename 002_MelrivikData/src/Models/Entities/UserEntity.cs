@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Melrivik.Data.Enums;
+using static Melrivik.Data.Models.Enums;
 using SQLite;
 
 namespace Melrivik.Data.Models.Entities

@@ -1,4 +1,4 @@
-using Melrivik.Data.Enums;
+using static Melrivik.Data.Models.Enums;
 
 namespace Melrivik.Data.Models.Http
 {

@@ -1,4 +1,4 @@
-using Melrivik.Data.Enums;
+using static Melrivik.Data.Models.Enums;
 
 namespace Melrivik.Data.Models.Http
 {
@@ -14,7 +14,7 @@ namespace Melrivik.Data.Models.Http
         {
         }
 
-        public ResponseModel(Result result, T value)
+        public ResponseModel(Result result, T value = default)
         {
             Result = result;
             Value = value;

@@ -1,4 +1,4 @@
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using MvvmCross.ViewModels;
 
 namespace Melrivik.Data.Models.ViewModels

@@ -1,5 +1,5 @@
 using Melrivik.Data.Models.DTO;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using System;
