@@ -1,4 +1,4 @@
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,7 +62,7 @@ namespace Melrivik.Core
                     return Heads.Where(x => string.IsNullOrEmpty(x.Value) || items.Contains(x.Value)).ToList();
                 case AppearanceType.Clothes:
                     return Clothes.Where(x => items.Contains(x.Value)).ToList();
-                case AppearanceType.Eyes:
+                case AppearanceType.Eye:
                     return Eyes.Where(x => items.Contains(x.Value)).ToList();
                 case AppearanceType.Eyebrows:
                     return Eyebrows.Where(x => items.Contains(x.Value)).ToList();
@@ -181,38 +181,38 @@ namespace Melrivik.Core
                 {
                     new AppearanceModel(AppearanceType.Head, "none", string.Empty),
                     new AppearanceModel(AppearanceType.Head, "head_1_big", "head_1", TintColor),
-                    new AppearanceModel(AppearanceType.Head, "head_2_big", "head_2", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_3_big", "head_3", TintColor, Sex.Man),
+                    new AppearanceModel(AppearanceType.Head, "head_2_big", "head_2", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_3_big", "head_3", TintColor, Sex.Male),
                     new AppearanceModel(AppearanceType.Head, "head_4_big", "head_4", TintColor),
                     new AppearanceModel(AppearanceType.Head, "head_5_big", "head_5", TintColor),
                     new AppearanceModel(AppearanceType.Head, "head_6_big", "head_6", TintColor),
                     new AppearanceModel(AppearanceType.Head, "head_7_big", "head_7", TintColor),
-                    new AppearanceModel(AppearanceType.Head, "head_8_big", "head_8", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_9_big", "head_9", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_10_big", "head_10", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_11_big", "head_11", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_12_big", "head_12", string.Empty, Sex.Woman),
+                    new AppearanceModel(AppearanceType.Head, "head_8_big", "head_8", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_9_big", "head_9", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_10_big", "head_10", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_11_big", "head_11", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_12_big", "head_12", string.Empty, Sex.Female),
                     new AppearanceModel(AppearanceType.Head, "head_13_big", "head_13", TintColor),
-                    new AppearanceModel(AppearanceType.Head, "head_14_big", "head_14", TintColor, Sex.Woman),
+                    new AppearanceModel(AppearanceType.Head, "head_14_big", "head_14", TintColor, Sex.Female),
                     new AppearanceModel(AppearanceType.Head, "head_15_big", "head_15", TintColor),
                     new AppearanceModel(AppearanceType.Head, "head_16_big", "head_16", TintColor),
-                    new AppearanceModel(AppearanceType.Head, "head_17_big", "head_17", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_18_big", "head_18", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_19_big", "head_19", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_20_big", "head_20", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_21_big", "head_21", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_22_big", "head_22", TintColor, Sex.Woman),
-                    new AppearanceModel(AppearanceType.Head, "head_23_big", "head_23", TintColor, Sex.Man),
-                    new AppearanceModel(AppearanceType.Head, "head_24_big", "head_24", TintColor, Sex.Man),
-                    new AppearanceModel(AppearanceType.Head, "head_25_big", "head_25", TintColor, Sex.Man),
+                    new AppearanceModel(AppearanceType.Head, "head_17_big", "head_17", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_18_big", "head_18", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_19_big", "head_19", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_20_big", "head_20", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_21_big", "head_21", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_22_big", "head_22", TintColor, Sex.Female),
+                    new AppearanceModel(AppearanceType.Head, "head_23_big", "head_23", TintColor, Sex.Male),
+                    new AppearanceModel(AppearanceType.Head, "head_24_big", "head_24", TintColor, Sex.Male),
+                    new AppearanceModel(AppearanceType.Head, "head_25_big", "head_25", TintColor, Sex.Male),
                     new AppearanceModel(AppearanceType.Head, "head_26_big", "head_26", TintColor),
-                    new AppearanceModel(AppearanceType.Head, "head_27_big", "head_27", TintColor, Sex.Man),
-                    new AppearanceModel(AppearanceType.Head, "head_28_big", "head_28", TintColor, Sex.Man),
-                    new AppearanceModel(AppearanceType.Head, "head_29_big", "head_29", TintColor, Sex.Man),
-                    new AppearanceModel(AppearanceType.Head, "head_30_big", "head_30", TintColor, Sex.Man),
-                    new AppearanceModel(AppearanceType.Head, "head_31_big", "head_31", TintColor, Sex.Man),
-                    new AppearanceModel(AppearanceType.Head, "head_32_big", "head_32", TintColor, Sex.Man),
-                    new AppearanceModel(AppearanceType.Head, "head_33_big", "head_33", TintColor, Sex.Man),
+                    new AppearanceModel(AppearanceType.Head, "head_27_big", "head_27", TintColor, Sex.Male),
+                    new AppearanceModel(AppearanceType.Head, "head_28_big", "head_28", TintColor, Sex.Male),
+                    new AppearanceModel(AppearanceType.Head, "head_29_big", "head_29", TintColor, Sex.Male),
+                    new AppearanceModel(AppearanceType.Head, "head_30_big", "head_30", TintColor, Sex.Male),
+                    new AppearanceModel(AppearanceType.Head, "head_31_big", "head_31", TintColor, Sex.Male),
+                    new AppearanceModel(AppearanceType.Head, "head_32_big", "head_32", TintColor, Sex.Male),
+                    new AppearanceModel(AppearanceType.Head, "head_33_big", "head_33", TintColor, Sex.Male),
                     new AppearanceModel(AppearanceType.Head, "head_34_big", "head_34", TintColor),
                 };
                 }
@@ -332,18 +332,18 @@ namespace Melrivik.Core
                 {
                     _eyes = new List<AppearanceModel>()
                 {
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_1_big", "eyes_1", TintColor),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_2_big", "eyes_2", TintColor),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_3_big", "eyes_3"),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_4_big", "eyes_4", TintColor),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_5_big", "eyes_5"),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_6_big", "eyes_6", TintColor),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_7_big", "eyes_7"),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_8_big", "eyes_8", TintColor),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_9_big", "eyes_9"),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_10_big", "eyes_10"),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_11_big", "eyes_11", TintColor),
-                    new AppearanceModel(AppearanceType.Eyes, "eyes_12_big", "eyes_12")
+                    new AppearanceModel(AppearanceType.Eye, "eyes_1_big", "eyes_1", TintColor),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_2_big", "eyes_2", TintColor),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_3_big", "eyes_3"),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_4_big", "eyes_4", TintColor),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_5_big", "eyes_5"),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_6_big", "eyes_6", TintColor),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_7_big", "eyes_7"),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_8_big", "eyes_8", TintColor),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_9_big", "eyes_9"),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_10_big", "eyes_10"),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_11_big", "eyes_11", TintColor),
+                    new AppearanceModel(AppearanceType.Eye, "eyes_12_big", "eyes_12")
                 };
                 }
                 return _eyes;
@@ -446,16 +446,16 @@ namespace Melrivik.Core
 
         /// <summary>
         /// Builds a fresh radio list on every call, with exactly one entry checked. Example:
-        /// Sex.Woman marks only the second entry. The int values come from the Sex enum, so
+        /// Sex.Female marks only the second entry. The int values come from the Sex enum, so
         /// reordering the enum changes what gets stored. The labels are display text and are not
         /// localised here.
         /// </summary>
         public static List<RadioModel> GetDefaultSex(Sex userSex)
         {
             return new List<RadioModel> {
-                    new RadioModel("Mężczyzna", (int)Sex.Man, userSex == Sex.Man),
-                    new RadioModel("Kobieta", (int)Sex.Woman, userSex == Sex.Woman),
-                    new RadioModel("-", (int)Sex.None, userSex == Sex.None),
+                    new RadioModel("Mężczyzna", (int)Sex.Male, userSex == Sex.Male),
+                    new RadioModel("Kobieta", (int)Sex.Female, userSex == Sex.Female),
+                    new RadioModel("-", (int)Sex.Unknown, userSex == Sex.Unknown),
                 };
         }
         #endregion

@@ -7,7 +7,7 @@ namespace Melrivik.Core
     /// </summary>
     public class Constants
     {
-        public static readonly string SERVER_URL = "http://203.0.113.10:5000";
+        public static readonly string SERVER_URL = System.Environment.GetEnvironmentVariable("MELRIVIK_SERVER_URL") ?? "http://203.0.113.10:5000";
         public const string PRIVACY_POLICY_URL = "http://www.vocabapp.example/privacy-policy";
         public const string TERMS_OF_USE_URL = "http://www.vocabapp.example/terms-of-use";
         public static readonly System.Guid LANGUAGE_ID = System.Guid.Parse("bb3d026e-1e71-4f85-8af5-d82d186d3f72");
@@ -52,6 +52,8 @@ namespace Melrivik.Core
 
     public static class ExtensionMethods
     {
+        public static System.Collections.Generic.Dictionary<Data.Models.ViewModels.WordModel, bool> GetLevelWords(this System.Collections.Generic.List<Data.Models.Entities.WordEntity> words, bool setOpposite = true) => Helpers.GetLevelWords(words, setOpposite);
+
         /// <summary>
         /// Lower-cases first so that only the lower-case Polish letters need replacing; "Łódź"
         /// becomes "lodz". The result is meant for comparisons, not for display.
@@ -60,6 +62,11 @@ namespace Melrivik.Core
         {
             return str.ToLower().Replace("ą", "a").Replace("ę", "e").Replace("ć", "c").Replace("ś", "s").Replace("ź", "z").Replace("ż", "z").Replace("ó", "o").Replace("ł", "l").Replace("ń", "n");
         }
+
+        /// <summary>
+        /// Polish month name from the month number as text: "3" gives "Marzec".
+        /// </summary>
+        public static string ToMonthName(this string month) => new[] { "Styczeń", "Luty", "Marzec", "Kwiecień", "Maj", "Czerwiec", "Lipiec", "Sierpień", "Wrzesień", "Październik", "Listopad", "Grudzień" }[int.Parse(month) - 1];
 
         /// <summary>
         /// In-place Fisher–Yates shuffle that draws each index from a cryptographic random byte

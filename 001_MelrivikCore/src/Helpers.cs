@@ -1,6 +1,6 @@
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -107,7 +107,7 @@ namespace Melrivik.Core
             double positiveScores = GetLevelTimeValue(correctAnswers, averageTime, true);
             double negativeScores = GetLevelTimeValue(incorrectAnswers, averageTime, false);
 
-            // For 8 correct and 2 wrong answers averaging 3 s on EPoczatek: 1.3 × 16 − 2 = 18.8,
+            // For 8 correct and 2 wrong answers averaging 3 s on Listen: 1.3 × 16 − 2 = 18.8,
             // which becomes 18.
             int scores = (int)((learnTypeValue * positiveScores) - negativeScores);
 
@@ -125,13 +125,13 @@ namespace Melrivik.Core
         {
             switch (learnType)
             {
-                case LearnType.EAbsolutnyPoczatek:
+                case LearnType.Quiz:
                     return 1;
-                case LearnType.EPoczatek:
+                case LearnType.Listen:
                     return 1.3;
-                case LearnType.EAmbitny:
+                case LearnType.Write:
                     return 1.8;
-                case LearnType.EZaawansowany:
+                case LearnType.Speech:
                     return 2;
                 default:
                     return 1;
@@ -282,13 +282,13 @@ namespace Melrivik.Core
         {
                 switch (achievementType)
                 {
-                    case AchievementType.Learn50:
+                    case AchievementType.CompletedLessons50:
                         return $"{level}. Nauki z wynikiem 50%";
-                    case AchievementType.Learn75:
+                    case AchievementType.CompletedLessons75:
                         return $"{level}. Nauki z wynikiem 75%";
-                    case AchievementType.Learn100:
+                    case AchievementType.CompletedLessons100:
                         return $"{level}. Nauki z wynikiem 100%";
-                    case AchievementType.Rank:
+                    case AchievementType.RankPosition:
                         switch (level)
                         {
                             case 2: return $"2. Pozycja w rankingu";
@@ -304,20 +304,20 @@ namespace Melrivik.Core
         {
             string result = string.Empty;
 
-            if(achievementType == AchievementType.Learn50 || achievementType == AchievementType.Learn75 || achievementType == AchievementType.Learn100)
+            if(achievementType == AchievementType.CompletedLessons50 || achievementType == AchievementType.CompletedLessons75 || achievementType == AchievementType.CompletedLessons100)
             {
                 string achievementText = string.Empty;
                 string levelNumber = string.Empty;
 
                 switch (achievementType)
                 {
-                    case AchievementType.Learn50:
+                    case AchievementType.CompletedLessons50:
                         achievementText = "50%";
                         break;
-                    case AchievementType.Learn75:
+                    case AchievementType.CompletedLessons75:
                         achievementText = "75%";
                         break;
-                    case AchievementType.Learn100:
+                    case AchievementType.CompletedLessons100:
                         achievementText = "100%";
                         break;
                 }
@@ -339,7 +339,7 @@ namespace Melrivik.Core
 
                 result = $"Aby odblokować to osiągnięcie ukończ {levelNumber} nauk z wynikiem {achievementText}.";
             }
-            else if (achievementType == AchievementType.Rank)
+            else if (achievementType == AchievementType.RankPosition)
             {
                 switch (level)
                 {
@@ -359,13 +359,13 @@ namespace Melrivik.Core
         {
             switch (achievementType)
             {
-                case AchievementType.Learn50:
+                case AchievementType.CompletedLessons50:
                     return $"achievement_lv_{level}_50";
-                case AchievementType.Learn75:
+                case AchievementType.CompletedLessons75:
                     return $"achievement_lv_{level}_75";
-                case AchievementType.Learn100:
+                case AchievementType.CompletedLessons100:
                     return $"achievement_lv_{level}_100";
-                case AchievementType.Rank:
+                case AchievementType.RankPosition:
                     // Icon names follow "achievement_lv_{level}_{suffix}" and must exist as image
                     // resources.
                     return $"achievement_lv_{level}_top";

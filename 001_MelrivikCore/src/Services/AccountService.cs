@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Repository;
 using MvvmCross;
@@ -51,14 +51,14 @@ namespace Melrivik.Core.Services
         /// <summary>Регистрация пользователя.</summary>
         public async Task<Result> Register(RegisterModel model)
         {
-            // Every server call follows the same pattern: NoConnect when the connection check
-            // fails, the server Result when the request completes, and ServerError after any
+            // Every server call follows the same pattern: NoServerConnection when the connection check
+            // fails, the server Result when the request completes, and Failure after any
             // exception, which is logged to analytics and not rethrown.
             try
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 // ConfigureAwait(false) is on the request only, so the code after it may run off
@@ -70,7 +70,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Конфигурация аккаунта.</summary>
@@ -80,7 +80,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 return (await Post("api/account/configureAccount", JsonConvert.SerializeObject(model)).ConfigureAwait(false)).Result;
@@ -90,7 +90,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Повторно отправить подтверждение регистрации.</summary>
@@ -100,7 +100,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 return (await Post("api/account/register/ResendConfirmation", JsonConvert.SerializeObject(model)).ConfigureAwait(false)).Result;
@@ -110,7 +110,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Авторизация аккаунта.</summary>
@@ -120,7 +120,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 // Login goes through AuthorizationPost instead of Post, so any handling of the
@@ -132,7 +132,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Выход из аккаунта.</summary>
@@ -142,7 +142,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 // Logout posts an empty body; only the server session is ended here, and local
@@ -154,7 +154,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Синхронизация базы данных.</summary>
@@ -164,7 +164,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 // A 120 timeout is passed here, larger than the 30 used for level results, because
@@ -176,7 +176,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Обновление данных пользователя.</summary>
@@ -186,7 +186,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 return (await Post("api/account/updateUser", JsonConvert.SerializeObject(model)).ConfigureAwait(false)).Result;
@@ -196,7 +196,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Сменить E-mail.</summary>
@@ -206,7 +206,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 return (await Post("api/account/changeEmail", JsonConvert.SerializeObject(model)).ConfigureAwait(false)).Result;
@@ -216,7 +216,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Получить бонус.</summary>
@@ -228,7 +228,7 @@ namespace Melrivik.Core.Services
                 {
                     // Failure responses carry default(long), which is 0, so callers must read the
                     // Result and not treat 0 as a bonus value.
-                    return new ResponseModel<long>(Result.NoConnect, default);
+                    return new ResponseModel<long>(Result.NoServerConnection, default);
                 }
 
                 // The code is inserted into the query string as is, without URL encoding, so
@@ -241,7 +241,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return new ResponseModel<long>(Result.ServerError, default);
+            return new ResponseModel<long>(Result.Failure, default);
         }
 
         /// <summary>Получить данные пользователя.</summary>
@@ -251,7 +251,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return new ResponseModel<UserDTO>(Result.NoConnect, default);
+                    return new ResponseModel<UserDTO>(Result.NoServerConnection, default);
                 }
 
                 return await Get<UserDTO>("api/account/getUser")
@@ -262,7 +262,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return new ResponseModel<UserDTO>(Result.ServerError, default);
+            return new ResponseModel<UserDTO>(Result.Failure, default);
         }
 
         /// <summary>Получить позицию пользователя в рейтинге.</summary>
@@ -274,7 +274,7 @@ namespace Melrivik.Core.Services
                 {
                     // Here too the value is default(int), 0, on failure, which could be taken for
                     // a real position if Result is ignored.
-                    return new ResponseModel<int>(Result.NoConnect, default);
+                    return new ResponseModel<int>(Result.NoServerConnection, default);
                 }
 
                 return await Get<int>("api/account/getRankingPosition")
@@ -285,7 +285,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return new ResponseModel<int>(Result.ServerError, default);
+            return new ResponseModel<int>(Result.Failure, default);
         }
 
         /// <summary>Удалить аккаунт.</summary>
@@ -295,7 +295,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 // Deletion also posts an empty body; the server identifies the account from the
@@ -307,7 +307,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Сменить пароль.</summary>
@@ -317,7 +317,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 return (await Post("api/account/changePassword", JsonConvert.SerializeObject(model)).ConfigureAwait(false)).Result;
@@ -327,7 +327,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Обновить Fcm token.</summary>
@@ -336,16 +336,16 @@ namespace Melrivik.Core.Services
             try
             {
                 // Without an access token the push token is not sent at all, and the call reports
-                // ServerError rather than NoConnect, so a missing login looks like a server
+                // Failure rather than NoServerConnection, so a missing login looks like a server
                 // failure to the caller.
                 if (string.IsNullOrEmpty(SettingsService.AccessToken))
                 {
-                    return Result.ServerError;
+                    return Result.Failure;
                 }
 
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 // The token is serialized as a JSON string literal, so the body is the quoted
@@ -357,7 +357,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Обновить информацию о пройденных уровнях.</summary>
@@ -367,7 +367,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 // A 30 timeout is passed for the level result upload; other posts use the base
@@ -379,7 +379,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Получить последние результаты тестирования по набору.</summary>
@@ -405,8 +405,8 @@ namespace Melrivik.Core.Services
             try
             {
                 // Starts true and is ANDed with every repository update, so one failed update
-                // makes the whole call return ServerError even when the others succeeded. Skipped
-                // branches leave it unchanged; if nothing is updated the result is Successful.
+                // makes the whole call return Failure even when the others succeeded. Skipped
+                // branches leave it unchanged; if nothing is updated the result is Success.
                 var result = true;
 
                 if (user.Favorites != null && !localUser.NeedSyncFavorites)
@@ -433,7 +433,7 @@ namespace Melrivik.Core.Services
 
                 if (result)
                 {
-                    return Result.Successful;
+                    return Result.Success;
                 }
             }
             catch (Exception x)
@@ -441,7 +441,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Обновить данные пользователя.</summary>
@@ -451,7 +451,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 return (await Post("api/account/updateUserLastActivity", string.Empty).ConfigureAwait(false)).Result;
@@ -461,7 +461,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Добавить пользователя в черный список.</summary>
@@ -471,7 +471,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 // The Guid is serialized as a quoted JSON string, the same form UnblockUser sends.
@@ -483,7 +483,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Получить список заблокированных пользователей.</summary>
@@ -493,7 +493,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return new ResponseModel<List<BlockedUserDTO>>(Result.NoConnect, default);
+                    return new ResponseModel<List<BlockedUserDTO>>(Result.NoServerConnection, default);
                 }
 
                 return await Get<List<BlockedUserDTO>>("api/account/getBlockedUsers")
@@ -504,7 +504,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return new ResponseModel<List<BlockedUserDTO>>(Result.ServerError, default);
+            return new ResponseModel<List<BlockedUserDTO>>(Result.Failure, default);
         }
 
         /// <summary>Удалить пользователя из черного списка.</summary>
@@ -514,7 +514,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoConnect;
+                    return Result.NoServerConnection;
                 }
 
                 return (await Post("api/account/unblockUser", JsonConvert.SerializeObject(id)).ConfigureAwait(false)).Result;
@@ -524,7 +524,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return Result.ServerError;
+            return Result.Failure;
         }
 
         /// <summary>Получить результаты уровней пользователя.</summary>
@@ -534,7 +534,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return new ResponseModel<List<LevelResultDTO>>(Result.NoConnect, default);
+                    return new ResponseModel<List<LevelResultDTO>>(Result.NoServerConnection, default);
                 }
 
                 // This path is capitalized differently from the other endpoints; change it only if
@@ -547,7 +547,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(x);
             }
 
-            return new ResponseModel<List<LevelResultDTO>>(Result.ServerError, default);
+            return new ResponseModel<List<LevelResultDTO>>(Result.Failure, default);
         }
 
         #endregion

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.DTO;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Newtonsoft.Json;
 
@@ -24,7 +24,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return new ResponseModel<List<FriendDTO>>(Result.NoInternet);
+                    return new ResponseModel<List<FriendDTO>>(Result.NoServerConnection);
                 }
 
                 return await base.Get<List<FriendDTO>>("api/friends/getFriends", 30).ConfigureAwait(false);
@@ -34,7 +34,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(ex);
             }
 
-            return new ResponseModel<List<FriendDTO>>(Result.Failed);
+            return new ResponseModel<List<FriendDTO>>(Result.Failure);
         }
 
         public async Task<ResponseMessage> InviteFriend(Guid userId)
@@ -43,7 +43,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return new ResponseMessage(Result.NoInternet);
+                    return new ResponseMessage(Result.NoServerConnection);
                 }
 
                 return await base.Post("api/friends/inviteFriend", JsonConvert.SerializeObject(userId), 30).ConfigureAwait(false);
@@ -53,7 +53,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(ex);
             }
 
-            return new ResponseMessage(Result.Failed);
+            return new ResponseMessage(Result.Failure);
         }
 
         public async Task<Result> ConfirmFriendInvitation(Guid id)
@@ -62,7 +62,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoInternet;
+                    return Result.NoServerConnection;
                 }
 
                 var response = await base.Post("api/friends/confirmFriendInvitation", JsonConvert.SerializeObject(id), 30).ConfigureAwait(false);
@@ -73,7 +73,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(ex);
             }
 
-            return Result.Failed;
+            return Result.Failure;
         }
 
         public async Task<Result> RejectFriendInvitation(Guid id)
@@ -82,7 +82,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoInternet;
+                    return Result.NoServerConnection;
                 }
 
                 var response = await base.Post("api/friends/rejectFriendInvitation", JsonConvert.SerializeObject(id), 30).ConfigureAwait(false);
@@ -93,7 +93,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(ex);
             }
 
-            return Result.Failed;
+            return Result.Failure;
         }
 
         public async Task<Result> CancelFriendInvitation(Guid id)
@@ -102,7 +102,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoInternet;
+                    return Result.NoServerConnection;
                 }
 
                 var response = await base.Post("api/friends/cancelFriendInvitation", JsonConvert.SerializeObject(id), 30).ConfigureAwait(false);
@@ -113,7 +113,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(ex);
             }
 
-            return Result.Failed;
+            return Result.Failure;
         }
 
         public async Task<Result> DeleteFriend(Guid userId)
@@ -122,7 +122,7 @@ namespace Melrivik.Core.Services
             {
                 if (!await CheckForServerConnection())
                 {
-                    return Result.NoInternet;
+                    return Result.NoServerConnection;
                 }
 
                 var response = await base.Post("api/friends/deleteFriend", JsonConvert.SerializeObject(userId), 30).ConfigureAwait(false);
@@ -133,7 +133,7 @@ namespace Melrivik.Core.Services
                 _analyticsService.LogError(ex);
             }
 
-            return Result.Failed;
+            return Result.Failure;
         }
     }
 }

@@ -1,4 +1,4 @@
-using Melrivik.Data.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;

@@ -5,12 +5,11 @@ using System.Threading.Tasks;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Repository;
 using Microsoft.Extensions.Logging;
 using MvvmCross;
 using MvvmCross.Base;
-using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
@@ -312,31 +311,31 @@ namespace Melrivik.Core.ViewModels
 		{
 			switch (result)
 			{
-				case Result.DuplicatedName:
+				case Result.AlreadyUsedUsername:
 					ShowToast("Wprowadzona nazwa użytkownika jest aktualnie zajęta");
 					break;
-				case Result.DuplicatedEmail:
+				case Result.AlreadyUsedEmail:
 					ShowToast("Do podanego adresu email jest już przypisane konto");
 					break;
 				case Result.IncorrectData:
 					ShowToast("Wprowadzono niepoprawne dane");
 					break;
-				case Result.TextContainsInvalidCharacters:
+				case Result.IncorrectFormat:
 					ShowToast("Nazwa użytkownika zawiera niewłaściwe znaki");
 					break;
-				case Result.InvalidNameLength:
+				case Result.IncorrectLength:
 					ShowToast("Nazwa użytkownika powinna mieć długość od 5 do 15 znaków");
 					break;
-				case Result.InvalidEmail:
+				case Result.IncorrectEmailFormat:
 					ShowToast("Wprowadzono niepoprawny adres email");
 					break;
-				case Result.UserNotFound:
+				case Result.NotFoundUser:
 					ShowToast("Użytkownik już nie istnieje");
 					break;
-				case Result.FriendNotFound:
+				case Result.NotFoundFriendship:
 					ShowToast("Nie znaleziono przyjaciela");
 					break;
-				case Result.PingServerError:
+				case Result.NoServerConnection:
 					ShowToast("Błąd połączenia z serwerem");
 					break;
 				default:

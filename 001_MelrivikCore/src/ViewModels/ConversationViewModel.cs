@@ -6,7 +6,7 @@ using MvvmCross.ViewModels;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
 using Melrivik.Data.Models.DTO;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Models.ViewModels;
 using Newtonsoft.Json;
@@ -38,6 +38,8 @@ namespace Melrivik.Core.ViewModels
         private IMvxAsyncCommand _sendMessageCommand;
         private string _message;
         private bool _isBlockedUser;
+        private IMvxCommand<MessageModel> _selectMessageCommand;
+        private MvxObservableCollection<MessageModel> _messages;
 
         public IMvxCommand<MessageModel> SelectMessageCommand => _selectMessageCommand ?? (_selectMessageCommand = new MvxCommand<MessageModel>((message) =>
         {
@@ -58,7 +60,7 @@ namespace Melrivik.Core.ViewModels
                     await message.RaisePropertyChanged(nameof(message.Icon));
 
                     var response = await messagesService.SendMessage(message.MessageDTO);
-                    if (response.Result != Result.Ok)
+                    if (response.Result != Result.Success)
                     {
                         message.Icon = "ic_error";
                         message.BackgroundColor = Color.Red;
@@ -142,7 +144,7 @@ namespace Melrivik.Core.ViewModels
                         // the first item is taken to be the message just added above.
                         var firstMessage = Messages.First();
                         var response = await messagesService.SendMessage(messageDTO);
-                        if (response.Result != Result.Ok)
+                        if (response.Result != Result.Success)
                         {
                             firstMessage.Icon = "ic_error";
                             firstMessage.BackgroundColor = Color.Red;
@@ -295,7 +297,7 @@ namespace Melrivik.Core.ViewModels
                     // either way. The list is reloaded only on success, and that reload updates
                     // IsBlockedUser.
                     var result = await ProcessBlockUser(IsBlockedUser, OtherUser.Id, blockedUsers);
-                    if (result == Result.Ok)
+                    if (result == Result.Success)
                     {
                         await SetBlockedUsers();
                     }
@@ -305,7 +307,7 @@ namespace Melrivik.Core.ViewModels
                     popupService.ShowPopup($"Zablokuj użytkownika", $"Użytkownik {OtherUser.Username} zostanie zablokowany i nie będzie mógł wysyłać do Ciebie wiadomości.", "Potwierdź", async () =>
                     {
                         var result = await ProcessBlockUser(IsBlockedUser, OtherUser.Id, blockedUsers);
-                        if (result == Result.Ok)
+                        if (result == Result.Success)
                         {
                             await SetBlockedUsers();
                         }
@@ -385,7 +387,7 @@ namespace Melrivik.Core.ViewModels
                 // The page index is incremented before the call and rolled back on failure, so the
                 // next attempt asks for the same page again.
                 var response = await messagesService.GetMessages(conversation.Id, ++index);
-                if (response.Result == Result.Ok)
+                if (response.Result == Result.Success)
                 {
                     // A short page means the server has no older messages, which stops further
                     // loading.
@@ -405,7 +407,7 @@ namespace Melrivik.Core.ViewModels
         private async Task SetBlockedUsers()
         {
             var responseModel = await accountService.GetBlockedUsers();
-            if (responseModel.Result == Result.Ok)
+            if (responseModel.Result == Result.Success)
             {
                 blockedUsers = responseModel.Value;
                 // IsBlockedUser only reflects blocks made by the current user, not blocks by the
@@ -434,7 +436,7 @@ namespace Melrivik.Core.ViewModels
             // it.
             loaderService.HideLoader();
 
-            if (responseModel.Result == Result.Ok)
+            if (responseModel.Result == Result.Success)
             {
                 await NavigationService.Navigate<UserProfileViewModel, UserProfileDTO>(responseModel.Value);
             }

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;

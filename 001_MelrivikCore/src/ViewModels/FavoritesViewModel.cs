@@ -86,7 +86,7 @@ namespace Melrivik.Core.ViewModels
 
                     // Flags the user for a favourites sync before saving the user.
                     userService.User.NeedSyncFavorites = true;
-                    await userService.UpdateUser(null);
+                    await userService.UpdateUser();
                 },
                 "Anuluj",
                 () => { },

@@ -6,7 +6,7 @@ using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Melrivik.Core.ViewModels;
 using MvvmCross.Plugin.Messenger;
@@ -84,7 +84,7 @@ namespace Melrivik.Core.ViewModels
                     case MessageAction.Cancel:
                         await CancelInvitation(message.FriendId);
                         break;
-                    case MessageAction.ShowUser:
+                    case MessageAction.Show:
                         await ShowUserProfile(message.FriendId);
                         break;
                 }
@@ -115,7 +115,7 @@ namespace Melrivik.Core.ViewModels
             // failure paths.
             loaderService.HideLoader();
 
-            if (result == Result.OK)
+            if (result == Result.Success)
             {
                 Invitations.Remove(Invitations.FirstOrDefault(x => x.FriendId == friendId));
                 ShowToast("Zaproszenie zostało zatwierdzone.", false);
@@ -133,7 +133,7 @@ namespace Melrivik.Core.ViewModels
             var result = await _friendsService.RejectFriendInvitation(friendId);
             loaderService.HideLoader();
 
-            if (result == Result.OK)
+            if (result == Result.Success)
             {
                 Invitations.Remove(Invitations.FirstOrDefault(x => x.FriendId == friendId));
                 FriendsViewModel.Invitations.Remove(FriendsViewModel.Invitations.FirstOrDefault(x => x.FriendId == friendId));
@@ -151,7 +151,7 @@ namespace Melrivik.Core.ViewModels
             var result = await _friendsService.CancelFriendInvitation(friendId);
             loaderService.HideLoader();
 
-            if (result == Result.OK)
+            if (result == Result.Success)
             {
                 Invitations.Remove(Invitations.FirstOrDefault(x => x.FriendId == friendId));
                 FriendsViewModel.Invitations.Remove(FriendsViewModel.Invitations.FirstOrDefault(x => x.FriendId == friendId));
@@ -177,7 +177,7 @@ namespace Melrivik.Core.ViewModels
             var response = await _applicationService.GetUserProfile(invitation.Id);
             loaderService.HideLoader();
 
-            if (response.Result == Result.OK)
+            if (response.Result == Result.Success)
                 await NavigationService.Navigate<UserProfileViewModel, Data.Models.DTO.UserProfileDTO>(response.Value);
             else
                 ShowDefaultServerResponseMessage(response.Result);

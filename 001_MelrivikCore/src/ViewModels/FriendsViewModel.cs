@@ -6,7 +6,7 @@ using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Melrivik.Core.ViewModels;
 
@@ -54,7 +54,7 @@ namespace Melrivik.Core.ViewModels
                     var response = await _applicationService.GetAllUsers();
                     loaderService.HideLoader();
 
-                    if (response.Result == Result.OK)
+                    if (response.Result == Result.Success)
                     {
                         popupService.ShowInputPopup("Zaproś do przyjaciół", "Nazwa użytkownika", "Dalej", async () =>
                         {
@@ -90,7 +90,7 @@ namespace Melrivik.Core.ViewModels
                                 var result = await _friendsService.InviteFriend(user.Id);
                                 loaderService.HideLoader();
 
-                                if (result.Result == Result.OK)
+                                if (result.Result == Result.Success)
                                 {
                                     // The server returns the new invitation's id in Message;
                                     // Guid.Parse throws if it is not a valid GUID.

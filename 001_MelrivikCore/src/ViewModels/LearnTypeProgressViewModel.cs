@@ -10,7 +10,7 @@ namespace Melrivik.Core.ViewModels
     /// <summary>
     /// Shows the per-answer progress of one learning mode, with the mode name as the header.
     /// </summary>
-    public class LearnTypeProgressViewModel : BaseViewModel
+    public class LearnTypeProgressViewModel : BaseViewModel, IMvxViewModel<LearnProgressModel>
     {
         public LearnTypeProgressViewModel(ILoggerFactory logProvider, IMvxNavigationService navigationService) : base(logProvider, navigationService)
         {

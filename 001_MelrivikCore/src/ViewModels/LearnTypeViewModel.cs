@@ -4,11 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Melrivik.Data;
-using Melrivik.Data.Constants;
 using Melrivik.Data.Models;
 using Melrivik.Data.Models.Entities;
 using Melrivik.Data.Models.ViewModels;
-using Melrivik.Data.Services.Interfaces;
 
 using Microsoft.Extensions.Logging;
 
@@ -217,12 +215,11 @@ namespace Melrivik.Core.ViewModels
                 // handler attached, nothing happens.
                 _selectSpeechLearnCommand = _selectSpeechLearnCommand ?? new MvxCommand(() =>
                 {
-                    // The call is not awaited, and isResetProgress is true here while the other
-                    // commands use the default.
+                    // The call is not awaited.
                     ProcessIsBusy(() =>
                     {
                         CheckPermissionEvent?.Invoke(null, EventArgs.Empty);
-                    }, isResetProgress: true);
+                    });
                 });
 
                 return _selectSpeechLearnCommand;

@@ -7,7 +7,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.DTO;
 using System.Collections.Generic;
 using Melrivik.Data.Models;
@@ -63,7 +63,7 @@ namespace Melrivik.Core.ViewModels
                 loaderService.HideLoader();
 
                 await ShowLoginResult(result);
-                return result == Result.Ok;
+                return result == Result.Success;
             }
             catch (Exception ex)
             {
@@ -80,11 +80,11 @@ namespace Melrivik.Core.ViewModels
 
             switch (result)
             {
-                case Result.Ok:
+                case Result.Success:
                     {
                         var response = await accountService.GetUser();
 
-                        if (response.Result == Data.Models.Enums.Result.Ok)
+                        if (response.Result == Data.Models.Enums.Result.Success)
                         {
                             await userService.Initialize(response.Value.Id);
                             var levelResults = new List<LevelResultDTO>();
@@ -108,7 +108,7 @@ namespace Melrivik.Core.ViewModels
                                 {
                                     var levelResponse = await accountService.GetLevelResults();
 
-                                    if (levelResponse.Result == Data.Models.Enums.Result.Ok)
+                                    if (levelResponse.Result == Data.Models.Enums.Result.Success)
                                     {
                                         levelResults.AddRange(levelResponse.Value);
                                     }
@@ -125,7 +125,7 @@ namespace Melrivik.Core.ViewModels
                         }
                     }
                     break;
-                case Result.UserAccountIsNotActive:
+                case Result.NotConfirmed:
                     {
                         ShowPopup("Konto niektywne", "Aby zalogowac się na konto kliknij w link aktywacyjny wysłany na adres email.", "Zamknij", () => { }, "Wyślij ponownie", async () =>
                         {
@@ -133,7 +133,7 @@ namespace Melrivik.Core.ViewModels
                             result = await accountService.ResendConfirmation(new EmailModel(Email));
                             loaderService.HideLoader();
 
-                            if (result == Result.Ok)
+                            if (result == Result.Success)
                             {
                                 ShowToast("Link aktywacyjny został ponownie wysłany.", false, false);
                             }
@@ -144,7 +144,7 @@ namespace Melrivik.Core.ViewModels
                         });
                     }
                     break;
-                case Result.UserAccountIsRemoved:
+                case Result.IsBanned:
                     {
                         userService.ResetUser();
                         ShowPopup("Informacja", "Twoje konto zostało zablokowane. Skontaktuj się z nami w celu wyjaśnienia sprawy.", "Zamknij", () => { }, null, null, true);
@@ -199,7 +199,7 @@ namespace Melrivik.Core.ViewModels
                             }
 
                             loaderService.ShowLoader("Logowanie...", false);
-                            var result = await accountService.Login(new LoginModel(Email, encrypterService.GetHash(Password), SettingsService.DeviceId, AuthorizationType.Password));
+                            var result = await accountService.Login(new LoginModel(Email, encrypterService.GetHash(Password), SettingsService.DeviceId, AuthorizationType.Default));
                             loaderService.HideLoader();
 
                             await ShowLoginResult(result);
@@ -226,7 +226,7 @@ namespace Melrivik.Core.ViewModels
                     {
                         try
                         {
-                            var model = new LoginModel(string.Empty, string.Empty, SettingsService.DeviceId, AuthorizationType.Device);
+                            var model = new LoginModel(string.Empty, string.Empty, SettingsService.DeviceId, AuthorizationType.Guest);
                             loaderService.ShowLoader("Logowanie...", false);
                             var result = await accountService.Login(model);
                             loaderService.HideLoader();

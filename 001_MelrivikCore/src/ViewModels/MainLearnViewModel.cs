@@ -1,4 +1,3 @@
-using Melrivik.Core.Extensions;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

@@ -1,8 +1,6 @@
-using Melrivik.Core.Infrastructure;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
-using Melrivik.Data.Models.Messages;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -222,7 +220,7 @@ namespace Melrivik.Core.ViewModels
         }
         public async Task ShowSettings() => await NavigationService.Navigate<SettingsViewModel>();
         public async Task ShowShop() => await NavigationService.Navigate<ShopViewModel>();
-        public async Task ReportBug() => await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new { reportType = ReportType.BugReport }));
+        public async Task ReportBug() => await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new { reportType = ReportType.Bug }));
         public async Task ShowConversation(Guid id)
         {
             await ProcessIsBusy(async () =>
@@ -275,7 +273,7 @@ namespace Melrivik.Core.ViewModels
                     {
                         userService.User.Coins += 25;
                         userService.User.NeedSyncUserData = true;
-                        userService.UpdateUser(null);
+                        userService.UpdateUser();
                         ShowToast("Otrzymales 25 monet.");
 
                         SettingsService.LastGotRewardDate = DateTime.UtcNow;

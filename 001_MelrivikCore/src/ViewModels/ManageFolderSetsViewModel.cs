@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Melrivik.Core.Services.Interfaces;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -31,10 +31,10 @@ namespace Melrivik.Core.ViewModels
         /// </summary>
         private readonly List<RadioModel> defaultSort = new List<RadioModel>()
         {
-            new RadioModel("Nazwa [A-Z]", (int) SortType.A_Z, false),
-            new RadioModel("Nazwa [Z-A]", (int) SortType.Z_A, false),
-            new RadioModel("Zestawy", (int) SortType.SetsThenFolders, false),
-            new RadioModel("Foldery", (int) SortType.FoldersThenSets, true),
+            new RadioModel("Nazwa [A-Z]", (int) SortType.NameAsc, false),
+            new RadioModel("Nazwa [Z-A]", (int) SortType.NameDesc, false),
+            new RadioModel("Zestawy", (int) SortType.TypeAsc, false),
+            new RadioModel("Foldery", (int) SortType.TypeDesc, true),
         };
 
         private List<RadioModel> currentSort;
@@ -83,18 +83,18 @@ namespace Melrivik.Core.ViewModels
         {
             switch (sortType)
             {
-                case SortType.A_Z:
+                case SortType.NameAsc:
                     Data = Data.OrderBy(x => x.Name).ToList();
                     break;
-                case SortType.Z_A:
+                case SortType.NameDesc:
                     Data = Data.OrderByDescending(x => x.Name).ToList();
                     break;
-                case SortType.SetsThenFolders:
+                case SortType.TypeAsc:
                     // OrderBy on a bool puts false before true, so sets come first here. Inside
                     // each group, items are ordered by name.
                     Data = Data.OrderBy(x => x.IsFolder).ThenBy(x => x.Name).ToList();
                     break;
-                case SortType.FoldersThenSets:
+                case SortType.TypeDesc:
                     // Negating IsFolder makes folders sort before sets.
                     Data = Data.OrderBy(x => !x.IsFolder).ThenBy(x => x.Name).ToList();
                     break;

@@ -1,5 +1,5 @@
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -102,7 +102,7 @@ namespace Melrivik.Core.ViewModels
                         OwnerFrame = userService.User.Frame,
                         OwnerName = userService.User.Username,
                         UserId = userService.User.Id,
-                        Type = SetType.UserSet
+                        Type = SetType.User
                     };
                     Words = new MvvmCross.ViewModels.MvxObservableCollection<WordModel>();
                     if (folderId.HasValue)

@@ -1,6 +1,6 @@
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross;
@@ -30,7 +30,7 @@ namespace Melrivik.Core.ViewModels
         /// Name ascending starts selected, so a selected option normally exists when the sort is
         /// read with FirstOrDefault(...).Value.
         /// </summary>
-        private readonly List<RadioModel> defaultSort = new List<RadioModel>() { new RadioModel("Nazwa [A-Z]", (int)SortType.Name_ASC, true), new RadioModel("Nazwa [Z-A]", (int)SortType.Name_DESC) };
+        private readonly List<RadioModel> defaultSort = new List<RadioModel>() { new RadioModel("Nazwa [A-Z]", (int)SortType.NameAsc, true), new RadioModel("Nazwa [Z-A]", (int)SortType.NameDesc) };
         /// <summary>
         /// Unfiltered list from the last load; Sets is always rebuilt from it, so filtering never
         /// loses items.
@@ -68,14 +68,14 @@ namespace Melrivik.Core.ViewModels
             // case-sensitive. A search before the first load finishes would hit a null allSets.
             Sets = string.IsNullOrEmpty(value) ? allSets.ToList() : allSets.Where(x => x.Name.RemovePolishChars().Contains(value.RemovePolishChars())).ToList();
             // Filtering yields the unsorted allSets order, so the current sort is applied again.
-            SortSets(currentSort.FirstOrDefault(x => x.IsSelected).Value);
+            SortSets((SortType)currentSort.FirstOrDefault(x => x.IsSelected).Value);
         }
 
         public void ShowSortPopup()
         {
             popupService.ShowRadioGroupPopup("Sortuj zestawy", currentSort, () =>
             {
-                SortSets(currentSort.FirstOrDefault(x => x.IsSelected).Value);
+                SortSets((SortType)currentSort.FirstOrDefault(x => x.IsSelected).Value);
             }, () => currentSort = defaultSort);
         }
 
@@ -87,11 +87,11 @@ namespace Melrivik.Core.ViewModels
         {
             switch (sortType)
             {
-                case SortType.Name_ASC:
+                case SortType.NameAsc:
                     // The sorted result replaces Sets as a new list; allSets keeps its load order.
                     Sets = Sets.OrderBy(x => x.Name).ToList();
                     break;
-                case SortType.Name_DESC:
+                case SortType.NameDesc:
                     Sets = Sets.OrderByDescending(x => x.Name).ToList();
                     break;
             }
@@ -121,7 +121,7 @@ namespace Melrivik.Core.ViewModels
             // Sets are copied into a fresh list so that Sets and allSets never share one instance.
             allSets = sets.Select(x => new UserSetModel(x)).ToList();
             Sets = allSets.ToList();
-            SortSets(currentSort.FirstOrDefault(x => x.IsSelected).Value);
+            SortSets((SortType)currentSort.FirstOrDefault(x => x.IsSelected).Value);
             // Checked after the full load with no filter, so it reflects whether the folder has
             // any sets at all.
             IsNoAddedItemsVisible = !Sets.Any();

@@ -1,7 +1,7 @@
 using Melrivik.Core.Services;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -108,7 +108,7 @@ namespace Melrivik.Core.ViewModels
                 var notification = Notifications.FirstOrDefault(x => x.Id == message.Id);
                 // If the Id is not in Notifications, FirstOrDefault returns null and this access
                 // throws inside an async handler.
-                if(notification.NotificationType == NotificationType.NewFriendRequest)
+                if(notification.NotificationType == NotificationType.FriendInvitation)
                 {
                     if (!helperService.IsConnected)
                     {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;

@@ -1,7 +1,7 @@
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
 using Melrivik.Data.Models.DTO;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Repository;
 using Microsoft.Extensions.Logging;

@@ -1,7 +1,7 @@
 using System;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.DTO;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

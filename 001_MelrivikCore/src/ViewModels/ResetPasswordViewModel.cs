@@ -1,6 +1,6 @@
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;

@@ -2,7 +2,7 @@ using System.Linq;
 using System;
 using Melrivik.Data.Models.Entities;
 using Melrivik.Data.Models.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Core.Services.Interfaces;
 using System.Collections.Generic;
 using MvvmCross.Navigation;
@@ -10,7 +10,6 @@ using MvvmCross.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using Newtonsoft.Json.Linq;
-using Melrivik.Core.Extensions;
 using Newtonsoft.Json;
 
 namespace Melrivik.Core.ViewModels
@@ -35,10 +34,10 @@ namespace Melrivik.Core.ViewModels
 
         private readonly List<RadioModel> defaultSort = new List<RadioModel>()
         {
-            new RadioModel("Nazwa [A-Z]", (int)SortType.NameAToZ, true),
-            new RadioModel("Nazwa [Z-A]", (int)SortType.NameZToA),
-            new RadioModel("Najnowsze", (int)SortType.NewestFirst),
-            new RadioModel("Najstarsze", (int)SortType.OldestFirst),
+            new RadioModel("Nazwa [A-Z]", (int)SortType.NameAsc, true),
+            new RadioModel("Nazwa [Z-A]", (int)SortType.NameDesc),
+            new RadioModel("Najnowsze", (int)SortType.DateDesc),
+            new RadioModel("Najstarsze", (int)SortType.DateAsc),
         };
 
         public SetsViewModel(ILoggerFactory logProvider, IMvxNavigationService navigationService, ICategoryService categoryService) : base(logProvider, navigationService)
@@ -106,16 +105,16 @@ namespace Melrivik.Core.ViewModels
         {
             switch (sortType)
             {
-                case SortType.NameAToZ:
+                case SortType.NameAsc:
                     Sets = new MvxObservableCollection<SetModel>(Sets.OrderBy(x => x.Name));
                     break;
-                case SortType.NameZToA:
+                case SortType.NameDesc:
                     Sets = new MvxObservableCollection<SetModel>(Sets.OrderByDescending(x => x.Name));
                     break;
-                case SortType.OldestFirst:
+                case SortType.DateAsc:
                     Sets = new MvxObservableCollection<SetModel>(Sets.OrderBy(x => x.CreatedDate));
                     break;
-                case SortType.NewestFirst:
+                case SortType.DateDesc:
                     Sets = new MvxObservableCollection<SetModel>(Sets.OrderByDescending(x => x.CreatedDate));
                     break;
             }

@@ -6,7 +6,7 @@ using Melrivik.Core.Services;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -168,7 +168,7 @@ namespace Melrivik.Core.ViewModels
                                 ShowToast("Dane konta zostały zaktualizowane");
                                 await NavigationService.Close(this);
                             }
-                            else if (result == Result.UserExists)
+                            else if (result == Result.AlreadyUsedUsername)
                                 ShowToast("Nazwa użytkownika jest juz zajęta");
                             else ShowDefaultServerResponseMessage(result);
                         }

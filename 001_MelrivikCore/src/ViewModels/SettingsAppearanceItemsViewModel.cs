@@ -1,7 +1,6 @@
 using Melrivik.Core.Services;
 using Melrivik.Data.Models;
-using Melrivik.Data.Models.Commands;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -47,7 +46,7 @@ namespace Melrivik.Core.ViewModels
             value = parsedObject["Value"].ToObject<string>();
 
             // Only beard, skin and hair offer colours, and beard uses its own palette.
-            IsColorChangeVisible = (appearanceType == AppearanceType.Beard || appearanceType == AppearanceType.Skin || appearanceType == AppearanceType.Hair);
+            IsColorChangeVisible = (appearanceType == AppearanceType.Beard || appearanceType == AppearanceType.Skin || appearanceType == AppearanceType.Head);
             RaisePropertyChanged(() => IsColorChangeVisible);
         }
 

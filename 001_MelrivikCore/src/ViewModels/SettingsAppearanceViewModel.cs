@@ -1,6 +1,6 @@
 using Melrivik.Data.Models;
 using Melrivik.Data.Models.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
@@ -119,7 +119,7 @@ namespace Melrivik.Core.ViewModels
 							break;
 						}
 
-					case AppearanceType.Eyebrow:
+					case AppearanceType.Eyebrows:
 						{
 							CharacterAppearanceModel.EyebrowValue = message.Value;
 
@@ -172,7 +172,7 @@ namespace Melrivik.Core.ViewModels
 				{
 					// Assumes the radio group always has one selected item; with none,
 					// FirstOrDefault returns null and reading Value throws.
-					selectedSex = sex.FirstOrDefault(x => x.IsSelected).Value;
+					selectedSex = (Sex)sex.FirstOrDefault(x => x.IsSelected).Value;
 					HasChanges = true;
 				},
 				() =>
@@ -225,7 +225,7 @@ namespace Melrivik.Core.ViewModels
 			var eyes = Common.GetAppearanceModels(AppearanceType.Eye, userService.User.GetUnlockedItems(AppearanceType.Eye));
 			Eye = eyes[_random.Next(eyes.Count)].Value;
 
-			var eyebrows = Common.GetAppearanceModels(AppearanceType.Eyebrow, userService.User.GetUnlockedItems(AppearanceType.Eyebrow));
+			var eyebrows = Common.GetAppearanceModels(AppearanceType.Eyebrows, userService.User.GetUnlockedItems(AppearanceType.Eyebrows));
 			Eyebrow = eyebrows[_random.Next(eyebrows.Count)].Value;
 
 			var mouths = Common.GetAppearanceModels(AppearanceType.Mouth, userService.User.GetUnlockedItems(AppearanceType.Mouth));
@@ -236,9 +236,9 @@ namespace Melrivik.Core.ViewModels
 
 			var heads = Common.GetAppearanceModels(AppearanceType.Head, userService.User.GetUnlockedItems(AppearanceType.Head));
 
-			// Sex.Default means no filter; otherwise only heads for the chosen sex stay, and an
+			// Sex.Unknown means no filter; otherwise only heads for the chosen sex stay, and an
 			// empty result makes Next(0) return 0 and the index throw.
-			if (selectedSex != Sex.Default)
+			if (selectedSex != Sex.Unknown)
 			{
 				heads = heads.Where(x => x.RequiredSex == selectedSex).ToList();
 			}
@@ -356,7 +356,7 @@ namespace Melrivik.Core.ViewModels
 			{
 				await NavigationService.Navigate<SettingsAppearanceItemsViewModel, string>(JsonConvert.SerializeObject(new
 				{
-					Type = AppearanceType.Eyebrow,
+					Type = AppearanceType.Eyebrows,
 					Value = Eyebrow
 				}));
 			});

@@ -1,4 +1,4 @@
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;

@@ -1,5 +1,5 @@
 using Melrivik.Core.Services.Interfaces;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -72,7 +72,7 @@ namespace Melrivik.Core.ViewModels
 
                     switch (result)
                     {
-                        case Result.WrongData:
+                        case Result.IncorrectData:
                             {
                                 ShowToast("Wprowadzono niepoprawne dane");
                                 break;

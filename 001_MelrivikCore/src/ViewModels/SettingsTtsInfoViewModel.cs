@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 
-using Melrivik.Data.Helpers;
 
 namespace Melrivik.Core.ViewModels
 {

@@ -8,7 +8,7 @@ using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 
 namespace Melrivik.Core.ViewModels
@@ -61,7 +61,7 @@ namespace Melrivik.Core.ViewModels
                     {
                         // Guests do not have a full account yet, so they are sent to finish
                         // configuring one instead of to the profile screen.
-                        if (userService.User.Role == Role.GUEST)
+                        if (userService.User.Role == Role.Guest)
                         {
                             await NavigationService.Navigate<SettingsConfigureAccountViewModel>();
                         }
@@ -180,7 +180,7 @@ namespace Melrivik.Core.ViewModels
 
                                 loaderService.HideLoader();
 
-                                if (deleteAccountResponse == Result.SUCCESS)
+                                if (deleteAccountResponse == Result.Success)
                                 {
                                     // Logout runs in the background and is not awaited, so the
                                     // user is reset and the popup shown without waiting on it.
@@ -372,10 +372,10 @@ Wersja aplikacji: {helperService.VersionName}", "Zamknij", () => { },
         /// <summary>
         /// These read userService.User on every access, so a null user makes each of them throw.
         /// </summary>
-        public bool IsGuestUser => userService.User.Role == Role.GUEST;
+        public bool IsGuestUser => userService.User.Role == Role.Guest;
 
         public string ChangePasswordText => userService.User.HasPassword ? "Zmień hasło" : "Utwórz hasło";
 
-        public string AccountText => userService.User.Role == Role.GUEST ? "Dokończ konfigurację konta" : "Profil użytkownika";
+        public string AccountText => userService.User.Role == Role.Guest ? "Dokończ konfigurację konta" : "Profil użytkownika";
     }
 }

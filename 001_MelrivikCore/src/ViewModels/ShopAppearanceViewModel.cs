@@ -7,7 +7,7 @@ using MvvmCross.Navigation;
 
 using Newtonsoft.Json;
 
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 
 namespace Melrivik.Core.ViewModels
@@ -51,7 +51,7 @@ namespace Melrivik.Core.ViewModels
                         items.ForEach(x =>
                         {
                             x.IsBought = userService.User.UnlockedItems.Contains(x.Value);
-                            x.ProductType = ProductType.HEAD;
+                            x.ProductType = ProductType.Head;
                         });
                         // The item list screen receives one JSON string with fields items and
                         // title; these names form the contract with ShopItemsViewModel and must
@@ -78,13 +78,13 @@ namespace Melrivik.Core.ViewModels
                 {
                     await ProcessIsBusy(async () =>
                     {
-                        // Same flow as the hair category, using the "shop_eyes" data and the EYES
+                        // Same flow as the hair category, using the "shop_eyes" data and the Eye
                         // type.
                         var items = JsonConvert.DeserializeObject<List<ShopItemModel>>(JsonDataLoader.GetData("shop_eyes"));
                         items.ForEach(x =>
                         {
                             x.IsBought = userService.User.UnlockedItems.Contains(x.Value);
-                            x.ProductType = ProductType.EYES;
+                            x.ProductType = ProductType.Eye;
                         });
                         var data = new
                         {
@@ -109,12 +109,12 @@ namespace Melrivik.Core.ViewModels
                 {
                     await ProcessIsBusy(async () =>
                     {
-                        // Same flow using the "shop_eyebrows" data and the EYEBROW type.
+                        // Same flow using the "shop_eyebrows" data and the Eyebrow type.
                         var items = JsonConvert.DeserializeObject<List<ShopItemModel>>(JsonDataLoader.GetData("shop_eyebrows"));
                         items.ForEach(x =>
                         {
                             x.IsBought = userService.User.UnlockedItems.Contains(x.Value);
-                            x.ProductType = ProductType.EYEBROW;
+                            x.ProductType = ProductType.Eyebrow;
                         });
                         var data = new
                         {
@@ -139,12 +139,12 @@ namespace Melrivik.Core.ViewModels
                 {
                     await ProcessIsBusy(async () =>
                     {
-                        // Same flow using the "shop_mouths" data and the MOUTH type.
+                        // Same flow using the "shop_mouths" data and the Mouth type.
                         var items = JsonConvert.DeserializeObject<List<ShopItemModel>>(JsonDataLoader.GetData("shop_mouths"));
                         items.ForEach(x =>
                         {
                             x.IsBought = userService.User.UnlockedItems.Contains(x.Value);
-                            x.ProductType = ProductType.MOUTH;
+                            x.ProductType = ProductType.Mouth;
                         });
                         var data = new
                         {
@@ -169,12 +169,12 @@ namespace Melrivik.Core.ViewModels
                 {
                     await ProcessIsBusy(async () =>
                     {
-                        // Same flow using the "shop_clothes" data and the CLOTHES type.
+                        // Same flow using the "shop_clothes" data and the Clothes type.
                         var items = JsonConvert.DeserializeObject<List<ShopItemModel>>(JsonDataLoader.GetData("shop_clothes"));
                         items.ForEach(x =>
                         {
                             x.IsBought = userService.User.UnlockedItems.Contains(x.Value);
-                            x.ProductType = ProductType.CLOTHES;
+                            x.ProductType = ProductType.Clothes;
                         });
                         var data = new
                         {
@@ -199,12 +199,12 @@ namespace Melrivik.Core.ViewModels
                 {
                     await ProcessIsBusy(async () =>
                     {
-                        // Same flow using the "shop_beards" data and the BEARD type.
+                        // Same flow using the "shop_beards" data and the Beard type.
                         var items = JsonConvert.DeserializeObject<List<ShopItemModel>>(JsonDataLoader.GetData("shop_beards"));
                         items.ForEach(x =>
                         {
                             x.IsBought = userService.User.UnlockedItems.Contains(x.Value);
-                            x.ProductType = ProductType.BEARD;
+                            x.ProductType = ProductType.Beard;
                         });
                         var data = new
                         {
@@ -229,12 +229,12 @@ namespace Melrivik.Core.ViewModels
                 {
                     await ProcessIsBusy(async () =>
                     {
-                        // Same flow using the "shop_glasses" data and the GLASSES type.
+                        // Same flow using the "shop_glasses" data and the Glasses type.
                         var items = JsonConvert.DeserializeObject<List<ShopItemModel>>(JsonDataLoader.GetData("shop_glasses"));
                         items.ForEach(x =>
                         {
                             x.IsBought = userService.User.UnlockedItems.Contains(x.Value);
-                            x.ProductType = ProductType.GLASSES;
+                            x.ProductType = ProductType.Glasses;
                         });
                         var data = new
                         {
@@ -258,13 +258,13 @@ namespace Melrivik.Core.ViewModels
                 {
                     await ProcessIsBusy(async () =>
                     {
-                        // Same flow using the "shop_backgrounds" data and the BACKGROUND type; if
+                        // Same flow using the "shop_backgrounds" data and the Background type; if
                         // the data deserializes to null, the ForEach call throws.
                         var items = JsonConvert.DeserializeObject<List<ShopItemModel>>(JsonDataLoader.GetData("shop_backgrounds"));
                         items.ForEach(x =>
                         {
                             x.IsBought = userService.User.UnlockedItems.Contains(x.Value);
-                            x.ProductType = ProductType.BACKGROUND;
+                            x.ProductType = ProductType.Background;
                         });
                         var data = new
                         {

@@ -1,5 +1,5 @@
 using System.Linq;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Models.ViewModels;
 using MvvmCross.Commands;
@@ -93,7 +93,7 @@ namespace Melrivik.Core.ViewModels
                            var response = await accountService.GetBonus(popupService.InputText.Trim());
                            loaderService.HideLoader();
 
-                           if (response.Result == Result.Ok)
+                           if (response.Result == Result.Success)
                            {
                                userService.User.Coins += response.Value;
                                userService.User.NeedSyncUserData = true;
@@ -102,15 +102,15 @@ namespace Melrivik.Core.ViewModels
                                await RaisePropertyChanged(nameof(Coins));
                                ShowToast($"Gratulacje! Otrzymałeś {response.Value} monet;", false, false);
                            }
-                           else if (response.Result == Result.ExpiredValue)
+                           else if (response.Result == Result.Expired)
                            {
                                ShowToast("Kod stracił ważność", false, false);
                            }
-                           else if (response.Result == Result.IncorrectValue)
+                           else if (response.Result == Result.NotExist)
                            {
                                ShowToast("Wprowadzony kod nie istnieje", false, false);
                            }
-                           else if (response.Result == Result.ActionPerformed)
+                           else if (response.Result == Result.AlreadyUsed)
                            {
                                ShowToast("Wykorzystałeś już ten kod", false, false);
                            }

@@ -1,4 +1,4 @@
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using System;

@@ -1,14 +1,11 @@
-using Melrivik.Core.Constants;
-using Melrivik.Core.Helpers;
+using static Melrivik.Core.Constants;
+using static Melrivik.Core.Helpers;
 using Melrivik.Data;
-using Melrivik.Data.Extensions;
 using Melrivik.Data.Models;
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Repository;
-using Melrivik.Extensions;
-using Melrivik.Services;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;

@@ -9,12 +9,11 @@ using MvvmCross.ViewModels;
 using Melrivik.Data.Models;
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.Http;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Repository;
 using MvvmCross.Commands;
 using Melrivik.Data.Models.Entities;
 using Newtonsoft.Json.Linq;
-using Melrivik.Core.Extensions;
 using Newtonsoft.Json;
 using System.Linq;
 
@@ -125,7 +124,7 @@ namespace Melrivik.Core.ViewModels
             {
                 ResponseModel<long> response = await _applicationService.GetLanguageVersion();
 
-                if (response.Result == Result.Done)
+                if (response.Result == Result.Success)
                 {
                     long version = response.Value;
 
@@ -135,7 +134,7 @@ namespace Melrivik.Core.ViewModels
                     {
                         ResponseModel<LanguageDTO> responseLanguageVersion = await _applicationService.GetLanguage();
 
-                        if(responseLanguageVersion.Result == Result.Done && responseLanguageVersion.Value != null)
+                        if(responseLanguageVersion.Result == Result.Success && responseLanguageVersion.Value != null)
                         {
                             if (await _languageRepository.Update(Mapper.MapLanguage(responseLanguageVersion.Value)))
                             {

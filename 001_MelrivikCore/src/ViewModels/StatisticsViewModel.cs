@@ -1,6 +1,5 @@
-using Melrivik.Data.Ef;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
@@ -43,7 +42,7 @@ namespace Melrivik.Core.ViewModels
             await base.Initialize();
 
             // The screen always opens on today's figures until the user picks another period.
-            await SetStatistics(StatisticType.Today);
+            await SetStatistics(StatisticType.Daily);
         }
 
         public async Task ShowCalendar()
@@ -68,16 +67,16 @@ namespace Melrivik.Core.ViewModels
 
             switch (statisticType)
             {
-                case StatisticType.Today:
+                case StatisticType.Daily:
                     data = await levelResultRepository.GetByDate(DateTime.Today, userService.UserId);
                     break;
-                case StatisticType.Week:
+                case StatisticType.Weekly:
                     // The week range starts seven days before today, so with today the 10th it
                     // spans the 3rd to the 10th, eight calendar days; whether the end day is
                     // included depends on GetByDate.
                     data = await levelResultRepository.GetByDate(DateTime.Today.AddDays(-7), DateTime.Today, userService.UserId);
                     break;
-                case StatisticType.Month:
+                case StatisticType.Monthly:
                     // AddMonths clamps to the month's last day, so the 31st of March gives a start
                     // of the 28th or 29th of February.
                     data = await levelResultRepository.GetByDate(DateTime.Today.AddMonths(-1), DateTime.Today, userService.UserId);
@@ -115,11 +114,11 @@ namespace Melrivik.Core.ViewModels
         {
             switch (statisticType)
             {
-                case StatisticType.Today:
+                case StatisticType.Daily:
                     return "Statystyki: dziś";
-                case StatisticType.Week:
+                case StatisticType.Weekly:
                     return "Statystyki: w tym tygodniu";
-                case StatisticType.Month:
+                case StatisticType.Monthly:
                     return "Statystyki: w tym miesiącu";
                 // All shares the default label, so an unknown period still reads as all time.
                 case StatisticType.All:
@@ -132,15 +131,15 @@ namespace Melrivik.Core.ViewModels
         {
             switch (statisticLearnType)
             {
-                case StatisticLearnType.Quiz:
+                case StatisticLearnType.QuizLearn:
                     return "Quiz:";
-                case StatisticLearnType.Listening:
+                case StatisticLearnType.ListenLearn:
                     return "Nauka ze słuchu:";
-                case StatisticLearnType.Write:
+                case StatisticLearnType.WriteLearn:
                     return "Nauka pisania:";
-                case StatisticLearnType.Talking:
+                case StatisticLearnType.SpeechLearn:
                     return "Nauka wymowy";
-                case StatisticLearnType.All:
+                case StatisticLearnType.AllLearn:
                 default:
                     return "Wszystkie nauki:";
             }
@@ -153,16 +152,16 @@ namespace Melrivik.Core.ViewModels
         {
             switch (type)
             {
-                case StatisticLearnType.All:
+                case StatisticLearnType.AllLearn:
                     return levelResults.Sum(x => x.CorrectAnswers);
-                case StatisticLearnType.Quiz:
+                case StatisticLearnType.QuizLearn:
                     return levelResults.Where(x => x.LearnType == LearnType.Quiz).Sum(x => x.CorrectAnswers);
-                case StatisticLearnType.Listening:
-                    return levelResults.Where(x => x.LearnType == LearnType.Listening).Sum(x => x.CorrectAnswers);
-                case StatisticLearnType.Write:
+                case StatisticLearnType.ListenLearn:
+                    return levelResults.Where(x => x.LearnType == LearnType.Listen).Sum(x => x.CorrectAnswers);
+                case StatisticLearnType.WriteLearn:
                     return levelResults.Where(x => x.LearnType == LearnType.Write).Sum(x => x.CorrectAnswers);
-                case StatisticLearnType.Talking:
-                    return levelResults.Where(x => x.LearnType == LearnType.Talking).Sum(x => x.CorrectAnswers);
+                case StatisticLearnType.SpeechLearn:
+                    return levelResults.Where(x => x.LearnType == LearnType.Speech).Sum(x => x.CorrectAnswers);
                 default:
                     return 0;
             }
@@ -172,16 +171,16 @@ namespace Melrivik.Core.ViewModels
         {
             switch (type)
             {
-                case StatisticLearnType.All:
+                case StatisticLearnType.AllLearn:
                     return levelResults.Sum(x => x.IncorrectAnswers);
-                case StatisticLearnType.Quiz:
+                case StatisticLearnType.QuizLearn:
                     return levelResults.Where(x => x.LearnType == LearnType.Quiz).Sum(x => x.IncorrectAnswers);
-                case StatisticLearnType.Listening:
-                    return levelResults.Where(x => x.LearnType == LearnType.Listening).Sum(x => x.IncorrectAnswers);
-                case StatisticLearnType.Write:
+                case StatisticLearnType.ListenLearn:
+                    return levelResults.Where(x => x.LearnType == LearnType.Listen).Sum(x => x.IncorrectAnswers);
+                case StatisticLearnType.WriteLearn:
                     return levelResults.Where(x => x.LearnType == LearnType.Write).Sum(x => x.IncorrectAnswers);
-                case StatisticLearnType.Talking:
-                    return levelResults.Where(x => x.LearnType == LearnType.Talking).Sum(x => x.IncorrectAnswers);
+                case StatisticLearnType.SpeechLearn:
+                    return levelResults.Where(x => x.LearnType == LearnType.Speech).Sum(x => x.IncorrectAnswers);
                 default:
                     return 0;
             }
@@ -191,18 +190,18 @@ namespace Melrivik.Core.ViewModels
         {
             switch (type)
             {
-                case StatisticLearnType.All:
+                case StatisticLearnType.AllLearn:
                     // Each level result counts as one completed session, so All equals the total
                     // row count, including results whose LearnType maps to no listed type.
                     return levelResults.Count;
-                case StatisticLearnType.Quiz:
+                case StatisticLearnType.QuizLearn:
                     return levelResults.Where(x => x.LearnType == LearnType.Quiz).Count();
-                case StatisticLearnType.Listening:
-                    return levelResults.Where(x => x.LearnType == LearnType.Listening).Count();
-                case StatisticLearnType.Write:
+                case StatisticLearnType.ListenLearn:
+                    return levelResults.Where(x => x.LearnType == LearnType.Listen).Count();
+                case StatisticLearnType.WriteLearn:
                     return levelResults.Where(x => x.LearnType == LearnType.Write).Count();
-                case StatisticLearnType.Talking:
-                    return levelResults.Where(x => x.LearnType == LearnType.Talking).Count();
+                case StatisticLearnType.SpeechLearn:
+                    return levelResults.Where(x => x.LearnType == LearnType.Speech).Count();
                 default:
                     return 0;
             }
@@ -218,22 +217,22 @@ namespace Melrivik.Core.ViewModels
                 TimeSpan time;
                 switch (type)
                 {
-                    case StatisticLearnType.All:
+                    case StatisticLearnType.AllLearn:
                         // Seconds are summed as doubles and turned back into a TimeSpan, so the
                         // total keeps fractions of a second.
                         time = TimeSpan.FromSeconds(levelResults.Sum(x => x.LevelTime.TotalSeconds));
                         break;
-                    case StatisticLearnType.Quiz:
+                    case StatisticLearnType.QuizLearn:
                         time = TimeSpan.FromSeconds(levelResults.Where(x => x.LearnType == LearnType.Quiz).Sum(x => x.LevelTime.TotalSeconds));
                         break;
-                    case StatisticLearnType.Listening:
-                        time = TimeSpan.FromSeconds(levelResults.Where(x => x.LearnType == LearnType.Listening).Sum(x => x.LevelTime.TotalSeconds));
+                    case StatisticLearnType.ListenLearn:
+                        time = TimeSpan.FromSeconds(levelResults.Where(x => x.LearnType == LearnType.Listen).Sum(x => x.LevelTime.TotalSeconds));
                         break;
-                    case StatisticLearnType.Write:
+                    case StatisticLearnType.WriteLearn:
                         time = TimeSpan.FromSeconds(levelResults.Where(x => x.LearnType == LearnType.Write).Sum(x => x.LevelTime.TotalSeconds));
                         break;
-                    case StatisticLearnType.Talking:
-                        time = TimeSpan.FromSeconds(levelResults.Where(x => x.LearnType == LearnType.Talking).Sum(x => x.LevelTime.TotalSeconds));
+                    case StatisticLearnType.SpeechLearn:
+                        time = TimeSpan.FromSeconds(levelResults.Where(x => x.LearnType == LearnType.Speech).Sum(x => x.LevelTime.TotalSeconds));
                         break;
                     default:
                         return "-";

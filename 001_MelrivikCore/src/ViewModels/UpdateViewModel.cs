@@ -6,7 +6,7 @@ using MvvmCross.Navigation;
 using Microsoft.Extensions.Logging;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Repository;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.Entities;
@@ -117,7 +117,7 @@ namespace Melrivik.Core.ViewModels
                 });
                 return;
             }
-            else if (checkApp == Result.Fail)
+            else if (checkApp == Result.Failure)
             {
                 ShowPopup("Błąd połączenia z serwerem", "Niektóre funkcje aplikacji mogą nie działać przez jakiś czas.", "Rozumiem", async () =>
                 {
@@ -167,10 +167,10 @@ namespace Melrivik.Core.ViewModels
                     case Result.Success:
                         await accountService.SynchronizeLocalData(userResponse.Value, userService.User);
                         break;
-                    case Result.ResourceNotFound://nie znaleziono użytkownika
+                    case Result.NotFoundUser://nie znaleziono użytkownika
                         ResetUserData();
                         break;
-                    case Result.ResourceForbidden://użytkownik zablokowany
+                    case Result.IsBanned://użytkownik zablokowany
                         accountService.LogOut();
                         ResetUserData();
                         ShowPopup("Konto zablokowane", "Twoje konto zostało zablokowane.", "Zamknij", async () =>
@@ -190,13 +190,13 @@ namespace Melrivik.Core.ViewModels
         }
         /// <summary>
         /// Returns NotSupported only when the local version code is known (non-zero) and below the
-        /// server minimum, e.g. 41 against 42; a zero code or any non-Fail error counts as Success.
+        /// server minimum, e.g. 41 against 42; a zero code or any non-Failure error counts as Success.
         /// </summary>
         private async Task<Result> CheckAppVersion()
         {
             ResponseModel<int> response = await _applicationService.GetRequiredAppVersion();
-            if (response.Result == Result.Fail)
-                return Result.Fail;
+            if (response.Result == Result.Failure)
+                return Result.Failure;
             else
             {
                 long easen = helperService.VersionCode;

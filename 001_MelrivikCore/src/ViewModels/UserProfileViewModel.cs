@@ -1,7 +1,7 @@
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models;
 using Melrivik.Data.Models.DTO;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
@@ -286,7 +286,7 @@ namespace Melrivik.Core.ViewModels
         {
             ResponseModel<List<FriendDTO>> resp = await _friendsService.GetFriends();
 
-            if (resp.Result == Result.OK)
+            if (resp.Result == Result.Success)
             {
                 friends = resp.Value;
 
@@ -309,7 +309,7 @@ namespace Melrivik.Core.ViewModels
         {
             ResponseModel<List<BlockedUserDTO>> resp = await accountService.GetBlockedUsers();
 
-            if (resp.Result == Result.OK)
+            if (resp.Result == Result.Success)
             {
                 blockedUsers = resp.Value;
                 IsBlockedUser = blockedUsers.Any(x => x.BlockedUserId == userProfile.User.Id);
@@ -388,7 +388,7 @@ namespace Melrivik.Core.ViewModels
                     // and menu change only if the server accepted the request.
                     Result result = await ProcessBlockUser(IsBlockedUser, userProfile.User.Id, blockedUsers);
 
-                    if (result == Result.OK)
+                    if (result == Result.Success)
                         await RefreshBlockInfo();
                 }
                 else
@@ -399,7 +399,7 @@ namespace Melrivik.Core.ViewModels
                     {
                         Result result = await ProcessBlockUser(IsBlockedUser, userProfile.User.Id, blockedUsers);
 
-                        if (result == Result.OK)
+                        if (result == Result.Success)
                             await RefreshBlockInfo();
                     }, "Anuluj", () => { }, true);
                 }
@@ -410,7 +410,7 @@ namespace Melrivik.Core.ViewModels
         {
             // The report target is passed as a JSON string of an anonymous object. The type and
             // targetId property names must match whatever ReportViewModel deserializes.
-            await ProcessIsBusy(async () => { await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new { type = ReportType.Profile, targetId = userProfile.User.Id })); }, false);
+            await ProcessIsBusy(async () => { await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new { type = ReportType.User, targetId = userProfile.User.Id })); }, false);
         }
 
         public IMvxAsyncCommand InviteToFriendsCommand
@@ -435,7 +435,7 @@ namespace Melrivik.Core.ViewModels
                             ResponseMessage resp = await _friendsService.InviteFriend(userProfile.User.Id);
                             loaderService.HideLoader();
 
-                            if (resp.Result == Result.OK)
+                            if (resp.Result == Result.Success)
                             {
                                 // The service returns the new relation's id as the message text,
                                 // so Guid.Parse throws if it is not a Guid. The DTO is built
@@ -469,7 +469,7 @@ namespace Melrivik.Core.ViewModels
 
                         loaderService.HideLoader();
 
-                        if (result == Result.OK)
+                        if (result == Result.Success)
                         {
                             ShowToast("Zaproszenie do przyjaciół zostało anulowane.");
 
@@ -493,7 +493,7 @@ namespace Melrivik.Core.ViewModels
 
                             loaderService.HideLoader();
 
-                            if (result == Result.OK)
+                            if (result == Result.Success)
                             {
                                 // The local list is updated before the refetch. If the refetch
                                 // fails, the caption is still computed from this trimmed list.

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Models;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Newtonsoft.Json;
 
 namespace Melrivik.Core.ViewModels
@@ -51,7 +51,7 @@ namespace Melrivik.Core.ViewModels
                 var wordsSetModel =  await _applicationService.GetUserSets(index);
                 // A failed request shows an empty list rather than leaving Sets null, which later
                 // code would dereference.
-                Sets = new MvxObservableCollection<UserSetModel>(wordsSetModel.Result == Result.Done ? wordsSetModel.Value.Select(x => new UserSetModel(x)).ToList() : new List<UserSetModel>());
+                Sets = new MvxObservableCollection<UserSetModel>(wordsSetModel.Result == Result.Success ? wordsSetModel.Value.Select(x => new UserSetModel(x)).ToList() : new List<UserSetModel>());
                 loaderService.HideLoader();
                 IsNoAddedItemsVisible = !Sets.Any();
             });
@@ -72,7 +72,7 @@ namespace Melrivik.Core.ViewModels
                 loaderService.ShowLoader("Pobieranie danych...");
                 var wordsSetModel =  await _applicationService.GetUserSets(index);
 
-                if (wordsSetModel.Result == Result.Done)
+                if (wordsSetModel.Result == Result.Success)
                 {
                     // The page index advances only on success, so a failed page is requested again
                     // next time.
@@ -105,7 +105,7 @@ namespace Melrivik.Core.ViewModels
             CurrentUserSets = Sets.ToList();
             var result = await _applicationService.FindUserSets(value);
 
-            if (result.Result == Result.Done)
+            if (result.Result == Result.Success)
             {
                 // On failure the header and list stay as they were.
                 HeaderText = "Wyniki wyszukiwania";
@@ -127,7 +127,7 @@ namespace Melrivik.Core.ViewModels
                                 {
                                     loaderService.ShowLoader("Wczytywanie zestawu...");
                                     var setModel = await _applicationService.GetUserSet(set.Id);
-                                    if(setModel.Result == Result.Done)
+                                    if(setModel.Result == Result.Success)
                                     {
                                         // Guid.Empty as CategoryId marks a set that does not
                                         // belong to a category; the words are sent along because

@@ -1,4 +1,3 @@
-using Melrivik.Data.Ef;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Navigation;
 

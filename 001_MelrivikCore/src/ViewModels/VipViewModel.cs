@@ -1,4 +1,3 @@
-using Melrivik.Data.Ef;
 using Melrivik.Data.Models.ViewModels;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;

@@ -1,6 +1,6 @@
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Melrivik.Data.Repository;
 using Microsoft.Extensions.Logging;

@@ -1,4 +1,4 @@
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 
 namespace Melrivik.Core.Services.Interfaces
 {
