@@ -60,7 +60,7 @@ namespace Melrivik.Core.ViewModels
                 {
                     // SetsViewModel receives the category id and name as a JSON string, so the
                     // property names here must match what it deserializes.
-                    await NavigationService.Navigate<SetsViewModel, string>(JsonConvert.SerializeObject(new { CategoryId = category.Id, CategoryName = category.Name }));
+                    await NavigationService.Navigate<SetsViewModel, string>(JsonConvert.SerializeObject(new { category.Id, category.Name }));
                 });
             }));
 

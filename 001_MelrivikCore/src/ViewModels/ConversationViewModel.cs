@@ -280,8 +280,8 @@ namespace Melrivik.Core.ViewModels
             {
                 await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new
                 {
-                    ObjectType = ReportType.User,
-                    ObjectId = OtherUser.Id
+                    ReportType = ReportType.User,
+                    ItemId = OtherUser.Id
                 }));
             }, false);
         }

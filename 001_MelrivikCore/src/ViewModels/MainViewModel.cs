@@ -220,7 +220,7 @@ namespace Melrivik.Core.ViewModels
         }
         public async Task ShowSettings() => await NavigationService.Navigate<SettingsViewModel>();
         public async Task ShowShop() => await NavigationService.Navigate<ShopViewModel>();
-        public async Task ReportBug() => await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new { reportType = ReportType.Bug }));
+        public async Task ReportBug() => await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new { ReportType = ReportType.Bug }));
         public async Task ShowConversation(Guid id)
         {
             await ProcessIsBusy(async () =>

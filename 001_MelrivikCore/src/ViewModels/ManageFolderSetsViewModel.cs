@@ -117,19 +117,19 @@ namespace Melrivik.Core.ViewModels
                     await NavigationService.Navigate<ManageSetsViewModel, string>(
                         JsonConvert.SerializeObject(new
                         {
-                            Id = manageItem.Id,
-                            Name = manageItem.Name
+                            FolderId = manageItem.Id,
+                            HeaderText = manageItem.Name
                         }));
                 }
                 else
                 {
-                    // Guid.Empty is passed as SetClone whenever a set is opened from this screen.
+                    // User sets belong to no category, so CategoryId is Guid.Empty.
                     await NavigationService.Navigate<LearnTypeViewModel, string>(
                         JsonConvert.SerializeObject(new
                         {
                             SetId = manageItem.Id,
                             SetName = manageItem.Name,
-                            SetClone = Guid.Empty
+                            CategoryId = Guid.Empty
                         }));
                 }
             }, false);

@@ -106,8 +106,8 @@ namespace Melrivik.Core.ViewModels
         {
             await ProcessIsBusy(async () =>
             {
-                // FolderId is sent as Guid.Empty even though the set belongs to this folder.
-                await NavigationService.Navigate<LearnTypeViewModel, string>(JsonConvert.SerializeObject(new { SetId = set.Id, SetName = set.Name, FolderId = Guid.Empty }));
+                // User sets belong to no category, so CategoryId is Guid.Empty.
+                await NavigationService.Navigate<LearnTypeViewModel, string>(JsonConvert.SerializeObject(new { SetId = set.Id, SetName = set.Name, CategoryId = Guid.Empty }));
             });
         }
 

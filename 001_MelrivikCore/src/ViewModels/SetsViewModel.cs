@@ -138,7 +138,7 @@ namespace Melrivik.Core.ViewModels
 
                                     // CategoryId travels with the set so the next page knows which
                                     // category it came from.
-                                    var message = new { set.Id, set.Name, CategoryId = categoryId };
+                                    var message = new { SetId = set.Id, SetName = set.Name, CategoryId = categoryId };
                                     await NavigationService.Navigate<LearnTypeViewModel, string>(JsonConvert.SerializeObject(message));
                                 });
                             }));

@@ -39,9 +39,9 @@ namespace Melrivik.Core.ViewModels
         public void Prepare(string parameter)
         {
             var parsedObject = JsonConvert.DeserializeObject<JObject>(parameter);
-            // "AppearanceType" and "Value" are required keys and throw when absent; "Color" is
+            // "Type" and "Value" are required keys and throw when absent; "Color" is
             // optional and becomes null.
-            appearanceType = parsedObject["AppearanceType"].ToObject<AppearanceType>();
+            appearanceType = parsedObject["Type"].ToObject<AppearanceType>();
             color = parsedObject["Color"]?.ToObject<string>();
             value = parsedObject["Value"].ToObject<string>();
 

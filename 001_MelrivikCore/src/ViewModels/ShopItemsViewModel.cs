@@ -24,9 +24,9 @@ namespace Melrivik.Core.ViewModels
         public void Prepare(string parameter)
         {
             var result = JsonConvert.DeserializeObject<JObject>(parameter);
-            shopItems = result["ShopItems"].ToObject<List<ShopItemModel>>().OrderBy(x => x.Price).ThenBy(x => x.Name).ToList();
+            shopItems = result["items"].ToObject<List<ShopItemModel>>().OrderBy(x => x.Price).ThenBy(x => x.Name).ToList();
             shopItems.ForEach(x => { x.IsBought = userService.User.UnlockedItems.Split(',').Contains(x.Value); x.ImageFolder = helperService.ImageFolder; });
-            HeaderText = result["HeaderText"].ToObject<string>();
+            HeaderText = result["title"].ToObject<string>();
         }
 
         public override void ViewAppeared()

@@ -50,7 +50,7 @@ namespace Melrivik.Core.ViewModels
                    {
                        var data = JsonConvert.DeserializeObject<List<ShopItemModel>>(JsonDataLoader.GetData("shop_frames"));
                        data.ForEach(x => { x.IsBought = userService.User.UnlockedItems.Contains(x.Value); x.ProductType = ProductType.Frame; });
-                       await NavigationService.Navigate<ShopItemsViewModel, string>(JsonConvert.SerializeObject(new { ShopItems = data, HeaderText = "Ramki" }));
+                       await NavigationService.Navigate<ShopItemsViewModel, string>(JsonConvert.SerializeObject(new { items = data, title = "Ramki" }));
                    });
                }, null, allowConcurrentExecutions: false));
             }

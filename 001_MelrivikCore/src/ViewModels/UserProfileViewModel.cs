@@ -408,9 +408,9 @@ namespace Melrivik.Core.ViewModels
 
         public async Task ReportUser()
         {
-            // The report target is passed as a JSON string of an anonymous object. The type and
-            // targetId property names must match whatever ReportViewModel deserializes.
-            await ProcessIsBusy(async () => { await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new { type = ReportType.User, targetId = userProfile.User.Id })); }, false);
+            // The report target is passed as a JSON string of an anonymous object. The ReportType
+            // and ItemId property names must match whatever ReportViewModel deserializes.
+            await ProcessIsBusy(async () => { await NavigationService.Navigate<ReportViewModel, string>(JsonConvert.SerializeObject(new { ReportType = ReportType.User, ItemId = userProfile.User.Id })); }, false);
         }
 
         public IMvxAsyncCommand InviteToFriendsCommand

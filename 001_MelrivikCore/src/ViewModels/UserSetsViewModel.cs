@@ -132,7 +132,7 @@ namespace Melrivik.Core.ViewModels
                                         // Guid.Empty as CategoryId marks a set that does not
                                         // belong to a category; the words are sent along because
                                         // they are not stored locally.
-                                        var message = new { set.Id, CategoryId = Guid.Empty, set.Name, setModel.Value.Words };
+                                        var message = new { SetId = set.Id, CategoryId = Guid.Empty, SetName = set.Name, setModel.Value.Words };
                                         await NavigationService.Navigate<LearnTypeViewModel, string>(JsonConvert.SerializeObject(message));
                                     }
                                     else
