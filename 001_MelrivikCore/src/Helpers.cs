@@ -107,7 +107,7 @@ namespace Melrivik.Core
             double positiveScores = GetLevelTimeValue(correctAnswers, averageTime, true);
             double negativeScores = GetLevelTimeValue(incorrectAnswers, averageTime, false);
 
-            // For 8 correct and 2 wrong answers averaging 3 s on Listen: 1.3 × 16 − 2 = 18.8,
+            // For 8 correct and 2 wrong answers averaging 3 s on EPoczatek: 1.3 × 16 − 2 = 18.8,
             // which becomes 18.
             int scores = (int)((learnTypeValue * positiveScores) - negativeScores);
 
@@ -125,13 +125,13 @@ namespace Melrivik.Core
         {
             switch (learnType)
             {
-                case LearnType.Quiz:
+                case LearnType.EAbsolutnyPoczatek:
                     return 1;
-                case LearnType.Listen:
+                case LearnType.EPoczatek:
                     return 1.3;
-                case LearnType.Write:
+                case LearnType.EAmbitny:
                     return 1.8;
-                case LearnType.Speech:
+                case LearnType.EZaawansowany:
                     return 2;
                 default:
                     return 1;

@@ -64,6 +64,10 @@ namespace Melrivik.Data.Models
             Write,
             Speech,
             DuelQuiz,
+            EAbsolutnyPoczatek,
+            EPoczatek,
+            EAmbitny,
+            EZaawansowany,
         }
 
         public enum MessageAction
