@@ -73,6 +73,11 @@ namespace MvvmCross.ViewModels
         public IMvxBundle ParameterBundle { get; set; }
     }
 
+    public class MvxViewModelRequest<TViewModel> : MvxViewModelRequest where TViewModel : IMvxViewModel
+    {
+        public MvxViewModelRequest() : base(typeof(TViewModel), null, null) { }
+    }
+
     public class MvxViewModelInstanceRequest : MvxViewModelRequest
     {
         public MvxViewModelInstanceRequest(IMvxViewModel viewModelInstance) : base(viewModelInstance.GetType(), null, null)

@@ -3,7 +3,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Melrivik.Data.Models.ViewModels;
-using Melrivik.Droid.Common.AndroidHelper;
+using static Melrivik.Droid.Common.AndroidHelper;
 using Java.Lang;
 
 namespace Melrivik.Droid.Adapters

@@ -7,9 +7,8 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Melrivik.Core;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
-using Melrivik.Droid.Common.AndroidHelper;
 using CheeseBind;
 using Xamarin.Essentials;
 using Console = System.Console;
@@ -57,7 +56,7 @@ namespace Melrivik.Droid.Adapters
                 case CategoryModel item:
                     switch (_adapterType)
                     {
-                        case AndroidAdapterType.Category:
+                        case AndroidAdapterType.FavoriteCategories:
                             // The icon is stored as text and turned into a drawable resource id;
                             // the cast assumes the converter returns an int.
                             viewHolder.iconImageView.SetImageResource((int)_stringToIntConverter.Convert(item.Icon, null, null, System.Globalization.CultureInfo.InvariantCulture));
@@ -69,7 +68,7 @@ namespace Melrivik.Droid.Adapters
                 case SetModel item:
                     switch (_adapterType)
                     {
-                        case AndroidAdapterType.Set:
+                        case AndroidAdapterType.FavoriteSets:
 
                             viewHolder.nameTextView.Text = item.Name;
                             viewHolder.wordsCountTextView.Text = item.WordsCountText;
@@ -80,7 +79,7 @@ namespace Melrivik.Droid.Adapters
                 case UserSetModel item:
                     switch (_adapterType)
                     {
-                        case AndroidAdapterType.UserSet:
+                        case AndroidAdapterType.ManageSets:
 
                             viewHolder.nameTextView.Text = item.Name;
                             viewHolder.wordsCountTextView.Text = item.SetDescription;
@@ -91,7 +90,7 @@ namespace Melrivik.Droid.Adapters
                 case ManageSetItemModel item:
                     switch (_adapterType)
                     {
-                        case AndroidAdapterType.IManageAndroidModel:
+                        case AndroidAdapterType.ManageFolderSets:
 
                             viewHolder.nameTextView.Text = item.Name;
                             if (item.IsFolder)
@@ -113,7 +112,7 @@ namespace Melrivik.Droid.Adapters
                 case FriendModel item:
                     switch (_adapterType)
                     {
-                        case AndroidAdapterType.User:
+                        case AndroidAdapterType.Friends:
 
                             viewHolder.nameTextView.Text = item.Name;
                             viewHolder.dateTextView.Text = item.Date;
@@ -136,7 +135,7 @@ namespace Melrivik.Droid.Adapters
                 case WordModel item:
                     switch (_adapterType)
                     {
-                        case AndroidAdapterType.EditWord:
+                        case AndroidAdapterType.ManageWords:
                             viewHolder.englishValueTextView.Text = item.EnglishValue;
                             viewHolder.polishValueTextView.Text = item.PolishValue;
                             break;

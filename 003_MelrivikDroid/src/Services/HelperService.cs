@@ -21,7 +21,7 @@ using Android.OS;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using MvvmCross;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Droid.Common;
 using Android.Graphics;
 using Newtonsoft.Json;

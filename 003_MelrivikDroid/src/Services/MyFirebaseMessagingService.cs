@@ -3,7 +3,7 @@ using Melrivik.Core.Services.Interfaces;
 using Firebase.Messaging;
 using MvvmCross;
 using Android.Content;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Android.Graphics;
 using AndroidX.Core.App;
 using Melrivik.Core;
@@ -66,7 +66,7 @@ namespace Melrivik.Droid.Services
                     SettingsService.NeedSyncFcmToken = true;
 
                     var result = await AccountService.UpdateFcmToken(token);
-                    if (result == Melrivik.Data.Models.Enums.Result.Succeded)
+                    if (result == Melrivik.Data.Models.Enums.Result.Success)
                     {
                         SettingsService.NeedSyncFcmToken = false;
                     }
@@ -93,7 +93,7 @@ namespace Melrivik.Droid.Services
                       // Expects a JSON NotificationDTO under the "FcmMessage" data key. A missing
                       // key throws, and the exception is swallowed.
                       var notification = JsonConvert.DeserializeObject<NotificationDTO>(message.Data["FcmMessage"]);
-                      if (notification.NotificationType == NotificationType.Messaging 
+                      if (notification.NotificationType == NotificationType.Message 
                         && SettingsService.IsMessageNotificationsEnabled)
                       {
                           var messageDto = JsonConvert.DeserializeObject<MessageDTO>(notification.Message);
@@ -113,11 +113,11 @@ namespace Melrivik.Droid.Services
                           HelperService.ShowNotification(notification.Title, messageDto.Message, $"conversationsView={notification.ItemId}", notification.ItemId);
 
                       }
-                      else if ((notification.NotificationType == NotificationType.Invitation
+                      else if ((notification.NotificationType == NotificationType.FriendInvitation
                         && SettingsService.IsInvitationNotificationsEnabled)
                         || (notification.NotificationType == NotificationType.Information
                         && SettingsService.IsInformationNotificationsEnabled)
-                        || (notification.NotificationType == NotificationType.Achievement
+                        || (notification.NotificationType == NotificationType.UnlockedAchievement
                         && SettingsService.IsAchievementNotificationsEnabled))
                       {
                           // No notification is shown while the notifications screen is in the

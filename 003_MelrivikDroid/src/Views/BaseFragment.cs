@@ -2,7 +2,6 @@ using Android.OS;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using CheeseBind;
-using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Views.Fragments;
 using MvvmCross.ViewModels;

@@ -13,17 +13,14 @@ using AndroidX.Core.Content;
 
 using CheeseBind;
 
-using Google.Android.Material.Snackbar;
-
 using Java.Util;
 
 using Melrivik.Core.ViewModels;
 
 using MvvmCross.ViewModels;
 
-using Serilog;
 using Melrivik.Core;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 
 namespace Melrivik.Droid.Views
 {

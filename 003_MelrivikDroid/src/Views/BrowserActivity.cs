@@ -7,7 +7,7 @@ using Android.Content;
 using Android.Views;
 using Melrivik.Core.ViewModels;
 using Melrivik.Core;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Droid.Adapters;
 using Melrivik.Droid.Listeners;
 using CheeseBind;

@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
-using Melrivik.Core.Common;
 using Melrivik.Core.ViewModels;
 using Melrivik.Droid.Common;
 

@@ -5,7 +5,6 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.OS;
 using AndroidX.AppCompat.Widget;
-using MvvmCross.Plugin.Color;
 using MvvmCross.Plugin.Visibility;
 using MvvmCross.DroidX.RecyclerView;
 using Melrivik.Core.ViewModels;

@@ -7,7 +7,7 @@ using Android.Views;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
 using Melrivik.Core;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Droid.Adapters;
 using Melrivik.Core.ViewModels;
 using CheeseBind;

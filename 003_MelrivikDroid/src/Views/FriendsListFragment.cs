@@ -5,7 +5,7 @@ using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using Melrivik.Core;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Melrivik.Droid.Adapters;
 using Melrivik.Droid.Listeners;

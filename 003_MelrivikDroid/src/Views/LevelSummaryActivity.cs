@@ -14,8 +14,6 @@ using ME.Tankery.Lib.Circularseekbar;
 
 using Melrivik.Core.ViewModels;
 
-using Serilog;
-
 namespace Melrivik.Droid.Views
 {
     [Activity(ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]

@@ -7,10 +7,9 @@ using CheeseBind;
 
 using Melrivik.Core;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 
 using MvvmCross.DroidX.RecyclerView;
-using MvvmCross.Logging;
 using TimerService = System.Threading.Tasks.Task;
 
 namespace Melrivik.Droid.Views

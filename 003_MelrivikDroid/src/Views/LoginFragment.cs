@@ -7,7 +7,7 @@ using Android.Text.Method;
 using Android.Views;
 using Melrivik.Core;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.Http;
 using CheeseBind;
 using Xamarin.Facebook;

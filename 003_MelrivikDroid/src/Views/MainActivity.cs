@@ -10,7 +10,7 @@ using CheeseBind;
 using MvvmCross.ViewModels;
 using Melrivik.Core;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Droid.Adapters;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
@@ -157,7 +157,7 @@ namespace Melrivik.Droid.Views
             base.OnCreate(savedInstanceState);
 
             SetContentView(Resource.Layout.main_view);
-            SetToolbar(toolbar, withHomeAsUp: false);
+            SetToolbar(toolbar, withBackArrow: false);
 
             InitAuditApp();
 

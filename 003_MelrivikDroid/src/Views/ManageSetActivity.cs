@@ -16,7 +16,7 @@ using AndroidX.Core.Content;
 using Android.Widget;
 using Melrivik.Core;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using Melrivik.Droid.Listeners;
 using Melrivik.Droid.Adapters;
@@ -186,7 +186,7 @@ namespace Melrivik.Droid.Views
                 if (adapter == null)
                 {
                     recyclerView.SetLayoutManager(new LinearLayoutManager(this));
-                    adapter = new ContextMenuRecyclerViewAdapter<WordModel>(AndroidAdapterType.ManageSetRvAdapter, ViewModel.Words.ToList(), Resource.Layout.manage_set_row, ItemClickEvent, (pos) => { _contextMenuItemPosition = pos; }, Resource.Menu.manage_set_list_context_menu);
+                    adapter = new ContextMenuRecyclerViewAdapter<WordModel>(AndroidAdapterType.ManageWords, ViewModel.Words.ToList(), Resource.Layout.manage_set_row, ItemClickEvent, (pos) => { _contextMenuItemPosition = pos; }, Resource.Menu.manage_set_list_context_menu);
                     recyclerView.SetAdapter(adapter);
                     RegisterForContextMenu(recyclerView);
                 }

@@ -2,7 +2,6 @@ using Android.App;
 using Android.Graphics;
 using Android.Media;
 using Android.Runtime;
-using Android.Speech;
 using Android.Speech.Tts;
 using Android.Util;
 using Android.Views;
@@ -14,19 +13,14 @@ using AndroidX.Core.Content;
 
 using CheeseBind;
 
-using Google.Android.Material.Snackbar;
-
 using Java.Util;
-
-using Serilog.Events;
 
 using Melrivik.Core;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 
 using MvvmCross.ViewModels;
 using MvvmCross.DroidX.RecyclerView;
-using MvvmCross.Logging;
 using TimerService = System.Threading.Tasks.Task;
 
 namespace Melrivik.Droid.Views

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Media;
 using Android.OS;
-using Android.Speech;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;

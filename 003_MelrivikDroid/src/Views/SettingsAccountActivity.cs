@@ -8,13 +8,10 @@ using Android.Views;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Droid.Common;
 using CheeseBind;
-using FFImageLoading.Helpers;
 using MvvmCross.DroidX.RecyclerView;
-using static AndroidX.RecyclerView.Widget.RecyclerView;
-using static Melrivik.Data.Models.Enums.Enums;
 
 namespace Melrivik.Droid.Views
 {

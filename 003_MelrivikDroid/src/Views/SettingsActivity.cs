@@ -10,7 +10,6 @@ using Melrivik.Core.Services;
 using Melrivik.Core.ViewModels;
 using Melrivik.Droid.Services;
 using CheeseBind;
-using MvvmCross.Binding.BindingContext;
 
 namespace Melrivik.Droid.Views
 {

@@ -7,25 +7,14 @@ using Android.Runtime;
 using Android.Views;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
-using Melrivik.Core.Common;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
-using Melrivik.Data.Services;
-using Melrivik.Data.Utilities;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Droid.Common;
 using CheeseBind;
 using FFImageLoading.Cross;
-using Google.Android.Material.ProgressIndicator;
 using MvvmCross.DroidX.RecyclerView;
 using Newtonsoft.Json;
 using System;
-using static Android.Accounts.Account;
-using static Android.Icu.Text.CaseMap;
-using static Android.Renderscripts.Sampler;
-using static AndroidX.Core.View.Accessibility.AccessibilityViewCommand;
-using static AndroidX.RecyclerView.Widget.RecyclerView;
-using static Melrivik.Core.Services.RestService<Melrivik.Core.Interfaces.IUserService>;
-using static Xamarin.Essentials.Permissions;
 
 namespace Melrivik.Droid.Views
 {

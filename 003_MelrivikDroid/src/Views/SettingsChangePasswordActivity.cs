@@ -6,15 +6,9 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using AndroidX.AppCompat.Widget;
-using Melrivik.Core.Common;
 using Melrivik.Core.Services;
 using Melrivik.Core.ViewModels;
 using CheeseBind;
-using MvvmCross.Binding.BindingContext;
-using static Android.Icu.Text.CaseMap;
-using static Android.Renderscripts.Sampler;
-using static Melrivik.Core.Services.RestService<Melrivik.Core.Interfaces.IUserService>;
-using static Xamarin.Essentials.Permissions;
 
 namespace Melrivik.Droid.Views
 {

@@ -4,17 +4,10 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using AndroidX.AppCompat.Widget;
-using Melrivik.Core.Common;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Droid.Common;
 using CheeseBind;
-using static Android.Accounts.Account;
-using static Android.Icu.Text.CaseMap;
-using static Android.Renderscripts.Sampler;
-using static AndroidX.Core.View.Accessibility.AccessibilityViewCommand;
-using static Melrivik.Core.Services.RestService<Melrivik.Core.Interfaces.IUserService>;
-using static Xamarin.Essentials.Permissions;
 
 namespace Melrivik.Droid.Views
 {

@@ -4,7 +4,7 @@ using Android.Graphics;
 using Android.Views;
 using AndroidX.AppCompat.Widget;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using CheeseBind;
 using Xamarin.Essentials;
 
@@ -53,16 +53,16 @@ namespace Melrivik.Droid.Views
                     ViewModel.ShowCalendar();
                     break;
                 case Resource.Id.actionHelloRed:
-                    ViewModel.SetStatistics(StatisticType.Added);
+                    ViewModel.SetStatistics(StatisticType.Daily);
                     break;
                 case Resource.Id.actionHelloBlue:
-                    ViewModel.SetStatistics(StatisticType.Edited);
+                    ViewModel.SetStatistics(StatisticType.Weekly);
                     break;
                 case Resource.Id.actionPrivacy:
-                    ViewModel.SetStatistics(StatisticType.RearlyEdited);
+                    ViewModel.SetStatistics(StatisticType.Monthly);
                     break;
                 case Resource.Id.actionAbout:
-                    ViewModel.SetStatistics(StatisticType.Best);
+                    ViewModel.SetStatistics(StatisticType.All);
                     break;
             }
 

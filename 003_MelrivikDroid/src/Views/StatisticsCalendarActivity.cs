@@ -16,7 +16,7 @@ using AndroidX.RecyclerView.Widget;
 using Melrivik.Core;
 using Melrivik.Core.ViewModels;
 using Melrivik.Data.Models.Entities;
-using Melrivik.Data.Models.Enums;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Data.Models.ViewModels;
 using CheeseBind;
 using Com.Kizitonwose.Calendarview;
@@ -32,9 +32,7 @@ using Xamarin.Essentials;
 using Java.Util;
 using Org.Threeten.BP;
 using Org.Threeten.BP.Format;
-using Org.Threeten.BP.Temporal;
 using static Melrivik.Core.Helpers;
-using static Com.Kizitonwose.Calendarview.Model.CalendarDay;
 using CalendarView = Com.Kizitonwose.Calendarview.CalendarView;
 using DayOfWeek = Org.Threeten.BP.DayOfWeek;
 using SearchView = AndroidX.AppCompat.Widget.SearchView;
@@ -219,10 +217,10 @@ namespace Melrivik.Droid.Views
 
                     // Each study type has its own dot, and any number of the four can be shown on
                     // the same day.
-                    dayViewContainer.blueDotView.Visibility = results.Any(x => x.LearnType == LearnType.General) ? ViewStates.Visible : ViewStates.Gone;
-                    dayViewContainer.redDotView.Visibility = results.Any(x => x.LearnType == LearnType.Repeat) ?  ViewStates.Visible : ViewStates.Gone;
-                    dayViewContainer.greenDotView.Visibility = results.Any(x => x.LearnType == LearnType.Examination) ?  ViewStates.Visible : ViewStates.Gone;
-                    dayViewContainer.orangeDotView.Visibility = results.Any(x => x.LearnType == LearnType.PersonalGoal) ? ViewStates.Visible : ViewStates.Gone;
+                    dayViewContainer.blueDotView.Visibility = results.Any(x => x.LearnType == LearnType.Quiz) ? ViewStates.Visible : ViewStates.Gone;
+                    dayViewContainer.redDotView.Visibility = results.Any(x => x.LearnType == LearnType.Listen) ?  ViewStates.Visible : ViewStates.Gone;
+                    dayViewContainer.greenDotView.Visibility = results.Any(x => x.LearnType == LearnType.Write) ?  ViewStates.Visible : ViewStates.Gone;
+                    dayViewContainer.orangeDotView.Visibility = results.Any(x => x.LearnType == LearnType.Speech) ? ViewStates.Visible : ViewStates.Gone;
                 }
                 else
                 {

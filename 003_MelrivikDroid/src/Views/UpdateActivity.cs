@@ -5,12 +5,10 @@ using Android.Runtime;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
-using Melrivik.Core.Common;
 using Melrivik.Core.ViewModels;
 using Melrivik.Droid.Common;
 using CheeseBind;
 using Com.Airbnb.Lottie;
-using Google.Android.Material.Snackbar;
 using System;
 
 namespace Melrivik.Droid.Views

@@ -4,30 +4,14 @@ using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using AndroidX.AppCompat.Content.Res;
 using AndroidX.AppCompat.Widget;
 using AndroidX.RecyclerView.Widget;
-using Melrivik.Core.Common;
 using Melrivik.Core.ViewModels;
-using Melrivik.Data.Models.Enums;
-using Melrivik.Data.Services;
+using static Melrivik.Data.Models.Enums;
 using Melrivik.Droid.Common;
-using Melrivik.Droid.Controls;
 using CheeseBind;
-using CircularSeekBar;
-using FFImageLoading;
-using FFImageLoading.Views;
-using Google.Android.Material.FloatingActionButton;
-using Google.Android.Material.ProgressIndicator;
 using MvvmCross.DroidX.RecyclerView;
 using System;
-using static Android.Accounts.Account;
-using static Android.Icu.Text.CaseMap;
-using static Android.Renderscripts.Sampler;
-using static AndroidX.Core.View.Accessibility.AccessibilityViewCommand;
-using static AndroidX.RecyclerView.Widget.RecyclerView;
-using static Melrivik.Core.Services.RestService<Melrivik.Core.Interfaces.IUserService>;
-using static Xamarin.Essentials.Permissions;
 
 namespace Melrivik.Droid.Views
 {

@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Android.Widget;
-using MvvmCross.Plugin.Color;
 using MvvmCross.Plugin.Visibility;
 using MvvmCross.DroidX.RecyclerView;
 using Melrivik.Core.ViewModels;
@@ -77,7 +76,7 @@ namespace Melrivik.Droid.Views
 
         private void SearchView_QueryTextSubmit(object sender, SearchView.QueryTextSubmitEventArgs e)
         {
-            ViewModel.SearchItems(e.NewText);
+            ViewModel.SearchItems(e.Query);
         }
 
         private void CloseSearchViewEvent_Handler(object sender, EventArgs e)

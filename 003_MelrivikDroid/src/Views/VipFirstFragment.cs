@@ -1,7 +1,6 @@
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using AndroidX.Transitions;
 using Melrivik.Core.ViewModels;
 
 namespace Melrivik.Droid.Views

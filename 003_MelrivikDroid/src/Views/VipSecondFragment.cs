@@ -1,4 +1,3 @@
-using Android.Gestures;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
