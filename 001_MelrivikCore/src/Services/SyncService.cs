@@ -35,7 +35,8 @@ namespace Melrivik.Core.Services
                     user.NeedSyncUserData = false;
                     if (await accountService.UpdateUser(Mapper.MapUser(user)) != Result.Success)
                     {
-                        user.NeedSyncUserData = result = false;
+                        user.NeedSyncUserData = true;
+                        result = false;
                     }
                 }
 
