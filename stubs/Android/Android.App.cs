@@ -184,6 +184,7 @@ namespace Android.App
         internal int checkedItem = -1;
         internal bool singleChoice;
         internal EventHandler<DialogClickEventArgs> itemClick;
+        internal IList<IMenuItem> menuItems;
         internal EventHandler<DialogMultiChoiceClickEventArgs> multiChoiceClick;
 
         internal AlertDialog(Context context) : base(context) { }

@@ -113,7 +113,7 @@ namespace Android.Views
             for (var v = this; v != null; v = v.Parent) v.contextMenuListener?.OnCreateContextMenu(menu, v, null);
             var items = menu.Items.Where(i => i.IsVisible).ToList();
             if (items.Count == 0 || activity == null) return false;
-            new AlertDialog(Context) { items = items.Select(i => i.TitleFormatted?.ToString()).ToArray(), itemClick = (s, e) => activity.PerformContextItem(items[e.Which]) }.Show();
+            new AlertDialog(Context) { items = items.Select(i => i.TitleFormatted?.ToString()).ToArray(), itemClick = (s, e) => activity.PerformContextItem(items[e.Which]), menuItems = items.ToArray() }.Show();
             return true;
         }
 

@@ -62,6 +62,8 @@ namespace Android.App
         internal static IWindowManager WindowManager { get; } = new WindowManagerImpl();
 
         public static Activity CurrentActivity { get { lock (stack) return stack.LastOrDefault(); } }
+        /// <summary>Raised on the UI thread after an activity's OnCreate (lets a test see one that is gone at once, like a splash screen).</summary>
+        public static event Action<Activity> ActivityCreated;
         public static IReadOnlyList<Activity> Activities { get { lock (stack) return stack.ToList(); } }
         /// <summary>The top dialog shown (a context menu shows as a dialog of items).</summary>
         public static Dialog Dialog { get { lock (dialogs) return dialogs.LastOrDefault(); } }
@@ -216,6 +218,7 @@ namespace Android.App
             {
                 CrossCurrentActivity.Current.Activity = next;
                 next.PerformCreate();
+                ActivityCreated?.Invoke(next);
                 next.PerformStart();
                 Resume(next);
             }
@@ -312,11 +315,12 @@ namespace Android.App
 
         #region What the device does on the screen
 
-        /// <summary>Chooses a menu item by id: the toolbar's home/up button (android "home"), an options item, or a navigation drawer item.</summary>
+        /// <summary>Chooses a menu item by id: of an open context menu, else the toolbar's home/up button (android "home"), an options item, or a navigation drawer item.</summary>
         public static bool SelectMenuItem(int id)
         {
             var activity = CurrentActivity;
             if (activity == null) return false;
+            if (Dialog is AlertDialog { menuItems: not null } context) return context.menuItems.FirstOrDefault(i => i.ItemId == id) is IMenuItem chosen && context.Press(chosen.TitleFormatted?.ToString());
             if (id == Android.Resource.Id.Home) { activity.HomeAction?.Invoke(); return activity.HomeAction != null; }
             var item = activity.OptionsMenu?.FindItem(id);
             if (item != null && item.IsVisible && item.IsEnabled)

@@ -384,6 +384,7 @@ namespace AndroidX.RecyclerView.Widget
         public abstract class LayoutManager : Java.Lang.Object
         {
             public bool AutoMeasureEnabled { get; set; }
+            internal RecyclerView Owner;
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -419,12 +420,25 @@ namespace AndroidX.RecyclerView.Widget
 
         public bool HasFixedSize { get; set; }
         public void SetItemViewCacheSize(int size) { }
-        public void SetLayoutManager(LayoutManager layout) { }
+        /// <summary>A screen holds this many rows; the device prints them all, but scrolling and ChildCount (the rows laid out) follow it.</summary>
+        public const int ScreenRows = 10;
+        internal int FirstVisible;
+        public new int ChildCount => System.Math.Min(Rows.Count, ScreenRows);
+        public void SetLayoutManager(LayoutManager layout) { if (layout != null) layout.Owner = this; }
         public Adapter GetAdapter() => adapter;
         public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
-        public void ScrollToPosition(int position) => Scrolled(0, 0);
-        public void SmoothScrollToPosition(int position) => Scrolled(0, 0);
+        public void ScrollToPosition(int position) => ScrollTo(position, 0);
+        public void SmoothScrollToPosition(int position) => ScrollTo(position, 0);
         public void ScrollBy(int x, int y) => Scrolled(x, y);
+        /// <summary>A swipe through the whole list: its last screen of rows comes into view.</summary>
+        public void ScrollToEnd() => ScrollTo(int.MaxValue, 1);
+
+        private void ScrollTo(int position, int dy)
+        {
+            Render();
+            FirstVisible = System.Math.Clamp(position, 0, System.Math.Max(0, Children.Count - ScreenRows));
+            Scrolled(0, dy);
+        }
 
         public void SetAdapter(Adapter adapter)
         {
@@ -483,8 +497,7 @@ namespace AndroidX.RecyclerView.Widget
         public LinearLayoutManager(Context context) { }
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { ReverseLayout = reverseLayout; }
         public bool ReverseLayout { get; set; }
-        /// <summary>Every row is on the screen, so the first visible one is the first one.</summary>
-        public int FindFirstVisibleItemPosition() => 0;
+        public int FindFirstVisibleItemPosition() => Owner?.FirstVisible ?? 0;
     }
 
     public class GridLayoutManager : LinearLayoutManager

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -19,7 +20,7 @@ namespace Melrivik.Device
 {
     /// <summary>
     /// The app on a phone. Start() launches it; Run(command) does one of: tap &lt;id&gt; | tap notification &lt;n&gt; | type &lt;id&gt; &lt;text&gt; |
-    /// row &lt;listId&gt; &lt;n&gt; | hold &lt;id&gt; [&lt;n&gt;] (long press of a view or row) | menu &lt;itemId&gt; | back | dialog &lt;text&gt; |
+    /// row &lt;listId&gt; &lt;n&gt; | hold &lt;id&gt; [&lt;n&gt;] (long press of a view or row) | scroll &lt;listId&gt; (swipe to the list's end) | menu &lt;itemId&gt; | back | dialog &lt;text&gt; |
     /// speak &lt;words&gt; | push &lt;json&gt; | screen; both return the screen after the app has settled. Rows and notifications count from 1.
     /// One phone at a time: the Android host is one process.
     /// </summary>
@@ -28,6 +29,7 @@ namespace Melrivik.Device
         private static readonly BlockingCollection<Action> uiWork = new BlockingCollection<Action>();
         private static Thread uiThread;
         private static int pendingHttp;
+        private static DelayWatch uiDelays;
         private readonly HashSet<Notification> shownNotifications = new HashSet<Notification>();
         private long timerBaseline;
 
@@ -42,6 +44,7 @@ namespace Melrivik.Device
             Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             timerBaseline = Timer.ActiveCount;
             AndroidHost.Start(typeof(Droid.Setup).Assembly);
+            AndroidHost.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted));
             return Settle() + Screen();
         });
 
@@ -74,7 +77,7 @@ namespace Melrivik.Device
             var words = command.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             var rest = command.Contains(' ') ? command.Substring(command.IndexOf(' ') + 1) : "";
             View view = null;
-            if (words.Length > 1 && (words[0] == "tap" || words[0] == "type" || words[0] == "row" || words[0] == "hold") && words[1] != "notification")
+            if (words.Length > 1 && (words[0] == "tap" || words[0] == "type" || words[0] == "row" || words[0] == "hold" || words[0] == "scroll") && words[1] != "notification")
             {
                 view = AndroidHost.FindView(Id(words[1]));
                 if (view == null)
@@ -100,6 +103,10 @@ namespace Melrivik.Device
                     break;
                 case "hold" when view != null:
                     done = words.Length < 3 ? view.PerformLongClick() : view.Rows != null && n >= 0 && n < view.Rows.Count && view.Rows[n].PerformLongClick();
+                    break;
+                case "scroll" when view is AndroidX.RecyclerView.Widget.RecyclerView list:
+                    list.ScrollToEnd();
+                    done = true;
                     break;
                 case "menu" when words.Length > 1:
                     done = AndroidHost.SelectMenuItem(Id(words[1]));
@@ -132,7 +139,8 @@ namespace Melrivik.Device
         private static int Id(string name) => name == "home" ? Android.Resource.Id.Home : AndroidHost.Resources.GetIdentifier(name, "id", null);
 
         /// <summary>
-        /// Runs the UI loop until it is quiet for QuietMs with no HTTP request open and no more timers (awaited delays) than
+        /// Runs the UI loop until it is quiet for QuietMs with no HTTP request open, no Task.Delay begun on the UI thread still
+        /// running, and no more timers (awaited delays) than
         /// after the last settle, or else the timer count has stayed the same, with no request open, for TimerWaitMs (long-lived
         /// or periodic timers); bounded by TimeoutMs.
         /// Returns the screens of the activities shown on the way (and gone again).
@@ -147,11 +155,12 @@ namespace Melrivik.Device
             long timersSince = 0;
             while (clock.ElapsedMilliseconds < TimeoutMs)
             {
+                var delays = uiDelays.Pending;
                 var idle = AndroidHost.RunUntilIdle(QuietMs, (int)Math.Max(1, TimeoutMs - clock.ElapsedMilliseconds));
                 var http = Volatile.Read(ref pendingHttp) > 0;
                 if (Timer.ActiveCount != timers || http || !idle)
                     (timers, timersSince) = (Timer.ActiveCount, clock.ElapsedMilliseconds);
-                if (idle && !http && (timers <= timerBaseline || clock.ElapsedMilliseconds - timersSince >= TimerWaitMs))
+                if (idle && !http && delays == 0 && (timers <= timerBaseline || clock.ElapsedMilliseconds - timersSince >= TimerWaitMs))
                     break;
                 if (AndroidHost.CurrentActivity is Activity activity && activity != shown)
                 {
@@ -180,7 +189,7 @@ namespace Melrivik.Device
             return text.ToString();
         }
 
-        /// <summary>The current activity's views and menu, an open dialog, then new toasts, notifications and errors.</summary>
+        /// <summary>The current activity's views and menu, an open dialog, then new toasts, notifications, errors and what text-to-speech says.</summary>
         private string Screen()
         {
             var text = new StringBuilder(Views(AndroidHost.CurrentActivity));
@@ -202,8 +211,8 @@ namespace Melrivik.Device
                 text.AppendLine("toast: " + toast);
             foreach (var notification in AndroidHost.Notifications.Where(shownNotifications.Add))
                 text.AppendLine("notification " + (AndroidHost.Notifications.ToList().IndexOf(notification) + 1) + ": " + notification);
-            foreach (var line in AndroidHost.TakeLog().Where(l => l.StartsWith("E/")))
-                text.AppendLine("error: " + line);
+            foreach (var line in AndroidHost.TakeLog().Where(l => l.StartsWith("E/") || l.StartsWith("I/TextToSpeech: ")))
+                text.AppendLine(line.StartsWith("E/") ? "error: " + line : "spoken: " + line.Substring(16));
             return text.ToString();
         }
 
@@ -232,7 +241,7 @@ namespace Melrivik.Device
         private static string Describe(View view)
         {
             var id = view.Id == View.NoId ? null : AndroidHost.Resources.GetResourceEntryName(view.Id);
-            var content = (view is TextView textView ? textView.Text : (view as Toolbar)?.Title)?.Replace("\n", "\\n");
+            var content = (view is TextView textView ? textView.Text : (view as Toolbar)?.Title ?? (view as Android.Webkit.WebView)?.Url)?.Replace("\n", "\\n");
             if (id == null && string.IsNullOrEmpty(content))
                 return null;
             var line = (id ?? "-") + " " + view.GetType().Name + (string.IsNullOrEmpty(content) ? "" : " \"" + content + "\"");
@@ -279,6 +288,7 @@ namespace Melrivik.Device
                 if (uiThread == null)
                 {
                     DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+                    uiDelays = new DelayWatch();
                     uiThread = new Thread(() => { foreach (var action in uiWork.GetConsumingEnumerable()) action(); }) { IsBackground = true, Name = "main" };
                     uiThread.Start();
                 }
@@ -311,6 +321,31 @@ namespace Melrivik.Device
 
             public void OnCompleted() { }
             public void OnError(Exception error) { }
+        }
+
+        /// <summary>
+        /// Counts the Task.Delay waits begun on the UI thread and not yet over (from the TPL's causality events), so a screen is
+        /// not read while the app waits (e.g. the start screen's pause) and another wait ending elsewhere does not hide it.
+        /// </summary>
+        private sealed class DelayWatch : EventListener
+        {
+            private readonly HashSet<int> pending = new HashSet<int>();
+
+            public int Pending { get { lock (pending) return pending.Count; } }
+
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Threading.Tasks.TplEventSource")
+                    EnableEvents(source, EventLevel.Informational, (EventKeywords)8); // AsyncCausalityOperation
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                if (e.EventName == "TraceOperationBegin" && Thread.CurrentThread == uiThread && e.Payload[1] as string == "Task.Delay")
+                    lock (pending) pending.Add((int)e.Payload[0]);
+                else if (e.EventName == "TraceOperationEnd")
+                    lock (pending) pending.Remove((int)e.Payload[0]);
+            }
         }
 
         #endregion

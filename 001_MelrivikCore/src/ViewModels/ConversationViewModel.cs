@@ -329,10 +329,11 @@ namespace Melrivik.Core.ViewModels
 
             // Only messages addressed to the current user that have no displayed date are marked
             // as read.
-            var unreadMessageItems = messages.Where(x => x.RecipientId == userService.UserId && !x.DisplayedDate.HasValue);
+            var unreadMessageItems = messages.Where(x => x.RecipientId == userService.UserId && !x.DisplayedDate.HasValue).ToList();
             if (unreadMessageItems.Any())
             {
                 messagesService.SetMessagesAsDisplayed(unreadMessageItems.Select(x => x.Id).ToList());
+                unreadMessageItems.ForEach(x => x.DisplayedDate = DateTime.UtcNow);
             }
         }
 

@@ -104,8 +104,8 @@ namespace Melrivik.Core.ViewModels
         }
 
         /// <summary>
-        /// On success the item leaves only this screen's list, and AddFriendMessage is published so
-        /// that another subscriber can move it to the friends list.
+        /// On success the item leaves this screen's list and the shared one, and AddFriendMessage is
+        /// published so that another subscriber can move it to the friends list.
         /// </summary>
         private async Task ConfirmInvitation(Guid friendId)
         {
@@ -118,6 +118,7 @@ namespace Melrivik.Core.ViewModels
             if (result == Result.Success)
             {
                 Invitations.Remove(Invitations.FirstOrDefault(x => x.FriendId == friendId));
+                FriendsViewModel.Invitations.Remove(FriendsViewModel.Invitations.FirstOrDefault(x => x.FriendId == friendId));
                 ShowToast("Zaproszenie zostało zatwierdzone.", false);
                 messenger.Publish(new AddFriendMessage(this, friendId));
             }

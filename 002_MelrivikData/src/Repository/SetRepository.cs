@@ -260,7 +260,7 @@ namespace Melrivik.Data.Repository
                     foreach (var set in setsToDelete)
                     {
                         foreach (var word in DbConnection.Table<WordEntity>()
-                            .Where(x => !set.Words.Any(y => y.Id == x.Id)).ToList())
+                            .Where(x => x.SetId == set.Id).ToList())
                         {
                             if (DbConnection.Delete(word) != 1)
                             {

@@ -72,7 +72,7 @@ namespace MvvmCross.DroidX.RecyclerView
             Adapter = new MvxRecyclerAdapter();
         }
 
-        public MvxRecyclerAdapter Adapter
+        public new MvxRecyclerAdapter Adapter
         {
             get => GetAdapter() as MvxRecyclerAdapter;
             set => SetAdapter(value);

@@ -52,10 +52,16 @@ namespace MvvmCross.Platforms.Android.Views
 
         public override void SetContentView(int layoutResID) => SetContentView(this.BindingInflate(layoutResID, null));
 
+        /// <summary>As MvvmCross 8: appearing on start, appeared on resume, so a pause alone (a dialog-like activity over it) does not re-raise appearing.</summary>
+        protected override void OnStart()
+        {
+            base.OnStart();
+            ViewModel?.ViewAppearing();
+        }
+
         protected override void OnResume()
         {
             base.OnResume();
-            ViewModel?.ViewAppearing();
             ViewModel?.ViewAppeared();
         }
 

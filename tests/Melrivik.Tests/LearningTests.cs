@@ -1,0 +1,278 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Melrivik.Core.Services.Interfaces;
+using Melrivik.Data.Models.DTO;
+using Melrivik.Data.Models.Entities;
+using Melrivik.Data.Models.Http;
+using Melrivik.Device;
+using Xunit;
+using static Melrivik.Data.Models.Enums;
+
+namespace Melrivik.Tests
+{
+    /// <summary>
+    /// The learning jobs on the phone, signed in as tester (a quiz result for "Zwierzęta domowe", that set as a favourite,
+    /// folder "Szkoła", public set "Kolory"), against the server replacement with a fresh seed.
+    /// </summary>
+    [Collection("app")]
+    public sealed class LearningTests : IAsyncLifetime
+    {
+        /// <summary>The words of the seed's "Zwierzęta domowe", Polish to English.</summary>
+        private static readonly Dictionary<string, string> Pets = new()
+        {
+            ["pies"] = "dog", ["kot"] = "cat", ["ryba"] = "fish", ["ptak"] = "bird", ["koń"] = "horse", ["królik"] = "rabbit",
+        };
+
+        private TestApp _app;
+        private readonly Phone _phone = new Phone();
+
+        public Task InitializeAsync()
+        {
+            _app = TestApp.Start(boot: false);
+            _phone.Start();
+            return Task.CompletedTask;
+        }
+
+        private void SignIn()
+        {
+            Run("type loginEmailEditText tester@example.com");
+            Run("type loginPasswordEditText haslo123");
+            Assert.Contains("== MainActivity ==", Run("tap loginButton"));
+        }
+
+        public async Task DisposeAsync()
+        {
+            _phone.Stop();
+            await _app.DisposeAsync();
+        }
+
+        private string Run(string command) => _phone.Run(command);
+
+        private static UserEntity User => TestApp.Get<IUserService>().User;
+
+        private static string Screen(string output) => Regex.Matches(output, "== (\\w+) ==").Last().Groups[1].Value;
+
+        private static string Translate(string word) => Pets.TryGetValue(word, out var english) ? english : Pets.Single(p => p.Value == word).Key;
+
+        private static string Question(string screen) => Regex.Match(screen, "questionText TextView \"([^\"]*)\"").Groups[1].Value;
+
+        /// <summary>The number of the row of <paramref name="list"/> that reads <paramref name="text"/>.</summary>
+        private static int Row(string screen, string list, string text) =>
+            int.Parse(Regex.Match(screen.Substring(screen.LastIndexOf(list)), "\n\\s+(\\d+)\\. " + Regex.Escape(text) + "\n").Groups[1].Value);
+
+        private long _coins, _experience;
+
+        /// <summary>Opens "Zwierzęta domowe" from the course and starts a mode, noting the coins and points before.</summary>
+        private string StartPets(string modeButton)
+        {
+            SignIn();
+            (_coins, _experience) = (User.Coins, User.Experience);
+            Run("menu nav_learn");
+            Run("tap startLearnButton");
+            Run("row recyclerView 3");
+            Run("row recyclerView 2");
+            return Run("tap " + modeButton);
+        }
+
+        /// <summary>Past the level-up screen (the seed's tester has more XP than his level) to the summary; checks that its coins and points were credited.</summary>
+        private string Summary(string screen)
+        {
+            if (Screen(screen) == "LevelUpActivity")
+                screen = Run("tap continueButton");
+            Assert.Equal("LevelSummaryActivity", Screen(screen));
+            Assert.Contains("setNameText TextView \"Zwierzęta domowe\"", screen);
+            var earned = long.Parse(Regex.Match(screen, "coinsText TextView \"\\+ (\\d+)\"").Groups[1].Value);
+            Assert.True(earned > 0);
+            Assert.Equal(_coins + earned, User.Coins);
+            Assert.Equal(_experience + long.Parse(Regex.Match(screen, "Zdobyte punkty: (\\d+)").Groups[1].Value), User.Experience);
+            return screen;
+        }
+
+        [Fact]
+        public void BrowseCourse()
+        {
+            SignIn();
+            Run("menu nav_learn");
+            var screen = Run("tap startLearnButton");
+            Assert.Contains("3. Zwierzęta | Ilość zestawów: 2", screen);
+            screen = Run("row recyclerView 3");
+            Assert.Contains("headerText TextView \"Zwierzęta | Zestawy słówek\"", screen);
+            Assert.Contains("1. Dzikie zwierzęta | Liczba słówek: 6 | VIP", screen);
+            screen = Run("row recyclerView 1");
+            Assert.Contains("toast: Ten zestaw wymaga pakietu VIP.", screen);
+            Assert.Equal("SetsActivity", Screen(screen));
+            Assert.Equal("LearnTypeActivity", Screen(Run("row recyclerView 2")));
+        }
+
+        [Fact]
+        public void LearnSet()
+        {
+            SignIn();
+            Run("menu nav_learn");
+            Run("tap startLearnButton");
+            Run("row recyclerView 3");
+            var screen = Run("row recyclerView 2");
+            Assert.Contains("quizLearnProgressText TextView \"100 %\"", screen);
+            Assert.Contains("quizLearnDoneText TextView \"Ukończono\"", screen);
+            Assert.Contains("listenLearnProgressText TextView \"0 %\"", screen);
+            Assert.Contains("1. Quiz | 100 % | 05/01/2024 10:00", Run("tap showDetailsButton"));
+            screen = Run("row recyclerView 1");
+            Assert.Equal("LearnTypeProgressActivity", Screen(screen));
+            Assert.Contains("headerText TextView \"Quiz\"", screen);
+        }
+
+        [Fact]
+        public void QuizLevel()
+        {
+            var screen = StartPets("quizLearnButton");
+            while (Screen(screen) == "QuizLevelActivity")
+                screen = Run("row quizAnswersRecyclerView " + Row(screen, "quizAnswersRecyclerView", Translate(Question(screen))));
+            screen = Summary(screen);
+            Assert.Contains("progressValueText TextView \"100 %\"", screen);
+            Assert.Contains("12. Pytanie: ", Run("tap showAnswersButton"));
+            screen = Run("tap continueButton");
+            Assert.Equal("LearnTypeActivity", Screen(screen));
+        }
+
+        [Fact]
+        public void ListenLevel()
+        {
+            var screen = StartPets("listenLearnButton");
+            while (Screen(screen) == "ListenLevelActivity")
+            {
+                var heard = Regex.Matches(screen, "spoken: \\[\\w+\\] (.*)\n").Last().Groups[1].Value;
+                screen = Run("row listenAnswersRecyclerView " + Row(screen, "listenAnswersRecyclerView", Translate(heard)));
+            }
+            Assert.Contains("progressValueText TextView \"100 %\"", Summary(screen));
+        }
+
+        [Fact]
+        public void WriteLevel()
+        {
+            var screen = StartPets("writeLearnButton");
+            Run("type answerEditText zebra");
+            screen = Run("tap checkButton");
+            Assert.Contains("correctAnswerText TextView \"" + Translate(Question(screen)) + "\"", screen);
+            screen = Run("tap continueButton");
+            while (Screen(screen) == "WriteLevelActivity")
+            {
+                Run("type answerEditText " + Translate(Question(screen)));
+                screen = Run("tap checkButton");
+            }
+            Assert.Contains("progressValueText TextView \"83 %\"", Summary(screen));
+        }
+
+        /// <summary>Coming back from the recogniser (a pause, not a stop) must not move on past a wrong answer.</summary>
+        [Fact]
+        public void SpeechLevel()
+        {
+            var screen = StartPets("speechLearnButton");
+            var question = Question(screen);
+            Run("tap speechButton");
+            screen = Run("speak zebra");
+            Assert.Contains("questionText TextView \"" + question + "\"", screen);
+            Assert.Contains("correctAnswerText TextView \"" + Translate(question) + "\"", screen);
+            screen = Run("tap continueButton");
+            while (Screen(screen) == "SpeechLevelActivity")
+            {
+                Run("tap speechButton");
+                screen = Run("speak " + Translate(Question(screen)));
+            }
+            Assert.Contains("progressValueText TextView \"83 %\"", Summary(screen));
+        }
+
+        [Fact]
+        public void Favourites()
+        {
+            SignIn();
+            Run("menu nav_learn");
+            Run("tap startLearnButton");
+            Run("row recyclerView 1");
+            Run("row recyclerView 1");
+            Run("tap quizLearnButton");
+            Assert.Contains("toast: Dodano do ulubionych", Run("menu menuFavoriteToggle"));
+            Run("back");
+            Run("back");
+            Run("back");
+            Run("back");
+            var screen = Run("menu nav_favorites");
+            Assert.Contains(". Owoce | Liczba słówek: 6", screen);
+            Run("hold recyclerView " + Row(screen, "recyclerView", "Zwierzęta domowe | Liczba słówek: 6"));
+            Run("dialog Usuń z ulubionych");
+            screen = Run("dialog Potwierdź");
+            Assert.Contains("toast: Usunięto", screen);
+            Assert.DoesNotContain("Zwierzęta domowe", screen);
+            Run("hold recyclerView 1");
+            Assert.Equal("LearnTypeActivity", Screen(Run("dialog Otwórz")));
+        }
+
+        /// <summary>Also issue 8: the first "load more" must bring the second page, not the first again.</summary>
+        [Fact]
+        public async Task UserSets()
+        {
+            SignIn();
+            var many = Enumerable.Range(1, 20).Select(i => new SetDTO { Id = Guid.NewGuid(), Name = "Zestaw " + i, CreatedDate = DateTime.UtcNow, Words = new List<WordDTO>() });
+            Assert.Equal(Result.Success, await TestApp.Get<IAccountService>().UpdateUserData(new UpdateModel { Sets = many.ToList() }));
+            Run("menu nav_learn");
+            var screen = Run("tap startSetsButton");
+            Assert.Contains("20. Zestaw ", screen);
+            Assert.DoesNotContain("Pogoda", screen);
+            screen = Run("scroll recyclerView");
+            Assert.Contains("22. Pogoda | marek99 | 03/01/2024 | Liczba słówek: 5", screen);
+            Assert.DoesNotContain("23. ", screen);
+
+            screen = Run("type action_search pogo");
+            Assert.Contains("headerText TextView \"Wyniki wyszukiwania\"", screen);
+            Assert.Contains("1. Pogoda | marek99", screen);
+            Run("row recyclerView 1");
+            screen = Run("tap quizLearnButton");
+            Assert.Equal("QuizLevelActivity", Screen(screen));
+            Assert.Contains("chmura", screen);
+        }
+
+        [Fact]
+        public void OwnSets()
+        {
+            SignIn();
+            Run("menu nav_learn");
+            Run("tap startOwnSetsButton");
+            Run("tap addFolderButton");
+            Run("type input_popup Podróże");
+            Assert.Contains("1. Podróże | Liczba zestawów: 0", Run("tap button_popup_confirm"));
+            Run("tap addSetButton");
+            Run("type setNameEditText Wakacje");
+            Assert.Contains("toast: Tworzyć zestawy prywatne mogą tylko użytkownicy posiadający pakiet VIP.", Run("tap privateCheckBox"));
+            var screen = Run("row autoCompleteTextView 3");
+            Assert.Contains("autoCompleteTextView AutoCompleteTextView \"Podróże\"", screen);
+            foreach (var (polish, english) in new[] { ("morze", "sea"), ("plaża", "beach"), ("słońce", "sun"), ("hotel", "hotel"), ("walizka", "suitcase") })
+            {
+                Run("tap showWordViewButton");
+                Run("type polishWordEditText " + polish);
+                Run("type englishWordEditText " + english);
+                screen = Run("tap addWordButton");
+            }
+            Assert.Contains("5. suitcase | walizka", screen);
+            screen = Run("tap saveButton");
+            Assert.Contains("toast: Zestaw został dodany", screen);
+            Assert.Contains("1. Podróże | Liczba zestawów: 1", screen);
+            Assert.Contains("1. Wakacje | Liczba słówek: 5", Run("row recyclerView 1"));
+            Run("row recyclerView 1");
+            Assert.Contains("spoken: ", Run("tap quizLearnButton"));
+            Run("back");
+            Run("back");
+            Run("hold recyclerView 1");
+            Run("dialog Usuń");
+            screen = Run("dialog Usuń zestaw");
+            Assert.Contains("toast: Zestaw został usunięty", screen);
+            Assert.Contains("noSetsText TextView \"Brak zestawów\"", screen);
+            Run("back");
+            Run("hold recyclerView 1");
+            screen = Run("dialog Usuń");
+            Assert.DoesNotContain("Podróże", screen);
+            Assert.Contains("1. Szkoła | Liczba zestawów: 1", screen);
+        }
+    }
+}
