@@ -155,8 +155,8 @@ namespace Melrivik.Device
             long timersSince = 0;
             while (clock.ElapsedMilliseconds < TimeoutMs)
             {
-                var delays = uiDelays.Pending;
                 var idle = AndroidHost.RunUntilIdle(QuietMs, (int)Math.Max(1, TimeoutMs - clock.ElapsedMilliseconds));
+                var delays = uiDelays.Pending;
                 var http = Volatile.Read(ref pendingHttp) > 0;
                 if (Timer.ActiveCount != timers || http || !idle)
                     (timers, timersSince) = (Timer.ActiveCount, clock.ElapsedMilliseconds);

@@ -194,10 +194,8 @@ namespace Melrivik.Tests
             Run("row recyclerView 1");
             Run("tap quizLearnButton");
             Assert.Contains("toast: Dodano do ulubionych", Run("menu menuFavoriteToggle"));
-            Run("back");
-            Run("back");
-            Run("back");
-            Run("back");
+            for (var i = 0; i < 5; i++)
+                Run("back");
             var screen = Run("menu nav_favorites");
             Assert.Contains(". Owoce | Liczba słówek: 6", screen);
             Run("hold recyclerView " + Row(screen, "recyclerView", "Zwierzęta domowe | Liczba słówek: 6"));

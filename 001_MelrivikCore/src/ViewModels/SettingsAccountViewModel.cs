@@ -59,6 +59,7 @@ namespace Melrivik.Core.ViewModels
             SelectFrame(Frame);
 
             sex = Common.GetDefaultSex(user.Sex);
+            selectedSex = user.Sex;
             SexText = GetSexName(user.Sex);
 
             // The editable state depends only on whether the stored username starts with "User_".
@@ -150,8 +151,6 @@ namespace Melrivik.Core.ViewModels
                             // fails, these values stay in memory but are not saved.
                             user.Frame = Frame;
                             user.Username = Username;
-                            // selectedSex is set only by the popup. Without a popup choice it
-                            // still holds the enum default, not the user's stored sex.
                             user.Sex = selectedSex;
 
                             loaderService.ShowLoader("Aktualizacja danych...");

@@ -46,9 +46,7 @@ namespace Melrivik.Core.ViewModels
             dispatcher.ExecuteOnMainThreadAsync(async () =>
             {
                 loaderService.ShowLoader("Pobieranie danych...");
-                // Fetches page 0 without advancing index, so the first LoadMoreSets asks for page
-                // 0 again.
-                var wordsSetModel =  await _applicationService.GetUserSets(index);
+                var wordsSetModel =  await _applicationService.GetUserSets(index++);
                 // A failed request shows an empty list rather than leaving Sets null, which later
                 // code would dereference.
                 Sets = new MvxObservableCollection<UserSetModel>(wordsSetModel.Result == Result.Success ? wordsSetModel.Value.Select(x => new UserSetModel(x)).ToList() : new List<UserSetModel>());

@@ -15,12 +15,12 @@ namespace Melrivik.Droid.Views
 
         }
 
-        public override void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState)
+        protected override void OnCreate(Bundle savedInstanceState)
         {
             // The theme must be applied before base.OnCreate inflates the splash layout.
             AndroidHelper.SetTheme(this);
 
-            base.OnCreate(savedInstanceState, persistentState);
+            base.OnCreate(savedInstanceState);
         }
     }
 }
