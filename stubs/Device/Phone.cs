@@ -38,7 +38,7 @@ namespace Melrivik.Device
         public int TimerWaitMs { get; set; } = 1200;
         public int TimeoutMs { get; set; } = 30000;
 
-        /// <summary>Launches the app; its data folder (Personal: $HOME/Documents here) is made when missing, as the phone always has it.</summary>
+        /// <summary>Boots (the boot broadcast: the app's boot receivers run) and launches the app; its data folder (Personal: $HOME/Documents here) is made when missing, as the phone always has it.</summary>
         public string Start() => OnUiThread(() =>
         {
             Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
@@ -140,9 +140,8 @@ namespace Melrivik.Device
 
         /// <summary>
         /// Runs the UI loop until it is quiet for QuietMs with no HTTP request open, no Task.Delay begun on the UI thread still
-        /// running, and no more timers (awaited delays) than
-        /// after the last settle, or else the timer count has stayed the same, with no request open, for TimerWaitMs (long-lived
-        /// or periodic timers); bounded by TimeoutMs.
+        /// running, and no more timers than after the last settle, or else the timer count has stayed the same for TimerWaitMs
+        /// (long-lived or periodic timers); bounded by TimeoutMs.
         /// Returns the screens of the activities shown on the way (and gone again).
         /// </summary>
         private string Settle()

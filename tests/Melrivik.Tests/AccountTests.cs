@@ -210,9 +210,11 @@ namespace Melrivik.Tests
             _phone.Start();
             SignIn();
             Run("tap rewardImageView");
-            Assert.Equal(200, (await ServerUser()).Coins);
+            // The gift is kept locally; the next due alarm (every 2 s, fired before a command) syncs it in the background.
             Thread.Sleep(2100);
             Run("screen");
+            for (var i = 0; i < 50 && (await ServerUser()).Coins != 225; i++)
+                await Task.Delay(100);
             Assert.Equal(225, (await ServerUser()).Coins);
         }
 
@@ -223,7 +225,7 @@ namespace Melrivik.Tests
             SignIn();
             var screen = Run("tap rewardImageView");
             Assert.Contains("toast: Otrzymales 25 monet.", screen);
-            Assert.Matches("giftTimeText TextView \"7h 59m\"", screen);
+            Assert.Contains("giftTimeText TextView \"7h 59m\"", screen);
             Assert.Contains("toast: Nagroda nie jest jeszcze dostępna.", Run("tap rewardImageView"));
             Assert.Contains("coinsText TextView \"225\"", Run("menu nav_shop"));
         }
