@@ -82,7 +82,8 @@ namespace Melrivik.Tests
             if (Screen(screen) == "LevelUpActivity")
                 screen = Run("tap continueButton");
             Assert.Equal("LevelSummaryActivity", Screen(screen));
-            screen = Run("screen"); // once its count-up animation has ended
+            for (var last = ""; screen != last; screen = Run("screen"))
+                last = screen; // till its count-up animation has ended
             Assert.Contains("setNameText TextView \"Zwierzęta domowe\"", screen);
             var earned = long.Parse(Regex.Match(screen, "coinsText TextView \"\\+ (\\d+)\"").Groups[1].Value);
             Assert.True(earned > 0);
