@@ -18,38 +18,13 @@ namespace Melrivik.Tests
     /// folder "Szkoła", public set "Kolory"), against the server replacement with a fresh seed.
     /// </summary>
     [Collection("app")]
-    public sealed class LearningTests : IAsyncLifetime
+    public sealed class LearningTests : PhoneTest
     {
         /// <summary>The words of the seed's "Zwierzęta domowe", Polish to English.</summary>
         private static readonly Dictionary<string, string> Pets = new()
         {
             ["pies"] = "dog", ["kot"] = "cat", ["ryba"] = "fish", ["ptak"] = "bird", ["koń"] = "horse", ["królik"] = "rabbit",
         };
-
-        private TestApp _app;
-        private readonly Phone _phone = new Phone();
-
-        public Task InitializeAsync()
-        {
-            _app = TestApp.Start(boot: false);
-            _phone.Start();
-            return Task.CompletedTask;
-        }
-
-        private void SignIn()
-        {
-            Run("type loginEmailEditText tester@example.com");
-            Run("type loginPasswordEditText haslo123");
-            Assert.Contains("== MainActivity ==", Run("tap loginButton"));
-        }
-
-        public async Task DisposeAsync()
-        {
-            _phone.Stop();
-            await _app.DisposeAsync();
-        }
-
-        private string Run(string command) => _phone.Run(command);
 
         private static UserEntity User => TestApp.Get<IUserService>().User;
 

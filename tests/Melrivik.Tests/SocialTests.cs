@@ -23,37 +23,10 @@ namespace Melrivik.Tests
     /// server replacement with a fresh seed; anna12's side goes straight to the server.
     /// </summary>
     [Collection("app")]
-    public sealed class SocialTests : IAsyncLifetime
+    public sealed class SocialTests : PhoneTest
     {
         private static readonly Guid Tester = Guid.Parse("313c9617-ce78-5dd1-9c8f-397811216724");
         private static readonly Guid Anna = Guid.Parse("0f67a819-9bfa-576d-b798-fcaf5cc71c85");
-
-        private TestApp _app;
-        private readonly Phone _phone = new Phone();
-
-        public Task InitializeAsync()
-        {
-            _app = TestApp.Start(boot: false);
-            _phone.Start();
-            return Task.CompletedTask;
-        }
-
-        private string SignIn()
-        {
-            Run("type loginEmailEditText tester@example.com");
-            Run("type loginPasswordEditText haslo123");
-            var screen = Run("tap loginButton");
-            Assert.Contains("== MainActivity ==", screen);
-            return screen;
-        }
-
-        public async Task DisposeAsync()
-        {
-            _phone.Stop();
-            await _app.DisposeAsync();
-        }
-
-        private string Run(string command) => _phone.Run(command);
 
         /// <summary>anna12 sends tester these messages in one conversation (made by the first one) and returns its id.</summary>
         private static async Task<Guid> AnnaWrites(params string[] texts)

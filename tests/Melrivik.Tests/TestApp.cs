@@ -5,9 +5,11 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Melrivik.Core.Services.Interfaces;
+using Melrivik.Device;
 using Melrivik.Server;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
+using Xunit;
 
 namespace Melrivik.Tests
 {
@@ -64,6 +66,37 @@ namespace Melrivik.Tests
                 Get<IDatabaseService>().Connection.Close();
             }
             Directory.Delete(Home, true);
+        }
+    }
+
+    /// <summary>A test on the phone, started on a fresh TestApp; SignIn signs tester in and returns Main's screen.</summary>
+    public abstract class PhoneTest : IAsyncLifetime
+    {
+        private TestApp _app;
+        private readonly Phone _phone = new Phone();
+
+        public Task InitializeAsync()
+        {
+            _app = TestApp.Start(boot: false);
+            _phone.Start();
+            return Task.CompletedTask;
+        }
+
+        public async Task DisposeAsync()
+        {
+            _phone.Stop();
+            await _app.DisposeAsync();
+        }
+
+        protected string Run(string command) => _phone.Run(command);
+
+        protected string SignIn()
+        {
+            Run("type loginEmailEditText tester@example.com");
+            Run("type loginPasswordEditText haslo123");
+            var screen = Run("tap loginButton");
+            Assert.Contains("== MainActivity ==", screen);
+            return screen;
         }
     }
 }
