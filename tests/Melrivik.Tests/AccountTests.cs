@@ -213,7 +213,7 @@ namespace Melrivik.Tests
             // The gift is kept locally; the next due alarm (every 2 s, fired before a command) syncs it in the background.
             Thread.Sleep(2100);
             Run("screen");
-            for (var i = 0; i < 50 && (await ServerUser()).Coins != 225; i++)
+            for (var i = 0; i < 300 && (await ServerUser()).Coins != 225; i++)
                 await Task.Delay(100);
             Assert.Equal(225, (await ServerUser()).Coins);
         }

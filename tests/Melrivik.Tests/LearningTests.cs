@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.DTO;
@@ -51,14 +52,20 @@ namespace Melrivik.Tests
             return Run("row recyclerView 2");
         }
 
-        /// <summary>Past the level-up screen (the seed's tester has more XP than his level) to the summary; checks that its coins and points were credited.</summary>
-        private string Summary(string screen)
+        /// <summary>Past the level-up screen (the seed's tester has more XP than his level) to the summary, till its count-up
+        /// reaches <paramref name="percent"/>; checks that its coins and points were credited.</summary>
+        private string Summary(string screen, int percent)
         {
             if (Screen(screen) == "LevelUpActivity")
                 screen = Run("tap continueButton");
             Assert.Equal("LevelSummaryActivity", Screen(screen));
-            for (var last = ""; screen != last; screen = Run("screen"))
-                last = screen; // till its count-up animation has ended
+            var result = "progressValueText TextView \"" + percent + " %\"";
+            for (var wait = 0; !screen.Contains(result) && wait < 300; wait++)
+            {
+                Thread.Sleep(100);
+                screen = Run("screen");
+            }
+            Assert.Contains(result, screen);
             Assert.Contains("setNameText TextView \"Zwierzęta domowe\"", screen);
             var earned = long.Parse(Regex.Match(screen, "coinsText TextView \"\\+ (\\d+)\"").Groups[1].Value);
             Assert.True(earned > 0);
@@ -103,8 +110,7 @@ namespace Melrivik.Tests
             var screen = Run("tap quizLearnButton");
             while (Screen(screen) == "QuizLevelActivity")
                 screen = Run("row quizAnswersRecyclerView " + Row(screen, "quizAnswersRecyclerView", Translate(Question(screen))));
-            screen = Summary(screen);
-            Assert.Contains("progressValueText TextView \"100 %\"", screen);
+            screen = Summary(screen, 100);
             Assert.Contains("12. Pytanie: ", Run("tap showAnswersButton"));
         }
 
@@ -118,7 +124,7 @@ namespace Melrivik.Tests
                 var heard = Regex.Matches(screen, "spoken: \\[\\w+\\] (.*)\n").Last().Groups[1].Value;
                 screen = Run("row listenAnswersRecyclerView " + Row(screen, "listenAnswersRecyclerView", Translate(heard)));
             }
-            Assert.Contains("progressValueText TextView \"100 %\"", Summary(screen));
+            Summary(screen, 100);
         }
 
         [Fact]
@@ -135,7 +141,7 @@ namespace Melrivik.Tests
                 Run("type answerEditText " + Translate(Question(screen)));
                 screen = Run("tap checkButton");
             }
-            Assert.Contains("progressValueText TextView \"83 %\"", Summary(screen));
+            Summary(screen, 83);
         }
 
         /// <summary>Coming back from the recogniser (a pause, not a stop) must not move on past a wrong answer.</summary>
@@ -155,7 +161,7 @@ namespace Melrivik.Tests
                 Run("tap speechButton");
                 screen = Run("speak " + Translate(Question(screen)));
             }
-            Assert.Contains("progressValueText TextView \"83 %\"", Summary(screen));
+            Summary(screen, 83);
         }
 
         [Fact]
