@@ -75,8 +75,8 @@ namespace Melrivik.Core
 
 
         /// <summary>
-        /// Unlike MapSets, this leaves CategoryId, WordsCount, Version and RequiredSubscription at
-        /// their defaults and stamps the given userId instead.
+        /// Unlike MapSets, this leaves CategoryId, Version and RequiredSubscription at their
+        /// defaults and stamps the given userId instead.
         /// </summary>
         public static List<SetEntity> MapUserSets(List<SetDTO> sets, Guid userId)
         {
@@ -90,6 +90,7 @@ namespace Melrivik.Core
                 Name = x.Name,
                 IsPrivate = x.IsPrivate,
                 UserId = userId,
+                WordsCount = x.Words.Count,
                 CreatedDate = x.CreatedDate,
                 FolderId = x.FolderId,
                 Type = x.Type,

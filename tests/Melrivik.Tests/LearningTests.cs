@@ -217,6 +217,8 @@ namespace Melrivik.Tests
             SignIn();
             Run("menu nav_learn");
             Run("tap startOwnSetsButton");
+            Assert.Contains("1. Moje słówka | Liczba słówek: 5", Run("row recyclerView 1"));
+            Run("back");
             Run("tap addFolderButton");
             Run("type input_popup Podróże");
             Assert.Contains("1. Podróże | Liczba zestawów: 0", Run("tap button_popup_confirm"));
