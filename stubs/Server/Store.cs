@@ -70,7 +70,7 @@ public class Store
         var rnd = Random.Shared;
         while (username == null || Accounts.Any(x => string.Equals(x.User.Username, username, StringComparison.OrdinalIgnoreCase)))
         {
-            username = "User" + rnd.Next(100000, 999999);
+            username = "User_" + rnd.Next(100000, 999999);
         }
         user.Id = Guid.NewGuid();
         user.Username = username;

@@ -258,6 +258,32 @@ namespace Melrivik.Tests
         }
 
         [Fact]
+        public async Task SocialSignIn_FacebookAndGoogleAccountsCanChooseTheirName()
+        {
+            Environment.SetEnvironmentVariable("MELRIVIK_SOCIAL_ID", "10203040");
+            Environment.SetEnvironmentVariable("MELRIVIK_SOCIAL_EMAIL", "kasia@example.com");
+            try
+            {
+                _phone.Start();
+                Assert.Contains("== MainActivity ==", Run("tap login_button"));
+                var facebook = (await ServerUser()).Id;
+                Run("menu nav_settings", "tap accountButton", "type usernameEditText Kasia", "tap saveChangesButton");
+                Assert.Contains("usernameText TextView \"Kasia\"", Run("tap accountButton"));
+                Assert.Equal("Kasia", (await ServerUser()).Username);
+
+                Run("back", "tap logOutButton");
+                Assert.Contains("== MainActivity ==", Run("tap sign_in_button"));
+                Assert.NotEqual(facebook, (await ServerUser()).Id);
+                Assert.Contains("usernameEditText EditText \"User_", Run("menu nav_settings", "tap accountButton"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MELRIVIK_SOCIAL_ID", null);
+                Environment.SetEnvironmentVariable("MELRIVIK_SOCIAL_EMAIL", null);
+            }
+        }
+
+        [Fact]
         public void Logout_BackToTheStartScreenAlsoAfterARestart()
         {
             _phone.Start();
@@ -284,6 +310,7 @@ namespace Melrivik.Tests
         public void ConsentAndBrowser_ShowThePrivacyPolicy()
         {
             _phone.Start();
+            Assert.Contains("outside the app: Intent { act=android.intent.action.VIEW dat=http://www.wordapp.example/privacy-policy }", Run("tap privacyTextView 2"));
             Application.Context.StartActivity(new Intent(Application.Context, typeof(ConsentActivity)));
             Assert.Contains("== ConsentActivity ==", Run("screen"));
             Assert.Contains("webView WebView \"http://www.game-shop.example/privacy-policy\"", Run("tap privacyPolicyButton"));
