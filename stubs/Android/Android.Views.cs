@@ -48,6 +48,8 @@ namespace Android.Views
         public int Id { get; set; } = NoId;
         public ViewGroup Parent { get; internal set; }
         public ViewStates Visibility { get; set; }
+        /// <summary>Visible, and so is each parent; a pager shows only its current page.</summary>
+        public bool IsShown => Visibility == ViewStates.Visible && (Parent == null || Parent.IsShown && Parent.Shows(this));
         public bool Enabled { get; set; } = true;
         public bool Selected { get; set; }
         /// <summary>The attributes of the layout element the view was inflated from, keyed "android:text", "local:MvxBind", "style".</summary>
@@ -163,6 +165,7 @@ namespace Android.Views
         }
 
         internal override View Find(int id) => base.Find(id) ?? children.ToList().Select(c => c.Find(id)).FirstOrDefault(v => v != null);
+        internal virtual bool Shows(View child) => true;
     }
 
     public class ViewPropertyAnimator : Java.Lang.Object { public void Cancel() { } }

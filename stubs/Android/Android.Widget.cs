@@ -30,13 +30,16 @@ namespace Android.Widget
             set
             {
                 value ??= "";
+                Links = null;
                 if (value == text) return;
                 text = value;
                 TextChanged?.Invoke(this, new TextChangedEventArgs(value));
             }
         }
 
-        public ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
+        public ICharSequence TextFormatted { get => new Java.Lang.String(Text); set { Text = value?.ToString(); Links = (value as Html.Spanned)?.Links; } }
+        /// <summary>The addresses of the text's links (from Html.FromHtml), in order.</summary>
+        internal IReadOnlyList<string> Links { get; private set; }
         public string Hint { get; set; }
         public IMovementMethod MovementMethod { get; set; }
         public float TextSize { get; set; }

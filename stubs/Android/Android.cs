@@ -143,7 +143,7 @@ namespace Android.Text
         public IEnumerable<char> Text { get; }
     }
 
-    /// <summary>HTML to plain text: line breaks kept, tags dropped, entities decoded.</summary>
+    /// <summary>HTML to plain text: line breaks kept, tags dropped, entities decoded; the addresses of the &lt;a href&gt; links kept in order.</summary>
     public static class Html
     {
         public static ISpanned FromHtml(string source) => FromHtml(source, FromHtmlOptions.ModeLegacy);
@@ -151,10 +151,15 @@ namespace Android.Text
         public static ISpanned FromHtml(string source, FromHtmlOptions flags)
         {
             var text = Regex.Replace(Regex.Replace(source ?? "", @"<br\s*/?>|</p>", "\n", RegexOptions.IgnoreCase), "<[^>]*>", "");
-            return new Spanned(System.Net.WebUtility.HtmlDecode(text).Trim());
+            var links = Regex.Matches(source ?? "", @"<a\s[^>]*href\s*=\s*['""]([^'""]*)['""]", RegexOptions.IgnoreCase).Select(m => System.Net.WebUtility.HtmlDecode(m.Groups[1].Value));
+            return new Spanned(System.Net.WebUtility.HtmlDecode(text).Trim(), links.ToList());
         }
 
-        private sealed class Spanned : Java.Lang.String, ISpanned { public Spanned(string s) : base(s) { } }
+        internal sealed class Spanned : Java.Lang.String, ISpanned
+        {
+            public Spanned(string s, IReadOnlyList<string> links) : base(s) { Links = links; }
+            public IReadOnlyList<string> Links { get; }
+        }
     }
 }
 

@@ -27,7 +27,7 @@ namespace Android.App
     /// <summary>
     /// The device calls, on its one UI thread: Start(app assembly), RunUntilIdle after each action, then reads
     /// CurrentActivity (Window.DecorView, OptionsMenu, View.Rows), Dialog, TakeToasts, Notifications, TakeLog.
-    /// Actions: View.PerformClick/PerformLongClick/ClickRow, Type, Back, SelectMenuItem, PressDialogButton, Speak,
+    /// Actions: View.PerformClick/PerformLongClick/ClickRow, TapLink, Type, Back, SelectMenuItem, PressDialogButton, Speak,
     /// Push, TapNotification, RunDueAlarms, SendBroadcast.
     /// </summary>
     public static class AndroidHost
@@ -292,7 +292,7 @@ namespace Android.App
             return string.IsNullOrEmpty(id) ? null : new Intent().PutExtra("id", id).PutExtra("email", Environment.GetEnvironmentVariable("MELRIVIK_SOCIAL_EMAIL") ?? "");
         }
 
-        /// <summary>An intent for another app (browser, mail, share, settings, sign-in, speech): written to the log.</summary>
+        /// <summary>An intent for another app (browser, store, mail, share, settings, sign-in, speech): written to the log, which the device shows.</summary>
         private static void External(Intent intent) => WriteLog("I/ActivityManager: START " + intent);
 
         private sealed class Pending
@@ -336,12 +336,21 @@ namespace Android.App
         /// <summary>Presses a button, list item or clickable text of the top dialog by its text.</summary>
         public static bool PressDialogButton(string text) => Dialog?.Press(text) ?? false;
 
-        /// <summary>A view by id: in the top dialog, the current activity, or its options menu's action views.</summary>
+        /// <summary>A view by id, a shown one first: in the top dialog, the current activity, or its options menu's action views.</summary>
         public static View FindView(int id)
         {
             var menu = CurrentActivity?.OptionsMenu;
-            return Dialog?.ContentView?.FindViewById(id) ?? CurrentActivity?.FindViewById(id)
+            var views = Descendants(Dialog?.ContentView).Concat(Descendants(CurrentActivity?.Window.DecorView)).Where(v => v.Id == id).ToList();
+            return views.FirstOrDefault(v => v.IsShown) ?? views.FirstOrDefault()
                 ?? (menu == null ? null : Enumerable.Range(0, menu.Size()).Select(i => menu.GetItem(i).ActionView).FirstOrDefault(v => v?.Id == id));
+        }
+
+        /// <summary>A tap on link <paramref name="index"/> of a text view whose movement method is LinkMovementMethod: a VIEW intent with its address.</summary>
+        public static bool TapLink(TextView view, int index)
+        {
+            if (view.MovementMethod is not Android.Text.Method.LinkMovementMethod || view.Links == null || index < 0 || index >= view.Links.Count) return false;
+            view.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(view.Links[index])));
+            return true;
         }
 
         /// <summary>Types into a text field (a search view gets the query submitted).</summary>

@@ -92,7 +92,7 @@ namespace AndroidX.Fragment.App
         }
     }
 
-    /// <summary>Shows the fragment of the current page as the pager's only child; each page's fragment is made once.</summary>
+    /// <summary>Adds each page's fragment view to the pager; each page's fragment is made once.</summary>
     public abstract class FragmentPagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
     {
         private readonly FragmentManager fragmentManager;
@@ -108,10 +108,11 @@ namespace AndroidX.Fragment.App
         {
             if (!pages.TryGetValue(position, out var fragment)) pages[position] = fragment = GetItem(position);
             if (!fragmentManager.List.Contains(fragment)) fragmentManager.Add(fragment, container);
-            container.RemoveAllViews();
-            if (fragment.View != null) container.AddView(fragment.View);
+            if (fragment.View != null && fragment.View.Parent != container) container.AddView(fragment.View);
             return fragment;
         }
+
+        public override bool IsViewFromObject(View view, Java.Lang.Object @object) => ((Fragment)@object).View == view;
 
         public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object)
         {
@@ -139,13 +140,18 @@ namespace AndroidX.ViewPager.Widget
         public virtual void RestoreState(IParcelable state, ClassLoader loader) { }
         public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) => null;
         public virtual void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object) { }
+        public abstract bool IsViewFromObject(View view, Java.Lang.Object @object);
     }
 
-    /// <summary>Shows its current page (filled on the UI loop once the adapter is set, as a layout pass would).</summary>
+    /// <summary>
+    /// Shows its current page and also makes the pages beside it (offscreen page limit 1), filled on the UI loop once the
+    /// adapter is set, as a layout pass would.
+    /// </summary>
     public class ViewPager : ViewGroup
     {
         private PagerAdapter adapter;
         private int current;
+        private Java.Lang.Object primary;
 
         public ViewPager(Context context) : base(context) { }
 
@@ -171,8 +177,13 @@ namespace AndroidX.ViewPager.Widget
         private void Populate()
         {
             if (adapter == null || adapter.Count == 0 || (Context as Activity)?.IsDestroyed == true) return;
-            adapter.SetPrimaryItem(this, current, adapter.InstantiateItem(this, current));
+            primary = adapter.InstantiateItem(this, current);
+            for (var page = current - 1; page <= current + 1; page += 2)
+                if (page >= 0 && page < adapter.Count) adapter.InstantiateItem(this, page);
+            adapter.SetPrimaryItem(this, current, primary);
         }
+
+        internal override bool Shows(View child) => primary != null && adapter.IsViewFromObject(child, primary);
     }
 }
 

@@ -19,7 +19,7 @@ using Google.Android.Material.Navigation;
 namespace Melrivik.Device
 {
     /// <summary>
-    /// The app on a phone. Start() launches it; Run(command) does one of: tap &lt;id&gt; | tap notification &lt;n&gt; | type &lt;id&gt; &lt;text&gt; |
+    /// The app on a phone. Start() launches it; Run(command) does one of: tap &lt;id&gt; [&lt;n&gt;] (n: the text's link) | tap notification &lt;n&gt; | type &lt;id&gt; &lt;text&gt; |
     /// row &lt;listId&gt; &lt;n&gt; | hold &lt;id&gt; [&lt;n&gt;] (long press of a view or row) | scroll &lt;listId&gt; (swipe to the list's end) | menu &lt;itemId&gt; | back | dialog &lt;text&gt; |
     /// speak &lt;words&gt; | push &lt;json&gt; | screen; both return the screen after the app has settled. Rows and notifications count from 1.
     /// One phone at a time: the Android host is one process.
@@ -82,6 +82,8 @@ namespace Melrivik.Device
                 view = AndroidHost.FindView(Id(words[1]));
                 if (view == null)
                     return "! no view " + words[1] + "\n";
+                if (!view.IsShown)
+                    return "! not shown: " + words[1] + "\n";
             }
             var n = words.Length > 2 && int.TryParse(words[2], out var number) ? number - 1 : -1;
             bool done;
@@ -89,6 +91,9 @@ namespace Melrivik.Device
             {
                 case "tap" when words.Length > 2 && words[1] == "notification":
                     done = AndroidHost.TapNotification(n);
+                    break;
+                case "tap" when view is TextView text && text.MovementMethod is Android.Text.Method.LinkMovementMethod:
+                    done = AndroidHost.TapLink(text, words.Length > 2 ? n : 0);
                     break;
                 case "tap" when view != null:
                     done = view.PerformClick();
@@ -188,7 +193,7 @@ namespace Melrivik.Device
             return text.ToString();
         }
 
-        /// <summary>The current activity's views and menu, an open dialog, then new toasts, notifications, errors and what text-to-speech says.</summary>
+        /// <summary>The current activity's views and menu, an open dialog, then new toasts, notifications, errors, intents that leave the app and what text-to-speech says.</summary>
         private string Screen()
         {
             var text = new StringBuilder(Views(AndroidHost.CurrentActivity));
@@ -210,15 +215,22 @@ namespace Melrivik.Device
                 text.AppendLine("toast: " + toast);
             foreach (var notification in AndroidHost.Notifications.Where(shownNotifications.Add))
                 text.AppendLine("notification " + (AndroidHost.Notifications.ToList().IndexOf(notification) + 1) + ": " + notification);
-            foreach (var line in AndroidHost.TakeLog().Where(l => l.StartsWith("E/") || l.StartsWith("I/TextToSpeech: ")))
-                text.AppendLine(line.StartsWith("E/") ? "error: " + line : "spoken: " + line.Substring(16));
+            foreach (var line in AndroidHost.TakeLog())
+            {
+                if (line.StartsWith("E/"))
+                    text.AppendLine("error: " + line);
+                else if (line.StartsWith("I/TextToSpeech: "))
+                    text.AppendLine("spoken: " + line.Substring(16));
+                else if (line.StartsWith("I/ActivityManager: START "))
+                    text.AppendLine("outside the app: " + line.Substring(25));
+            }
             return text.ToString();
         }
 
         /// <summary>Visible views with an id or a text, indented by depth; list-like views show their rows numbered.</summary>
         private static void Print(StringBuilder text, View view, int depth)
         {
-            if (view == null || view.Visibility != ViewStates.Visible)
+            if (view == null || !view.IsShown)
                 return;
             var line = Describe(view);
             if (line != null)
