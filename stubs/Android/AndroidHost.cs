@@ -348,7 +348,7 @@ namespace Android.App
         /// <summary>A tap on link <paramref name="index"/> of a text view whose movement method is LinkMovementMethod: a VIEW intent with its address.</summary>
         public static bool TapLink(TextView view, int index)
         {
-            if (view.MovementMethod is not Android.Text.Method.LinkMovementMethod || view.Links == null || index < 0 || index >= view.Links.Count) return false;
+            if (view.Links == null || index < 0 || index >= view.Links.Count) return false;
             view.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(view.Links[index])));
             return true;
         }

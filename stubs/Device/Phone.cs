@@ -265,16 +265,8 @@ namespace Melrivik.Device
 
         private static string RowText(View row)
         {
-            var texts = AndroidHost.Descendants(row).Where(v => !Hidden(v, row)).OfType<TextView>().Select(t => t.Text.Replace("\n", "\\n")).Where(t => !string.IsNullOrEmpty(t));
+            var texts = AndroidHost.Descendants(row).Where(v => v.IsShown).OfType<TextView>().Select(t => t.Text.Replace("\n", "\\n")).Where(t => !string.IsNullOrEmpty(t));
             return string.Join(" | ", texts) + (row.Selected ? " [selected]" : "") + (row is CompoundButton button && button.Checked ? " [checked]" : "");
-        }
-
-        private static bool Hidden(View view, View row)
-        {
-            for (var v = view; v != null && v != row.Parent; v = v.Parent)
-                if (v.Visibility != ViewStates.Visible)
-                    return true;
-            return false;
         }
 
         private static void PrintMenuItem(StringBuilder text, IMenuItem item, int depth)
