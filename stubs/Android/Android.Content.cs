@@ -94,6 +94,13 @@ namespace Android.Content
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         public abstract void OnReceive(Context context, Intent intent);
+        /// <summary>The broadcast stays open after OnReceive until the result's Finish.</summary>
+        public PendingResult GoAsync() => new PendingResult();
+
+        public class PendingResult : Java.Lang.Object
+        {
+            public void Finish() { }
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

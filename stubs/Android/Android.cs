@@ -274,6 +274,7 @@ namespace Android.Media
         public void SetVolume(float leftVolume, float rightVolume) => volume = Math.Max(leftVolume, rightVolume);
         public void SetAudioAttributes(AudioAttributes attributes) { }
         public void Start() => Android.Util.Log.Info("MediaPlayer", "play " + name + " volume " + volume);
+        public void Release() { }
     }
 }
 
@@ -307,6 +308,7 @@ namespace Android.Speech.Tts
         public bool IsSpeaking => false;
         public LanguageAvailableResult SetLanguage(Java.Util.Locale loc) { language = loc; return LanguageAvailableResult.Available; }
         public OperationResult Stop() => OperationResult.Success;
+        public void Shutdown() { }
 
         public OperationResult Speak(string text, QueueMode queueMode, Android.OS.Bundle parameters, string utteranceId)
         {

@@ -180,6 +180,20 @@ namespace Melrivik.Tests
             Assert.Contains("toast: Dziękujemy, zgłoszenie zostało wysłane.", Run("tap sendReportButton"));
         }
 
+        /// <summary>A loader shown and at once hidden off the UI thread, as a service call's continuation may, does not stay up.</summary>
+        [Fact]
+        public void Loader_HiddenRightAfterShowingOffTheUiThread()
+        {
+            SignIn();
+            var loader = TestApp.Get<ILoaderService>();
+            Task.Run(() =>
+            {
+                loader.ShowLoader("Wysyłanie zgłoszenia...");
+                loader.HideLoader();
+            }).Wait();
+            Assert.DoesNotContain("Wysyłanie zgłoszenia...", Run("screen"));
+        }
+
         [Fact]
         public async Task Push()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Android.Content;
+using Android.Util;
 using Melrivik.Core.Services;
 using Melrivik.Core.Services.Interfaces;
 using MvvmCross.Platforms.Android.Core;
@@ -27,16 +28,30 @@ namespace Melrivik.Droid.Receivers
                     syncService = new SyncService();
                 }
 
-                // Fire and forget: the result is dropped, and exceptions inside the task are not
-                // caught here. OnReceive returns before the sync finishes.
+                // OnReceive returns before the sync finishes, so GoAsync keeps the broadcast (and the
+                // process) alive until the task reports it finished; a failure is logged.
+                var pendingResult = GoAsync();
                 Task.Run(async () =>
                 {
-                    var result = await syncService.SyncData();
-                    return result;
+                    try
+                    {
+                        var result = await syncService.SyncData();
+                        return result;
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Error("SynchronizationReceiver", e.Message);
+                        return false;
+                    }
+                    finally
+                    {
+                        pendingResult.Finish();
+                    }
                 });
             }
-            catch
+            catch (Exception e)
             {
+                Log.Error("SynchronizationReceiver", e.Message);
             }
         }
     }

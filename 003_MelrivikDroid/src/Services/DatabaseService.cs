@@ -10,20 +10,23 @@ namespace Melrivik.Droid.Services
     public class DatabaseService : IDatabaseService
     {
         private SQLiteConnection _connection;
+        private readonly object _locker = new object();
         public SQLiteConnection Connection => GetConnection();
 
         private SQLiteConnection GetConnection()
         {
-            // The check is not locked, so two threads calling at the same time can each open a
-            // connection.
-            if (_connection != null)
+            // Locked, so two threads calling at the same time share the one connection.
+            lock (_locker)
             {
+                if (_connection != null)
+                {
+                    return _connection;
+                }
+
+                string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),"melrivik_database.sqlite");
+                _connection = new SQLiteConnection(path);
                 return _connection;
             }
-
-            string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),"melrivik_database.sqlite");
-            _connection = new SQLiteConnection(path);
-            return _connection;
         }
     }
 }

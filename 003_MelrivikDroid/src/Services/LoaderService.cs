@@ -44,16 +44,16 @@ namespace Melrivik.Droid.Services
 
             try
             {
-                // The dialog is dismissed on the UI thread because this may be called from a
-                // background thread.
-                if (dialog is object && dialog.IsShowing)
-                {
-                    Context.RunOnUiThread(
-                        () =>
+                // The dialog is looked up and dismissed on the UI thread because this may be called
+                // from a background thread, before ShowLoader's callback there has assigned it.
+                Context.RunOnUiThread(
+                    () =>
+                    {
+                        if (dialog is object && dialog.IsShowing)
                         {
                             dialog.Dismiss();
-                        });
-                }
+                        }
+                    });
             }
             catch(Exception ex)
             {

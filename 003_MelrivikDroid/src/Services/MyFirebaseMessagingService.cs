@@ -18,7 +18,7 @@ namespace Melrivik.Droid.Services
     /// <summary>
     /// Receives FCM messages and token updates for the app.
     /// </summary>
-    [Service(Name = "com.quateria.melrivik.MelrivikMessagingService", Enabled = true, DirectBootAware =true, Exported = true, Icon = "@mipmap/ic_launcher", Label = "MelrivikMessagingService")]
+    [Service(Name = "com.quateria.melrivik.MelrivikMessagingService", Enabled = true, DirectBootAware =true, Exported = false, Icon = "@mipmap/ic_launcher", Label = "MelrivikMessagingService")]
     [IntentFilter(new[] {"com.google.firebase.MESSAGING_EVENT"})]
     public class MyFirebaseMessagingService : FirebaseMessagingService
     {
@@ -81,7 +81,7 @@ namespace Melrivik.Droid.Services
         {
             base.OnMessageReceived(message);
 
-            // Processing runs off the FCM callback thread, and any exception is swallowed.
+            // Processing runs off the FCM callback thread, and any exception is logged.
             _ = System.Threading.Tasks.Task.Run(async () =>
               {
                   try
@@ -91,7 +91,7 @@ namespace Melrivik.Droid.Services
                       await RefreshData();
 
                       // Expects a JSON NotificationDTO under the "FcmMessage" data key. A missing
-                      // key throws, and the exception is swallowed.
+                      // key throws, and the exception is logged.
                       var notification = JsonConvert.DeserializeObject<NotificationDTO>(message.Data["FcmMessage"]);
                       if (notification.NotificationType == NotificationType.Message 
                         && SettingsService.IsMessageNotificationsEnabled)
@@ -129,8 +129,9 @@ namespace Melrivik.Droid.Services
 
                       }
                   }
-                  catch
+                  catch (System.Exception e)
                   {
+                      Android.Util.Log.Error("MelrivikMessagingService", e.Message);
                   }
               });
         }

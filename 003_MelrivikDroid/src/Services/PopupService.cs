@@ -93,9 +93,7 @@ namespace Melrivik.Droid.Services
                         // this dialog.
                         InputText = editText.Text;
                         buttonAction();
-                        // Hide keeps the dialog object alive instead of dismissing it, while
-                        // cancel dismisses it.
-                        inputDialog.Hide();
+                        inputDialog.Dismiss();
                     };
 
                     TextView negativeButton = v.FindViewById<TextView>(Resource.Id.button_popup_cancel);

@@ -1,7 +1,9 @@
+using System;
 using Android.App;
 using Android.Content;
 using Android.Runtime;
 using Android.OS;
+using Android.Util;
 using Melrivik.Droid.Receivers;
 
 namespace Melrivik.Droid.Services
@@ -24,11 +26,11 @@ namespace Melrivik.Droid.Services
 
         public override StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
         {
-            // Makes repeated start commands idempotent while the service instance lives.
+            // Makes repeated start commands idempotent while the service instance lives; a failed
+            // SetAlarm leaves it unstarted, so the next start command tries again.
             if (!isStarted)
             {
-                SetAlarm();
-                isStarted = true;
+                isStarted = SetAlarm();
             }
 
             return base.OnStartCommand(intent, flags, startId);
@@ -37,12 +39,12 @@ namespace Melrivik.Droid.Services
         public override void OnDestroy()
         {
             isStarted = false;
-            // Throws if SetAlarm failed before alarmManager was assigned.
-            alarmManager.Cancel(contentIntent);
+            // alarmManager is null if SetAlarm failed before assigning it.
+            alarmManager?.Cancel(contentIntent);
             base.OnDestroy();
         }
 
-        private void SetAlarm()
+        private bool SetAlarm()
         {
             try
             {
@@ -54,9 +56,12 @@ namespace Melrivik.Droid.Services
                 // ElapsedRealtimeWakeup fires even while the device sleeps and is unaffected by
                 // wall-clock changes.
                 alarmManager.SetRepeating(AlarmType.ElapsedRealtimeWakeup, SystemClock.ElapsedRealtime() + interval, interval, contentIntent);
+                return true;
             }
-            catch
+            catch (Exception e)
             {
+                Log.Error("SynchronizationService", e.Message);
+                return false;
             }
         }
     }

@@ -127,8 +127,14 @@ namespace Melrivik.Droid.Views
             // Unsubscribe first so the view model does not call back into a destroyed activity.
             BaseViewModel.SetNextQuestionEvent -= SetNextQuestionEvent_Handler;
 
+            ttsPl?.Shutdown();
+            ttsEn?.Shutdown();
             ttsPl?.Dispose();
             ttsEn?.Dispose();
+
+            correctSoundPlayer.Release();
+            incorrectSoundPlayer.Release();
+            beepSoundPlayer.Release();
 
             base.OnDestroy();
         }

@@ -66,9 +66,9 @@ namespace Melrivik.Droid.Views
 
         public override bool OnContextItemSelected(IMenuItem item)
         {
-            // The position must still be valid in adapter.Items; a refresh between long press and
-            // selection can shift it.
-            var friend = adapter.Items[_contextMenuItemPosition];
+            // Every fragment of the pager is asked until one handles the item, so a position
+            // outside this fragment's own list finds no friend here.
+            var friend = adapter.Items.ElementAtOrDefault(_contextMenuItemPosition);
 
             if (friend != null)
             {
@@ -78,17 +78,17 @@ namespace Melrivik.Droid.Views
                         {
                             // The false argument is passed through unchanged to the view model.
                             ViewModel.SendMessage(friend.User, false);
-                            break;
+                            return true;
                         }
                     case Resource.Id.action_delete_friend:
                         {
                             ViewModel.Delete(friend.FriendId, friend.Name);
-                            break;
+                            return true;
                         }
                     case Resource.Id.action_select_friend:
                         {
                             ViewModel.SelectUser(friend);
-                            break;
+                            return true;
                         }
                 }
             }

@@ -99,6 +99,14 @@ namespace Melrivik.Droid.Views
             this.progressTimer.Start();
         }
 
+        protected override void OnDestroy()
+        {
+            // A screen left before the count-up ends stops its timer with it.
+            this.progressTimer.Dispose();
+
+            base.OnDestroy();
+        }
+
         private void ProgressTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // After the last tick the exact final percentage and score replace the stepped values,

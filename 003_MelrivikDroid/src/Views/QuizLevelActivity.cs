@@ -72,9 +72,9 @@ namespace Melrivik.Droid.Views
                 {
                     if (isFirstSpeakOut)
                     {
-                        // Waits only until either engine is ready, so the first question may still
-                        // be read before its language's engine is initialised.
-                        while (!isPlTtsInitialized && !isEnTtsInitialized)
+                        // Waits until both engines are ready, as the first question may be read in
+                        // either language.
+                        while (!isPlTtsInitialized || !isEnTtsInitialized)
                         {
                             await TimerService.Delay(500);
                         }

@@ -141,7 +141,7 @@ namespace Melrivik.Droid.Views
             {
                 // Clicks on days from neighbouring months and on the day already selected are
                 // ignored.
-                if (day.Owner == DayOwner.ThisMonth && selectedDate != day.Date)
+                if (day.Owner == DayOwner.ThisMonth && !selectedDate.Equals(day.Date))
                 {
                     var oldDate = selectedDate;
                     selectedDate = day.Date;
@@ -181,7 +181,7 @@ namespace Melrivik.Droid.Views
 
                         // The selected-day style takes precedence over the today style when both
                         // match.
-                        if (selectedDate == day.Date)
+                        if (selectedDate.Equals(day.Date))
                         {
                             textView.SetTextColor(ColorStateList.ValueOf(new Color(AndroidX.Core.Content.ContextCompat.GetColor(CrossCurrentActivity.Current.Activity, PrimaryTextColor))));
                             textView.SetBackgroundResource(Resource.Drawable.calendar_selected_day_bg);
@@ -264,7 +264,8 @@ namespace Melrivik.Droid.Views
                         : monthTitleFormatter.Format(calendarMonth.YearMonth).ToMonthName();
 
                     // Reloads the scrolled-to month. Only the month holding the selection lists a
-                    // day; other months show an empty list with no placeholder.
+                    // day; other months show an empty list with no placeholder, and are redrawn
+                    // once reloaded so their dots use the new results.
                     _activity.RunOnUiThread(async () =>
                     {
                         await _activity.SetLevelResults(calendarMonth);
@@ -277,13 +278,9 @@ namespace Melrivik.Droid.Views
                         {
                             _activity.ViewModel.LevelResults.Clear();
                             _activity.ViewModel.IsNoAddedItemsVisible = false;
+                            calendarView.NotifyMonthChanged(calendarMonth.YearMonth);
                         }
                     });
-
-                    // Redraws the month so its dots use the newly loaded results, though this call
-                    // can run before the async reload above has finished.
-                    if (!isCurrentMonth)
-                        calendarView.NotifyMonthChanged(calendarMonth.YearMonth);
                 } 
 
                 return Kotlin.Unit.Instance;

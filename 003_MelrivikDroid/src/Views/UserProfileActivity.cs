@@ -95,9 +95,9 @@ namespace Melrivik.Droid.Views
             RunOnUiThread(() =>
             {
                 var layoutParams = recyclerView.LayoutParameters;
-                // Integer division drops a partial last row: 7 achievements give 7/3 = 2 rows, so
-                // 2*100+15 = 215 dp, and the seventh item falls below that height.
-                layoutParams.Height = AndroidHelper.ConvertDpToPx(this, (ViewModel.Achievements.Count / 3) * 100 + 15);
+                // Three achievements a row, a partial last row included: 7 achievements give 3 rows,
+                // so 3*100+15 = 315 dp.
+                layoutParams.Height = AndroidHelper.ConvertDpToPx(this, ((ViewModel.Achievements.Count + 2) / 3) * 100 + 15);
                 recyclerView.LayoutParameters = layoutParams;
             });
         }
