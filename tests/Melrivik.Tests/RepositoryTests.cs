@@ -27,6 +27,7 @@ namespace Melrivik.Tests
             _db.CreateTable<LevelResultEntity>();
             _db.CreateTable<FavoriteEntity>();
             _db.CreateTable<FolderEntity>();
+            _db.CreateTable<LanguageEntity>();
         }
 
         public void Dispose()
@@ -107,6 +108,33 @@ namespace Melrivik.Tests
             Assert.Empty(Words(set.Id));
             Assert.Equal(new[] { othersFavorite.Id }, _db.Table<FavoriteEntity>().ToList().Select(f => f.Id));
             Assert.False(await repo.Delete(Guid.NewGuid(), _user));
+
+            // A course set is not the user's to delete: it keeps its words.
+            var course = Set("kurs", Guid.Empty, SetType.Application, words: "dom");
+            Assert.True(await repo.Add(course, includeWords: true));
+            Assert.False(await repo.Delete(course.Id, _user));
+            Assert.Equal(new[] { "dom" }, Words(course.Id));
+        }
+
+        [Fact]
+        public async Task CategoryRepository_DeleteTakesItsSetsEvenWithoutWords()
+        {
+            var repo = new CategoryRepository(_db);
+            var category = new CategoryEntity { Id = Guid.NewGuid(), Name = "k" };
+            var other = new CategoryEntity { Id = Guid.NewGuid(), Name = "inna" };
+            _db.Insert(category);
+            _db.Insert(other);
+            var sets = new SetRepository(_db);
+            var empty = Set("pusty", Guid.Empty, SetType.Application, category: category.Id);
+            var full = Set("pełny", Guid.Empty, SetType.Application, category: category.Id, words: "kot");
+            var kept = Set("inny", Guid.Empty, SetType.Application, category: other.Id, words: "pies");
+            foreach (var set in new[] { empty, full, kept })
+                Assert.True(await sets.Add(set, includeWords: true));
+
+            Assert.True(await repo.Delete(category.Id));
+            Assert.Null(_db.Find<CategoryEntity>(category.Id));
+            Assert.Equal(new[] { kept.Id }, _db.Table<SetEntity>().ToList().Select(s => s.Id));
+            Assert.Equal(new[] { "pies" }, _db.Table<WordEntity>().ToList().Select(w => w.PolishValue));
         }
 
         [Fact]
@@ -218,7 +246,8 @@ namespace Melrivik.Tests
                 new WordEntity { Id = cat.Id, SetId = kept.Id, PolishValue = "kotek", Version = 1 },
                 new WordEntity { Id = Guid.NewGuid(), SetId = kept.Id, PolishValue = "mysz" },
             };
-            Assert.True(await repo.Update(new LanguageEntity { Categories = new List<CategoryEntity> { Category(catId, 2, set2) } }));
+            Assert.True(await repo.Update(new LanguageEntity { Version = 2, Categories = new List<CategoryEntity> { Category(catId, 2, set2) } }));
+            Assert.Equal(2, _db.Table<LanguageEntity>().Single().Version);
             Assert.Equal("k2", _db.Get<CategoryEntity>(catId).Name);
             var stored = _db.Get<SetEntity>(kept.Id);
             Assert.Equal(("s2", 2), (stored.Name, stored.WordsCount));

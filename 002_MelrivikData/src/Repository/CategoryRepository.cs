@@ -130,18 +130,12 @@ namespace Melrivik.Data.Repository
 
                     for (int i = 0; i < setsToRemove.Count; i++)
                     {
-                        // A set with no words deletes zero rows here, so deletion stops with false
-                        // and the category is kept.
-                        if (DbConnection.Execute("DELETE FROM WordEntity WHERE SetId = ?;", setsToRemove[i].Id) == 0) return Task.FromResult(false);
+                        // A set with no words deletes zero rows here, which is no failure.
+                        DbConnection.Execute("DELETE FROM WordEntity WHERE SetId = ?;", setsToRemove[i].Id);
                         if (DbConnection.Execute("DELETE FROM SetEntity WHERE Id = ?;", setsToRemove[i].Id) == 0) return Task.FromResult(false);
 
-                        // Only the first favourite pointing at the set is removed, whichever user
-                        // it belongs to.
-                        FavoriteEntity favorite = DbConnection.Table<FavoriteEntity>().FirstOrDefault(x => x.ItemId == setsToRemove[i].Id);
-                        if (favorite != null)
-                        {
-                            DbConnection.Delete(favorite);
-                        }
+                        // Every favourite pointing at the set is removed, whichever user it belongs to.
+                        DbConnection.Execute("DELETE FROM FavoriteEntity WHERE ItemId = ?;", setsToRemove[i].Id);
                     }
 
                     // Sets and words removed in earlier iterations stay deleted even if this

@@ -26,7 +26,8 @@ namespace Melrivik.Data.Repository
                 // cannot interleave its changes with this one.
                 lock (locker)
                 {
-                    return Task.FromResult(UpdateCategories(language.Categories));
+                    // The language row, with its Version, is written once its categories are.
+                    return Task.FromResult(UpdateCategories(language.Categories) && DbConnection.InsertOrReplace(language) == 1);
                 }
             }
             catch (Exception)

@@ -313,6 +313,11 @@ namespace Melrivik.Data.Repository
                 {
                     var set = DbConnection.Table<SetEntity>()
                         .FirstOrDefault(x => x.Id == id && x.Type == SetType.User);
+                    // Nothing is deleted for a set that is not the user's or no longer exists.
+                    if (set == null)
+                    {
+                        return Task.FromResult(false);
+                    }
 
                     var words = DbConnection.Table<WordEntity>().Where(x => x.SetId == id).ToList();
 

@@ -39,7 +39,7 @@ namespace Melrivik.Data.Models.DTO
         public List<AchievementDTO> Achievements { get; set; }
         public List<SetDTO> Sets { get; set; }
         public List<FolderDTO> Folders { get; set; }
-        public List<ConversationDTO> ConversationUsers { get; set; }
+        public List<ConversationUserDTO> ConversationUsers { get; set; }
 
         public override string ToString()
         {

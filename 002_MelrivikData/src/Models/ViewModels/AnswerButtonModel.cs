@@ -28,9 +28,8 @@ namespace Melrivik.Data.Models.ViewModels
 
         public void SetColors()
         {
-            // Text and background get the same colour, so the answer text matches its background
-            // once revealed.
-            TextColor = BackgroundColor = IsCorrect ? Color.GreenYellow : Color.Red;
+            // Only the background turns green or red; the text keeps its colour and stays readable.
+            BackgroundColor = IsCorrect ? Color.GreenYellow : Color.Red;
         }
 
         /// <summary>

@@ -50,9 +50,8 @@ namespace Melrivik.Data.Models.ViewModels
 
             Conversation = conversation;
 
-            // Reuses lastMessage for the first message addressed to the logged user, not the
-            // newest one.
-            lastMessage = conversation.Messages.Where(x => x.RecipientId == loggedUserId).FirstOrDefault();
+            // Reuses lastMessage for the newest message addressed to the logged user.
+            lastMessage = conversation.Messages.Where(x => x.RecipientId == loggedUserId).OrderBy(x => x.Date).LastOrDefault();
             // With no message for the logged user, the conversation counts as displayed.
             IsDisplayed = lastMessage == null || (lastMessage != null && lastMessage.DisplayedDate.HasValue);
         }
