@@ -69,26 +69,26 @@ namespace Melrivik.Core
         public static string ToMonthName(this string month) => new[] { "Styczeń", "Luty", "Marzec", "Kwiecień", "Maj", "Czerwiec", "Lipiec", "Sierpień", "Wrzesień", "Październik", "Listopad", "Grudzień" }[int.Parse(month) - 1];
 
         /// <summary>
-        /// In-place Fisher–Yates shuffle that draws each index from a cryptographic random byte
-        /// instead of System.Random.
+        /// In-place Fisher–Yates shuffle that draws each index from a cryptographic random 32-bit
+        /// number instead of System.Random.
         /// </summary>
         public static void Shuffle<T>(this System.Collections.Generic.IList<T> list)
         {
-            var provider = new System.Security.Cryptography.RNGCryptoServiceProvider();
+            using var provider = new System.Security.Cryptography.RNGCryptoServiceProvider();
 
             int n = list.Count;
             while (n > 1)
             {
-                byte[] box = new byte[1];
-                // Rejection sampling keeps the modulo unbiased. For n = 10, 255 / 10 = 25, so only
-                // bytes below 250 are kept, and each of the 10 results comes from exactly 25 byte
-                // values.
+                byte[] box = new byte[4];
+                // Rejection sampling keeps the modulo unbiased. For n = 10, uint.MaxValue / 10 =
+                // 429496729, so only numbers below 4294967290 are kept, and each of the 10 results
+                // comes from exactly 429496729 values; lists longer than a byte's 255 work too.
                 do
                 {
                     provider.GetBytes(box);
                 }
-                while (!(box[0] < n * (255 / n)));
-                int k = (box[0] % n);
+                while (!(System.BitConverter.ToUInt32(box, 0) < n * (uint.MaxValue / n)));
+                int k = (int)(System.BitConverter.ToUInt32(box, 0) % n);
                 // Swaps the chosen item into the last unshuffled slot, so the tail of the list is
                 // final after each pass.
                 n--;

@@ -9,6 +9,7 @@ using Activity = Android.App.Activity;
 using AndroidHost = Android.App.AndroidHost;
 using Application = Android.App.Application;
 using Android.Content;
+using Melrivik.Core;
 using Melrivik.Core.Services.Interfaces;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Repository;
@@ -222,7 +223,11 @@ namespace Melrivik.Tests
         public void DailyGift_OncePerEightHours()
         {
             _phone.Start();
+            // The last gift's eight hours end two seconds after signing in: the countdown's end makes the gift available.
+            SettingsService.LastGotRewardDate = DateTime.UtcNow.AddHours(-Constants.GIFT_HOURS).AddSeconds(2);
             SignIn();
+            for (var wait = 0; Run("screen").Contains("giftTimeText") && wait < 50; wait++)
+                Thread.Sleep(100);
             var screen = Run("tap rewardImageView");
             Assert.Contains("toast: Otrzymales 25 monet.", screen);
             Assert.Contains("giftTimeText TextView \"7h 59m\"", screen);
@@ -242,9 +247,15 @@ namespace Melrivik.Tests
             Run("tap saveChangesButton");
             Assert.Equal(Sex.Female, (await ServerUser()).Sex);
 
+            // A look with a beard and glasses keeps them when only the head's colour changes.
+            var user = TestApp.Get<IUserService>().User;
+            user.Appearance = user.Appearance.Replace("\"BeardValue\":\"\"", "\"BeardValue\":\"beard_1\"").Replace("\"GlassesValue\":\"\"", "\"GlassesValue\":\"glasses_1\"");
             Run("tap appearanceButton", "tap headButton", "row colorsListView 2", "back");
             Assert.Contains("toast: Zmiany zostały zapisane", Run("tap saveChangesButton"));
-            Assert.Contains("\"HeadColor\":\"#FF9639\"", TestApp.Get<IUserService>().User.Appearance);
+            var appearance = TestApp.Get<IUserService>().User.Appearance;
+            Assert.Contains("\"HeadColor\":\"#FF9639\"", appearance);
+            Assert.Contains("\"BeardValue\":\"beard_1\"", appearance);
+            Assert.Contains("\"GlassesValue\":\"glasses_1\"", appearance);
 
             Run("back", "dialog Potwierdź", "tap changePasswordButton", "type currentPasswordEditText haslo123",
                 "type newPasswordEditText nowe1234", "type newPasswordConfirmEditText nowe1234");

@@ -4,18 +4,20 @@ using System.Linq;
 using System.Threading.Tasks;
 using Melrivik.Core;
 using Melrivik.Core.Services.Interfaces;
+using Melrivik.Core.ViewModels;
 using Melrivik.Data.Models.DTO;
 using Melrivik.Data.Models.Entities;
 using Melrivik.Data.Models.Http;
 using Melrivik.Data.Repository;
+using MvvmCross;
 using Xunit;
 using static Melrivik.Data.Models.Enums;
 
 namespace Melrivik.Tests
 {
     /// <summary>
-    /// The rules the server-backed jobs rest on, through Core's services as the booted app joins them, against the
-    /// server replacement with a fresh seed (users' password: haslo123).
+    /// The rules the server-backed jobs rest on, through Core's services and view models as the booted app joins them,
+    /// against the server replacement with a fresh seed (users' password: haslo123).
     /// </summary>
     [Collection("app")]
     public sealed class ServiceTests : IAsyncLifetime
@@ -60,6 +62,53 @@ namespace Melrivik.Tests
             Assert.True(await Users.UpdateUser(user.Value));
             var levelResults = await Account.GetLevelResults();
             Assert.Equal(Result.Success, await Account.SynchronizeLocalData(user.Value, Users.User, levelResults.Value));
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            for (var wait = 0; !condition() && wait < 100; wait++)
+                await Task.Delay(100);
+            Assert.True(condition());
+        }
+
+        /// <summary>A guarded command whose work throws leaves the view model free for the next one.</summary>
+        [Fact]
+        public async Task Busy_IsClearedWhenTheGuardedWorkThrows()
+        {
+            var model = Mvx.IoCProvider.IoCConstruct<ReportViewModel>();
+            await Assert.ThrowsAsync<InvalidOperationException>(() => model.ProcessIsBusy((Func<Task>)(() => throw new InvalidOperationException())));
+            Assert.False(model.IsBusy);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => model.ProcessIsBusy((Action)(() => throw new InvalidOperationException())));
+            Assert.False(model.IsBusy);
+        }
+
+        /// <summary>The set editor appearing again (after a resume) keeps the words being added.</summary>
+        [Fact]
+        public async Task ManageSet_AppearingAgainKeepsTheNewWords()
+        {
+            await SignIn("tester@example.com");
+            var model = Mvx.IoCProvider.IoCConstruct<ManageSetViewModel>();
+            model.ViewAppeared();
+            await Until(() => model.Words != null);
+            model.PolishValue = "kot";
+            model.EnglishValue = "cat";
+            model.AddWordCommand.Execute();
+            await Until(() => model.Words.Count == 1 && !model.IsBusy);
+            model.ViewAppeared();
+            await Task.Delay(500);
+            Assert.Equal(new[] { "kot" }, model.Words.Select(x => x.PolishValue));
+        }
+
+        /// <summary>A search typed before the folders and sets have loaded applies to them once they have.</summary>
+        [Fact]
+        public async Task ManageFolderSets_SearchBeforeTheLoadFiltersIt()
+        {
+            await SignIn("tester@example.com");
+            var model = Mvx.IoCProvider.IoCConstruct<ManageFolderSetsViewModel>();
+            model.SearchItems("szk");
+            model.ViewAppeared();
+            await Until(() => model.Data != null);
+            Assert.Equal(new[] { "Szkoła" }, model.Data.Select(x => x.Name));
         }
 
         [Fact]

@@ -268,12 +268,17 @@ namespace Melrivik.Core.ViewModels
 				return;
 			}
 
-			// If the task throws, IsBusy is never reset and later calls are all ignored.
-			await task.Invoke();
+			// Busy is reset in finally, so a task that throws does not leave every later call ignored.
+			try
+			{
+				await task.Invoke();
 
-			await Task.Delay(500);
-
-			IsBusy = false;
+				await Task.Delay(500);
+			}
+			finally
+			{
+				IsBusy = false;
+			}
 		}
 		
 		/// <summary>
@@ -296,11 +301,16 @@ namespace Melrivik.Core.ViewModels
 				return;
 			}
 
-			task.Invoke();
+			try
+			{
+				task.Invoke();
 
-			await Task.Delay(500);
-
-			IsBusy = false;
+				await Task.Delay(500);
+			}
+			finally
+			{
+				IsBusy = false;
+			}
 		}
 
 		/// <summary>

@@ -248,6 +248,8 @@ namespace Melrivik.Core.ViewModels
             }
             else
             {
+                // A conversation without a message list gets an empty one for the messages sent here.
+                conversation.Messages ??= new List<MessageDTO>();
                 Messages = new MvxObservableCollection<MessageModel>();
             }
             IsNoAddedItemsVisible = !Messages.Any();
@@ -345,6 +347,8 @@ namespace Melrivik.Core.ViewModels
         {
             try
             {
+                // Shown in the open conversation, it is displayed, as AddMessage reports it.
+                message.DisplayedDate = DateTime.UtcNow;
                 conversation.Messages.Add(message);
                 AddMessage(new MessageModel(message, OtherUser, "ic_sent", DefaultBackgroundColor, DefaultTextColor, true, messenger));
             }

@@ -119,6 +119,7 @@ namespace Melrivik.Core.ViewModels
             {
                 Invitations.Remove(Invitations.FirstOrDefault(x => x.FriendId == friendId));
                 FriendsViewModel.Invitations.Remove(FriendsViewModel.Invitations.FirstOrDefault(x => x.FriendId == friendId));
+                IsNoAddedItemsVisible = !Invitations.Any();
                 ShowToast("Zaproszenie zostało zatwierdzone.", false);
                 messenger.Publish(new AddFriendMessage(this, friendId));
             }
@@ -138,6 +139,7 @@ namespace Melrivik.Core.ViewModels
             {
                 Invitations.Remove(Invitations.FirstOrDefault(x => x.FriendId == friendId));
                 FriendsViewModel.Invitations.Remove(FriendsViewModel.Invitations.FirstOrDefault(x => x.FriendId == friendId));
+                IsNoAddedItemsVisible = !Invitations.Any();
                 ShowToast("Zaproszenie zostało odrzucone.", false);
             }
             else
@@ -156,6 +158,7 @@ namespace Melrivik.Core.ViewModels
             {
                 Invitations.Remove(Invitations.FirstOrDefault(x => x.FriendId == friendId));
                 FriendsViewModel.Invitations.Remove(FriendsViewModel.Invitations.FirstOrDefault(x => x.FriendId == friendId));
+                IsNoAddedItemsVisible = !Invitations.Any();
                 ShowToast("Zaproszenie do przyjaciół zostało anulowane.", false);
             }
             else

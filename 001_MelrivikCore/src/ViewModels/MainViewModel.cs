@@ -70,6 +70,10 @@ namespace Melrivik.Core.ViewModels
             {
                 IsGiftAvailable = false;
                 IsGiftTimeVisible = true;
+                // A fresh timer each time: the last one may have been disposed when its countdown
+                // ended, and its Elapsed handler is not subscribed twice.
+                giftTimer.Dispose();
+                giftTimer = new System.Timers.Timer();
                 giftTimer.Interval = 1000;
                 giftTimer.Elapsed += GiftTimer_Elapsed;
                 giftTimer.Start();
@@ -82,6 +86,8 @@ namespace Melrivik.Core.ViewModels
             {
                 giftTimer?.Stop();
                 giftTimer?.Dispose();
+                // The countdown is over: InitGift makes the gift available.
+                InitGift();
             }
         }
         private void VipTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -125,6 +131,16 @@ namespace Melrivik.Core.ViewModels
             IsNotificationVisible = true;
             UpdateNotifications();
             UpdateMessages();
+        }
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            // The countdowns end with the finished view, so they no longer keep this view model alive.
+            if (viewFinishing)
+            {
+                vipTimer.Dispose();
+                giftTimer.Dispose();
+            }
+            base.ViewDestroy(viewFinishing);
         }
         public async Task UpdateNotifications()
         {

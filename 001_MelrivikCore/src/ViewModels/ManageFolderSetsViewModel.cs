@@ -24,6 +24,8 @@ namespace Melrivik.Core.ViewModels
 
         private List<ManageSetItemModel> allData;
 
+        private string searchText;
+
         /// <summary>
         /// Exactly one entry must have IsSelected set, because every sort path reads
         /// FirstOrDefault(x =&gt; x.IsSelected).Value, which throws when none is selected. Folders
@@ -61,8 +63,12 @@ namespace Melrivik.Core.ViewModels
         public void SearchItems(string value)
         {
             // Matching compares names with Polish characters removed, so a query typed without
-            // diacritics still finds accented names. The comparison is case-sensitive. This throws
-            // if allData has not been loaded yet.
+            // diacritics still finds accented names. The comparison is case-sensitive. The query is
+            // kept, so a search typed before the load, or standing at a reload, is applied by it.
+            searchText = value;
+            if (allData == null)
+                return;
+
             Data = (string.IsNullOrEmpty(value) ? allData : allData.Where(x => x.Name.RemovePolishChars().Contains(value.RemovePolishChars()))).ToList();
             // Filtering rebuilds Data in load order, so the chosen sort has to be applied again
             // afterwards.
@@ -149,18 +155,16 @@ namespace Melrivik.Core.ViewModels
                             return;
                         }
 
-                        // Folder names must be unique ignoring case. The check only covers folders
-                        // in Data, which may be filtered by the current search. It also compares
-                        // against the folder being renamed, so saving the name unchanged is
-                        // rejected.
-                        if (Data.Any(x => x.IsFolder && x.Name.ToLower() == popupService.InputText.ToLower()))
+                        // Folder names must be unique ignoring case, among all folders, whatever the
+                        // current search shows. The folder being renamed is not compared with itself.
+                        if (allData.Any(x => x.IsFolder && x.Id != manageItem.Id && x.Name.ToLower() == popupService.InputText.ToLower()))
                         {
                             ShowToast("Folder o takiej nazwie już istnieje.");
                             return;
                         }
 
                         // The new name is written to the entity before the save. If UpdateFolder
-                        // fails, the in-memory name stays changed until the next reload.
+                        // fails, the entity gets its shown name back.
                         manageItem.Folder.Name = popupService.InputText;
                         if (await _categoryService.UpdateFolder(manageItem.Folder))
                         {
@@ -169,7 +173,10 @@ namespace Melrivik.Core.ViewModels
                             await UpdateSets();
                         }
                         else
+                        {
+                            manageItem.Folder.Name = manageItem.Name;
                             ShowToast("Błąd");
+                        }
                     }, manageItem.Name);
                 }
                 else
@@ -229,8 +236,8 @@ namespace Melrivik.Core.ViewModels
 
         /// <summary>
         /// Rebuilds the lists from the service, folders first and then user sets. It then
-        /// re-applies the current sort and updates the empty-state flag, which reflects the whole
-        /// unfiltered list.
+        /// re-applies the current search and sort and updates the empty-state flag, which reflects
+        /// the whole unfiltered list.
         /// </summary>
         private async Task UpdateSets()
         {
@@ -239,13 +246,11 @@ namespace Melrivik.Core.ViewModels
 
             allData.AddRange((await _categoryService.GetUserSets(true)).Select(x => new ManageSetItemModel(x)));
 
-            // Data is a copy, so sorting and filtering never reorder allData.
-            Data = new List<ManageSetItemModel>(allData);
+            // Data is a copy, filtered by the standing search and sorted, so sorting and
+            // filtering never reorder allData.
+            SearchItems(searchText);
 
-            SortSets((SortType)currentSort.FirstOrDefault(x => x.IsSelected).Value);
-
-            // This is evaluated after sorting, on a Data that was just rebuilt from every item.
-            IsNoAddedItemsVisible = !Data.Any();
+            IsNoAddedItemsVisible = !allData.Any();
         }
 
         private IMvxAsyncCommand _showSetManagerCommand;
@@ -270,7 +275,7 @@ namespace Melrivik.Core.ViewModels
                                 return;
                             }
 
-                            if (Data.Any(x => x.IsFolder && x.Name.ToLower() == popupService.InputText.ToLower()))
+                            if (allData.Any(x => x.IsFolder && x.Name.ToLower() == popupService.InputText.ToLower()))
                             {
                                 ShowToast("Folder o takiej nazwie już istnieje.");
                                 return;

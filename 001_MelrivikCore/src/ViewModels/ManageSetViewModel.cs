@@ -35,6 +35,7 @@ namespace Melrivik.Core.ViewModels
         private WordModel selectedWord;
         private SetEntity _set;
         private Guid? folderId;
+        private Task loadTask;
 
         public EventHandler UpdateCoursorPositionEvent { get; set; }
         public bool HasChanges { get; set; }
@@ -59,9 +60,14 @@ namespace Melrivik.Core.ViewModels
         {
             base.ViewAppeared();
 
+            // Loaded once: a view that appears again (after a resume) keeps the words being added
+            // or edited and the new set's Id.
+            if (loadTask != null)
+                return;
+
             // The load runs on a worker thread, so Folders, Words and SelectedFolder are empty
             // until it finishes, and the view is told to redraw at the end.
-            Task.Run(async () =>
+            loadTask = Task.Run(async () =>
             {
                 // The Guid.Empty entry stands for "no folder", and saving maps it back to a null
                 // FolderId.
@@ -116,6 +122,12 @@ namespace Melrivik.Core.ViewModels
 
                 RefreshAdapterEvent?.Invoke(this, EventArgs.Empty);
             });
+            // A failed load is reported, and leaves nothing that SaveCommand could save.
+            loadTask.ContinueWith(t =>
+            {
+                analyticsService.LogError(t.Exception);
+                ShowToast("Błąd");
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -215,10 +227,9 @@ namespace Melrivik.Core.ViewModels
                         return;
                     }
 
-                    // Duplicates are found by comparing the pair with diacritics removed and no
-                    // trimming. When editing, an unchanged word matches itself and is turned down
-                    // as a duplicate.
-                    if (Words.Any(x => x.PolishValue.RemovePolishChars() == PolishValue.RemovePolishChars() && x.EnglishValue.RemovePolishChars() == EnglishValue.RemovePolishChars()))
+                    // Duplicates are found by comparing the trimmed pair, as it is stored, with
+                    // diacritics removed. The word being edited is not compared with itself.
+                    if (Words.Any(x => x != selectedWord && x.PolishValue.RemovePolishChars() == PolishValue.Trim().RemovePolishChars() && x.EnglishValue.RemovePolishChars() == EnglishValue.Trim().RemovePolishChars()))
                     {
                         ShowToast("Wprowadzone tłumaczenie zostało już dodane.");
                         return;
@@ -255,6 +266,12 @@ namespace Melrivik.Core.ViewModels
         {
             await ProcessIsBusy(async () =>
             {
+                // A tap before the load has finished waits for it; after a failed load there is
+                // nothing to save.
+                await Task.WhenAny(loadTask);
+                if (!loadTask.IsCompletedSuccessfully)
+                    return;
+
                 if (string.IsNullOrEmpty(Name))
                 {
                     ShowToast("Wprowadź nazwę zestawu.");
@@ -353,9 +370,9 @@ namespace Melrivik.Core.ViewModels
             {
                 SetProperty(ref _isPrivate, value);
 
-                // After the change goes out, a user whose VIP has expired gets the value put back
-                // to false. A VipExpiredDate in the past blocks private sets.
-                if (userService.User.VipExpiredDate < DateTime.UtcNow)
+                // After the change goes out, a user whose VIP has expired who makes the set private
+                // gets the value put back to false. A VipExpiredDate in the past blocks private sets.
+                if (value && userService.User.VipExpiredDate < DateTime.UtcNow)
                 {
                     ShowToast("Tworzyć zestawy prywatne mogą tylko użytkownicy posiadający pakiet VIP.");
                     SetProperty(ref _isPrivate, false);

@@ -88,7 +88,7 @@ namespace Melrivik.Core.ViewModels
 							HeadColor = message.Color;
 
 							// A new head can hide beard or glasses, so visibility is recomputed;
-							// without the random flag this resets beard and glasses to "none".
+							// without the random flag a hidden beard or glasses is reset to "none".
 							UpdateVisibility();
 							break;
 						}
@@ -250,17 +250,17 @@ namespace Melrivik.Core.ViewModels
 			Clothes = clothes[_random.Next(clothes.Count)].Value;
 			ClothesColor = Common.DefaultColors[_random.Next(Common.DefaultColors.Count)].Value;
 
-			RefreshImages();
 			// Must run after Head is set because beard and glasses availability depends on the new
-			// head.
+			// head, and before the preview refresh, which shows the beard and glasses drawn here.
 			UpdateVisibility(true);
+			RefreshImages();
 
 			HasChanges = true;
 		}
 
 		/// <summary>
-		/// Recomputes beard and glasses from the current Head; outside a random draw both are
-		/// always cleared to "none".
+		/// Recomputes beard and glasses from the current Head; outside a random draw each one is
+		/// kept while the head shows it and cleared to "none" when it hides it.
 		/// </summary>
 		private void UpdateVisibility(bool isRandom = false)
 		{
@@ -275,7 +275,7 @@ namespace Melrivik.Core.ViewModels
 				Beard = beards[_random.Next(beards.Count)].Value;
 				BeardColor = Common.BeardColors[_random.Next(Common.BeardColors.Count)].Value;
 			}
-			else
+			else if (!IsBeardVisible || isRandom)
 			{
 				// Beard colour is cleared with the value so a hidden beard leaves no stale colour.
 				Beard = "none";
@@ -291,7 +291,7 @@ namespace Melrivik.Core.ViewModels
 
 				Glasses = glasses[_random.Next(glasses.Count)].Value;
 			}
-			else
+			else if (!IsGlassesVisible)
 			{
 				Glasses = "none";
 			}

@@ -206,9 +206,9 @@ namespace Melrivik.Core.ViewModels
             // The "0" format rounds to a whole number, so 87.6 is shown as "88 %".
             AverageResult = string.Format("{0:0} %", userProfile.AverageResult);
 
-            // The denominator assumes three levels per achievement, while the numerator counts up
-            // to each achievement's own MaxLevel. With 4 achievements, the total shown is 12.
-            AchievementsText = "Odblokowane osiągnięcia: " + $"{GetUnlockedAchievementsCount(userProfile.User.Achievements)}/{userProfile.User.Achievements.Count * 3}";
+            // Both counts go up to each achievement's own MaxLevel: with MaxLevels 3, 3, 5 and 1 the
+            // total shown is 12.
+            AchievementsText = "Odblokowane osiągnięcia: " + $"{GetUnlockedAchievementsCount(userProfile.User.Achievements)}/{userProfile.User.Achievements.Sum(x => x.MaxLevel)}";
             AchievementsIcon = "ic_arrow_down";
 
             // A ban without an expiry date shows nothing. IsBannedVisible stays false and BanText
@@ -232,7 +232,7 @@ namespace Melrivik.Core.ViewModels
         {
             await base.Initialize();
             // Runs after Prepare, so IsButtonsVisible is already set. If the fetch fails, friends
-            // stays null, and the invite command then dereferences it.
+            // and the button caption stay null, and the friend button then does nothing.
             await RefreshFriendButtonText();
             await RefreshBlockInfo();
 
@@ -480,7 +480,7 @@ namespace Melrivik.Core.ViewModels
                         else
                             ShowDefaultServerResponseMessage(result);
                     }
-                    else
+                    else if (FriendButtonText == deleteText)
                     {
                         popupService.ShowPopup("Usuń przyjaciela", $"Użytkownik {userProfile.User.Username} zostanie usunięty z grona przyjaciół.", "Potwierdź", async () =>
                         {
