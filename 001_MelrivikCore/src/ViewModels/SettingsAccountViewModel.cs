@@ -148,7 +148,8 @@ namespace Melrivik.Core.ViewModels
                             }
 
                             // The cached entity is changed before the server call. If the call
-                            // fails, these values stay in memory but are not saved.
+                            // fails, it gets its stored values back.
+                            var (storedFrame, storedUsername, storedSex) = (user.Frame, user.Username, user.Sex);
                             user.Frame = Frame;
                             user.Username = Username;
                             user.Sex = selectedSex;
@@ -158,6 +159,8 @@ namespace Melrivik.Core.ViewModels
                             var result = await accountService.UpdateUser(Mapper.MapUser(user));
 
                             loaderService.HideLoader();
+                            if (result != Result.Success)
+                                (user.Frame, user.Username, user.Sex) = (storedFrame, storedUsername, storedSex);
                             if (result == Result.Success)
                             {
                                 // The user is saved locally only after the server accepts the
