@@ -247,18 +247,18 @@ namespace Melrivik.Core
 
         public static List<FavoriteDTO> MapFavorites(List<FavoriteEntity> favorites)
         {
-            List<FavoriteDTO> favoritesEntity = new List<FavoriteDTO>();
+            List<FavoriteDTO> favoritesDTO = new List<FavoriteDTO>();
 
             for (var i = 0; i < favorites.Count; i++)
             {
-                favoritesEntity.Add(new FavoriteDTO
+                favoritesDTO.Add(new FavoriteDTO
                 {
                     Id = favorites[i].Id,
                     ItemId = favorites[i].ItemId,
                 });
             }
 
-            return favoritesEntity;
+            return favoritesDTO;
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace Melrivik.Core.Services
 
         public async Task<bool> DeleteSet(Guid id)
         {
-            return await _setRepository.Delete(id, _userService.UserId); ;
+            return await _setRepository.Delete(id, _userService.UserId);
         }
 
         public async Task<bool> AddFolder(FolderEntity folder)

@@ -362,7 +362,7 @@ namespace Melrivik.Core.ViewModels
 		protected async Task<Result> ProcessBlockUser(bool isBlockedUser, Guid userId,
 			List<BlockedUserDTO> blockedUsers)
 		{
-			@loaderService.ShowLoader(isBlockedUser ? "Odblokowywanie użytkownika..." : "Blokowanie użytkownika...");
+			loaderService.ShowLoader(isBlockedUser ? "Odblokowywanie użytkownika..." : "Blokowanie użytkownika...");
 
 			// FirstOrDefault returns null when no matching entry exists, and reading .Id then
 			// throws.

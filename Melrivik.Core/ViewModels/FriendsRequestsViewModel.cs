@@ -24,7 +24,7 @@ namespace Melrivik.Core.ViewModels
 
         private MvxSubscriptionToken invitationMessageToken;
         private MvxSubscriptionToken deleteInvitationMessageToken;
-        private MvxSubscriptionToken addinvitationMessageToken;
+        private MvxSubscriptionToken addInvitationMessageToken;
 
         private MvxObservableCollection<InvitationModel> _invitations;
 
@@ -54,7 +54,7 @@ namespace Melrivik.Core.ViewModels
 
             // The new DTO is also added to friendsDTO, and one InvitationModel instance is shared
             // by both lists so either list's removal finds the same object.
-            addinvitationMessageToken = messenger.Subscribe<AddInvitationMessage>(message =>
+            addInvitationMessageToken = messenger.Subscribe<AddInvitationMessage>(message =>
             {
                 FriendsViewModel.friendsDTO.Add(message.Friend);
                 InvitationModel invitation = new InvitationModel(message.Friend, userService.UserId, messenger);
@@ -99,7 +99,7 @@ namespace Melrivik.Core.ViewModels
         {
             messenger.Unsubscribe<InvitationMessage>(invitationMessageToken);
             messenger.Unsubscribe<DeleteInvitationMessage>(deleteInvitationMessageToken);
-            messenger.Unsubscribe<AddInvitationMessage>(addinvitationMessageToken);
+            messenger.Unsubscribe<AddInvitationMessage>(addInvitationMessageToken);
             base.ViewDestroy(viewFinishing);
         }
 

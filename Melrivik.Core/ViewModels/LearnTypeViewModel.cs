@@ -85,7 +85,7 @@ namespace Melrivik.Core.ViewModels
 
             // Only the first result per learn type is used; if the repository returns several for
             // one type, which one wins depends on its order.
-            var levelResult = levelResults.FirstOrDefault(x => x.LearnType == Data.Models.Enums.LearnType.Quiz);
+            var quizResult = levelResults.FirstOrDefault(x => x.LearnType == Data.Models.Enums.LearnType.Quiz);
             var listenResult = levelResults.FirstOrDefault(x => x.LearnType == Data.Models.Enums.LearnType.Listen);
             var writeResult = levelResults.FirstOrDefault(x => x.LearnType == Data.Models.Enums.LearnType.Write);
             var speechResult = levelResults.FirstOrDefault(x => x.LearnType == Data.Models.Enums.LearnType.Speech);
@@ -93,7 +93,7 @@ namespace Melrivik.Core.ViewModels
             // A mode with no stored result counts as 0 %. Rounding happens before the done and
             // colour checks, so 99.6 % shows as 100 %, gets the done mark and uses the last
             // colour.
-            var quizProgress = levelResult != null ? (int)Math.Round(levelResult.Result) : 0;
+            var quizProgress = quizResult != null ? (int)Math.Round(quizResult.Result) : 0;
             QuizLearnProgress = $"{quizProgress} %";
 
             var listenProgress = listenResult != null ? (int)Math.Round(listenResult.Result) : 0;

@@ -46,7 +46,7 @@ namespace Melrivik.Core.ViewModels
             var parsedParameter = JsonConvert.DeserializeObject<JObject>(parameter);
             if (parsedParameter.ContainsKey("Words"))
             {
-                Words = parsedParameter["Words"].ToObject<List<WordDTO>>() ?? null;
+                Words = parsedParameter["Words"].ToObject<List<WordDTO>>();
             }
 
             LevelResult = new LevelResultModel
@@ -68,16 +68,16 @@ namespace Melrivik.Core.ViewModels
         {
             await base.Initialize();
 
-            var filteredSet = await _wordRepository.GetAllById(LevelResult.SetId);
+            var setWords = await _wordRepository.GetAllById(LevelResult.SetId);
             if (Words != null)
             {
                 // Mapped words get an empty Guid as the set id.
-                filteredSet = Mapper.MapWords(Words, Guid.Empty);
+                setWords = Mapper.MapWords(Words, Guid.Empty);
             }
 
             // An empty or missing word set shows an error toast and closes the level before any
             // question appears.
-            if (filteredSet == null || (filteredSet != null && !filteredSet.Any()))
+            if (setWords == null || (setWords != null && !setWords.Any()))
             {
                 ShowToast("Błąd");
                 await NavigationService.Close(this);
@@ -85,7 +85,7 @@ namespace Melrivik.Core.ViewModels
             }
 
             // The false argument differs from the quiz level, which passes true.
-            levelWords = filteredSet.GetLevelWords(false);
+            levelWords = setWords.GetLevelWords(false);
 
             // One progress item per level word, created in the current night-mode style.
             ProgressItems = new MvxObservableCollection<ProgressItem>(levelWords.Select(x => new ProgressItem(SettingsService.IsNightMode)));

@@ -174,10 +174,10 @@ namespace Melrivik.Core.ViewModels
                 conversations.Clear();
                 conversations.AddRange(response.Value.Select(x => new ConversationModel(x, userService.UserId)));
 
-                var conv = new List<Data.Models.DTO.MessageDTO>();
-                conversations.ForEach(x => conv.Add(x.Conversation.Messages.Where(y => y.RecipientId == userService.UserId).FirstOrDefault()));
+                var receivedMessages = new List<Data.Models.DTO.MessageDTO>();
+                conversations.ForEach(x => receivedMessages.Add(x.Conversation.Messages.Where(y => y.RecipientId == userService.UserId).FirstOrDefault()));
 
-                IsMessagesIndicatorVisible = conv.Any(x => x != null && !x.DisplayedDate.HasValue);
+                IsMessagesIndicatorVisible = receivedMessages.Any(x => x != null && !x.DisplayedDate.HasValue);
             }
             else IsMessagesIndicatorVisible = false;
 

@@ -37,7 +37,7 @@ namespace Melrivik.Core.ViewModels
         private Guid? folderId;
         private Task loadTask;
 
-        public EventHandler UpdateCoursorPositionEvent { get; set; }
+        public EventHandler UpdateCursorPositionEvent { get; set; }
         public bool HasChanges { get; set; }
 
         public ManageSetViewModel(ILoggerFactory logProvider, IMvxNavigationService navigationService, ICategoryService categoryService) : base(logProvider, navigationService)
@@ -141,7 +141,7 @@ namespace Melrivik.Core.ViewModels
             PolishValue = word.PolishValue;
             EnglishValue = word.EnglishValue;
 
-            UpdateCoursorPositionEvent?.Invoke(this, EventArgs.Empty);
+            UpdateCursorPositionEvent?.Invoke(this, EventArgs.Empty);
             IsWordViewVisible = true;
             HasChanges = true;
         }
@@ -200,7 +200,7 @@ namespace Melrivik.Core.ViewModels
               ProcessIsBusy(() =>
               {
                   IsWordViewVisible = true;
-                  UpdateCoursorPositionEvent?.Invoke(this, EventArgs.Empty);
+                  UpdateCursorPositionEvent?.Invoke(this, EventArgs.Empty);
               });
           });
 

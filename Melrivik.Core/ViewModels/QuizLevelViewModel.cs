@@ -46,7 +46,7 @@ namespace Melrivik.Core.ViewModels
             var parsedParameter = JsonConvert.DeserializeObject<JObject>(parameter);
             if (parsedParameter.ContainsKey("Words"))
             {
-                Words = parsedParameter["Words"].ToObject<List<WordDTO>>() ?? null;
+                Words = parsedParameter["Words"].ToObject<List<WordDTO>>();
             }
 
             LevelResult = new LevelResultModel
@@ -66,15 +66,15 @@ namespace Melrivik.Core.ViewModels
 
             // Provided Words take priority over the repository set, but the repository is still
             // queried first.
-            var filteredSet = await _wordRepository.GetAllById(LevelResult.SetId);
+            var setWords = await _wordRepository.GetAllById(LevelResult.SetId);
             if (Words != null)
             {
-                filteredSet = Mapper.MapWords(Words, Guid.Empty);
+                setWords = Mapper.MapWords(Words, Guid.Empty);
             }
 
             // An empty or missing word set shows an error toast and closes the level before any
             // question appears.
-            if (filteredSet == null || (filteredSet != null && !filteredSet.Any()))
+            if (setWords == null || (setWords != null && !setWords.Any()))
             {
                 ShowToast("Błąd");
                 await NavigationService.Close(this);
@@ -82,7 +82,7 @@ namespace Melrivik.Core.ViewModels
             }
 
             // The quiz level passes true here, while the listen and speech levels pass false.
-            levelWords = filteredSet.GetLevelWords(true);
+            levelWords = setWords.GetLevelWords(true);
 
             ProgressItems = new MvxObservableCollection<ProgressItem>(levelWords.Select(x => new ProgressItem(SettingsService.IsNightMode)));
         }

@@ -23,7 +23,7 @@ namespace Melrivik.Core.ViewModels
         /// Copy of the registered address kept for resend, because Email is cleared after a
         /// successful registration.
         /// </summary>
-        private string email;
+        private string registeredEmail;
         /// <summary>
         /// Starts as DateTime.MinValue, so the first resend is allowed unless a registration has
         /// just set it.
@@ -99,7 +99,7 @@ namespace Melrivik.Core.ViewModels
 
                                 // Must be copied before the fields are cleared, otherwise resend
                                 // would use an empty address.
-                                email = Email;
+                                registeredEmail = Email;
                                 IsResendButtonVisible = true;
                                 Username = Email = Password = ConfirmPassword = string.Empty;
                                 // Starts the one-minute resend cooldown at registration, since the
@@ -144,7 +144,7 @@ namespace Melrivik.Core.ViewModels
                             // the cooldown.
                             lastResendDate = DateTime.UtcNow;
                             loaderService.ShowLoader("Wysyłanie potwierdzenia...", false);
-                            Result result = await accountService.ResendConfirmation(new EmailModel(email));
+                            Result result = await accountService.ResendConfirmation(new EmailModel(registeredEmail));
                             loaderService.HideLoader();
 
                             if (result == Result.Success)

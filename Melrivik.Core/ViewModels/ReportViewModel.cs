@@ -28,9 +28,9 @@ namespace Melrivik.Core.ViewModels
         /// </summary>
         public void Prepare(string parameter)
         {
-            var o = JsonConvert.DeserializeObject<JObject>(parameter);
-            reportType = o["ReportType"].ToObject<ReportType>();
-            itemId = o["ItemId"]?.ToObject<Guid?>();
+            var parsedParameter = JsonConvert.DeserializeObject<JObject>(parameter);
+            reportType = parsedParameter["ReportType"].ToObject<ReportType>();
+            itemId = parsedParameter["ItemId"]?.ToObject<Guid?>();
         }
 
         private IMvxAsyncCommand _sendCommand;

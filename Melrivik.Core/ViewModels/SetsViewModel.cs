@@ -52,9 +52,9 @@ namespace Melrivik.Core.ViewModels
         {
             // Expects a JSON object with "Id" (a Guid) and "Name"; a missing key makes the indexer
             // return null and the ToObject call throw.
-            JObject message = JsonConvert.DeserializeObject<JObject>(parameter);
-            categoryId = message["Id"].ToObject<Guid>();
-            HeaderText = $"{message["Name"].ToObject<string>()} | Zestawy słówek";
+            JObject parsedParameter = JsonConvert.DeserializeObject<JObject>(parameter);
+            categoryId = parsedParameter["Id"].ToObject<Guid>();
+            HeaderText = $"{parsedParameter["Name"].ToObject<string>()} | Zestawy słówek";
         }
 
         public override void ViewAppeared()

@@ -25,7 +25,7 @@ namespace Melrivik.Core.ViewModels
 
         private UserEntity user;
 
-        private List<RadioModel> sex;
+        private List<RadioModel> sexOptions;
         private Sex selectedSex;
         private List<string> frames;
 
@@ -58,7 +58,7 @@ namespace Melrivik.Core.ViewModels
             // Must run after Frames is assigned, because SelectFrame walks the Frames collection.
             SelectFrame(Frame);
 
-            sex = Common.GetDefaultSex(user.Sex);
+            sexOptions = Common.GetDefaultSex(user.Sex);
             selectedSex = user.Sex;
             SexText = GetSexName(user.Sex);
 
@@ -100,20 +100,20 @@ namespace Melrivik.Core.ViewModels
                 (_changeSexCommand = new MvxCommand(() => {
                     ProcessIsBusy(() =>
                     {
-                        popupService.ShowRadioGroupPopup("Wybierz płeć", sex,
+                        popupService.ShowRadioGroupPopup("Wybierz płeć", sexOptions,
                         () =>
                         {
                             // The confirm callback reads the radio item the popup marked as
                             // selected. If none is selected, FirstOrDefault returns null and
                             // reading Value throws.
-                            selectedSex = (Sex)sex.FirstOrDefault(x => x.IsSelected).Value;
+                            selectedSex = (Sex)sexOptions.FirstOrDefault(x => x.IsSelected).Value;
                             SexText = GetSexName(selectedSex);
                         },
                         ()=>
                         {
                             // On cancel the options are rebuilt from the stored sex, so the next
                             // popup opens without the discarded choice.
-                            sex = Common.GetDefaultSex(user.Sex);
+                            sexOptions = Common.GetDefaultSex(user.Sex);
                         });
                     });
                 }));

@@ -23,7 +23,7 @@ namespace Melrivik.Core.ViewModels
 	{
 		private readonly Random _random = new Random();
 
-		private List<RadioModel> sex;
+		private List<RadioModel> sexOptions;
 		private Sex selectedSex;
 
 		private MvxSubscriptionToken updateAppearanceToken;
@@ -51,7 +51,7 @@ namespace Melrivik.Core.ViewModels
 			UpdateVisibility();
 
 			selectedSex = userService.User.Sex;
-			sex = Common.GetDefaultSex(userService.User.Sex);
+			sexOptions = Common.GetDefaultSex(userService.User.Sex);
 
 			// Strong reference keeps the handler alive while the view exists; ViewDestroy must
 			// unsubscribe or the handler outlives this view model.
@@ -168,11 +168,11 @@ namespace Melrivik.Core.ViewModels
 		{
 			await ProcessIsBusy(() =>
 			{
-				popupService.ShowRadioGroupPopup("Wybierz płeć", sex, () =>
+				popupService.ShowRadioGroupPopup("Wybierz płeć", sexOptions, () =>
 				{
 					// Assumes the radio group always has one selected item; with none,
 					// FirstOrDefault returns null and reading Value throws.
-					selectedSex = (Sex)sex.FirstOrDefault(x => x.IsSelected).Value;
+					selectedSex = (Sex)sexOptions.FirstOrDefault(x => x.IsSelected).Value;
 					HasChanges = true;
 				},
 				() =>
@@ -267,7 +267,7 @@ namespace Melrivik.Core.ViewModels
 			IsBeardVisible = !Common.DisabledBeardsForHeadKey.Contains(Head);
 			RaisePropertyChanged(nameof(IsBeardVisible));
 
-			// Random draws never give a beard for Female; Default and other values may get one.
+			// Random draws never give a beard for Female; Unknown and Male may get one.
 			if (IsBeardVisible && isRandom && selectedSex != Sex.Female)
 			{
 				var beards = Common.GetAppearanceModels(AppearanceType.Beard, userService.User.GetUnlockedItems(AppearanceType.Beard));

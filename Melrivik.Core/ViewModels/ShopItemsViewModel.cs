@@ -23,10 +23,10 @@ namespace Melrivik.Core.ViewModels
 
         public void Prepare(string parameter)
         {
-            var result = JsonConvert.DeserializeObject<JObject>(parameter);
-            shopItems = result["items"].ToObject<List<ShopItemModel>>().OrderBy(x => x.Price).ThenBy(x => x.Name).ToList();
+            var parsedParameter = JsonConvert.DeserializeObject<JObject>(parameter);
+            shopItems = parsedParameter["items"].ToObject<List<ShopItemModel>>().OrderBy(x => x.Price).ThenBy(x => x.Name).ToList();
             shopItems.ForEach(x => { x.IsBought = userService.User.UnlockedItems.Split(',').Contains(x.Value); x.ImageFolder = helperService.ImageFolder; });
-            HeaderText = result["title"].ToObject<string>();
+            HeaderText = parsedParameter["title"].ToObject<string>();
         }
 
         public override void ViewAppeared()

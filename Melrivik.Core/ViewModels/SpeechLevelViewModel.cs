@@ -54,7 +54,7 @@ namespace Melrivik.Core.ViewModels
             var parsedParameter = JsonConvert.DeserializeObject<JObject>(parameter);
             if (parsedParameter.ContainsKey("Words"))
             {
-                Words = parsedParameter["Words"].ToObject<List<WordDTO>>() ?? null;
+                Words = parsedParameter["Words"].ToObject<List<WordDTO>>();
             }
 
             LevelResult = new LevelResultModel
@@ -72,21 +72,21 @@ namespace Melrivik.Core.ViewModels
         {
             await base.Initialize();
 
-            var filteredSet = await _wordRepository.GetAllById(LevelResult.SetId);
+            var setWords = await _wordRepository.GetAllById(LevelResult.SetId);
             if(Words != null)
             {
-                filteredSet = Mapper.MapWords(Words, Guid.Empty);
+                setWords = Mapper.MapWords(Words, Guid.Empty);
             }
 
             // An empty or missing word set shows an error toast and closes the level.
-            if (filteredSet == null || (filteredSet != null && !filteredSet.Any()))
+            if (setWords == null || (setWords != null && !setWords.Any()))
             {
                 ShowToast("Błąd");
                 await NavigationService.Close(this);
                 return;
             }
 
-            levelWords = filteredSet.GetLevelWords(false);
+            levelWords = setWords.GetLevelWords(false);
 
             ProgressItems = new MvxObservableCollection<ProgressItem>(levelWords.Select(x => new ProgressItem(SettingsService.IsNightMode)));
 

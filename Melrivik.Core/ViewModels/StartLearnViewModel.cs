@@ -132,11 +132,11 @@ namespace Melrivik.Core.ViewModels
                     // update is retried on the next start.
                     if (SettingsService.Version < version)
                     {
-                        ResponseModel<LanguageDTO> responseLanguageVersion = await _applicationService.GetLanguage();
+                        ResponseModel<LanguageDTO> responseLanguage = await _applicationService.GetLanguage();
 
-                        if(responseLanguageVersion.Result == Result.Success && responseLanguageVersion.Value != null)
+                        if(responseLanguage.Result == Result.Success && responseLanguage.Value != null)
                         {
-                            if (await _languageRepository.Update(Mapper.MapLanguage(responseLanguageVersion.Value)))
+                            if (await _languageRepository.Update(Mapper.MapLanguage(responseLanguage.Value)))
                             {
                                 SettingsService.Version = version;
                                 loaderService.HideLoader();
@@ -149,7 +149,7 @@ namespace Melrivik.Core.ViewModels
                         }
                         else
                         {
-                            ShowDefaultServerResponseMessage(responseLanguageVersion.Result);
+                            ShowDefaultServerResponseMessage(responseLanguage.Result);
                         }
                     }
                 }

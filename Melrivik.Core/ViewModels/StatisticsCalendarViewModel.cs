@@ -55,8 +55,7 @@ namespace Melrivik.Core.ViewModels
                 {
                     await ProcessIsBusy(async () =>
                     {
-                        // The false flag passed to ProcessIsBusy changes its busy handling for
-                        // this navigation.
+                        // isNetworkRequired is false: this navigation needs no connection.
                         await NavigationService.Navigate<LevelSummaryViewModel, LevelResultModel>(new LevelResultModel(item));
                     }, false);
                 }));

@@ -199,8 +199,8 @@ namespace Melrivik.Core.ViewModels
                 return Result.Failure;
             else
             {
-                long easen = helperService.VersionCode;
-                if (easen != 0 && response.Result == Result.Success && easen < response.Value)
+                long versionCode = helperService.VersionCode;
+                if (versionCode != 0 && response.Result == Result.Success && versionCode < response.Value)
                 {
                     return Result.NotSupported;
                 }

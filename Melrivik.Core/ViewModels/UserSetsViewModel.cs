@@ -108,7 +108,7 @@ namespace Melrivik.Core.ViewModels
                 // On failure the header and list stay as they were.
                 HeaderText = "Wyniki wyszukiwania";
                 Sets = new MvxObservableCollection<UserSetModel>(result.Value.Select(x => new UserSetModel(x)));
-                IsNoAddedItemsVisible = !Sets.Any(); ;
+                IsNoAddedItemsVisible = !Sets.Any();
             }
 
             loaderService.HideLoader();

@@ -66,7 +66,7 @@ namespace Melrivik.Droid.Views
             // paired.
             ViewModel.RefreshAdapterEvent += RefreshAdapterEvent_Handler;
             ViewModel.HideKeyboardEvent += HideKeyboardEvent_Handler;
-            ViewModel.UpdateCoursorPositionEvent += UpdateCoursorPositionEvent_Handler;
+            ViewModel.UpdateCursorPositionEvent += UpdateCursorPositionEvent_Handler;
 
             ItemClickEvent += ItemClickEvent_Handler;
             autoCompleteTextView.ItemClick += AutoCompleteTextView_ItemClick;
@@ -114,7 +114,7 @@ namespace Melrivik.Droid.Views
 
             ViewModel.RefreshAdapterEvent -= RefreshAdapterEvent_Handler;
             ViewModel.HideKeyboardEvent -= HideKeyboardEvent_Handler;
-            ViewModel.UpdateCoursorPositionEvent -= UpdateCoursorPositionEvent_Handler;
+            ViewModel.UpdateCursorPositionEvent -= UpdateCursorPositionEvent_Handler;
 
             autoCompleteTextView.ItemClick -= AutoCompleteTextView_ItemClick;
 
@@ -220,7 +220,7 @@ namespace Melrivik.Droid.Views
             }
         }
 
-        private void UpdateCoursorPositionEvent_Handler(object sender, EventArgs e)
+        private void UpdateCursorPositionEvent_Handler(object sender, EventArgs e)
         {
             RunOnUiThread(() =>
             {
