@@ -67,16 +67,16 @@ namespace Melrivik.Data.Repository
 				lock (locker)
 				{
 					var result = new List<LevelResultEntity>();
-					var eList = DbConnection.Table<LevelResultEntity>().Where(x => x.SetId == setId && x.UserId == userId).ToList();
+					var setResults = DbConnection.Table<LevelResultEntity>().Where(x => x.SetId == setId && x.UserId == userId).ToList();
 
 					// Keeps one result per learn type, the one with the highest Result; types with
 					// no results add nothing.
 					foreach (LearnType learnType in Enum.GetValues(typeof(LearnType)))
 					{
-						var allResults = eList.Where(x => x.LearnType == learnType).OrderByDescending(x => x.Result).FirstOrDefault();
-						if (allResults != null)
+						var bestResult = setResults.Where(x => x.LearnType == learnType).OrderByDescending(x => x.Result).FirstOrDefault();
+						if (bestResult != null)
 						{
-							result.Add(allResults);
+							result.Add(bestResult);
 						}
 					}
 
@@ -95,13 +95,12 @@ namespace Melrivik.Data.Repository
 			{
 				lock (locker)
 				{
-					var result = new List<LevelResultEntity>();
 					// Sorts and takes in memory after loading every result for the set; returns
 					// the newest count results by Date.
-					var result2 = DbConnection.Table<LevelResultEntity>().Where(x => x.SetId == setId && x.UserId == userId).ToList()
+					var result = DbConnection.Table<LevelResultEntity>().Where(x => x.SetId == setId && x.UserId == userId).ToList()
 						.OrderByDescending(x => x.Date).Take(count).ToList();
 
-					return Task.FromResult(result2);
+					return Task.FromResult(result);
 				}
 			}
 			catch
@@ -150,8 +149,8 @@ namespace Melrivik.Data.Repository
 				{
 					if (DbConnection.Table<LevelResultEntity>().Where(x => x.UserId == userId).Any())
 					{
-						var firstDateTime = DbConnection.Table<LevelResultEntity>().Where(x => x.UserId == userId).OrderBy(x => x.Date).First();
-						return Task.FromResult(firstDateTime.Date);
+						var firstResult = DbConnection.Table<LevelResultEntity>().Where(x => x.UserId == userId).OrderBy(x => x.Date).First();
+						return Task.FromResult(firstResult.Date);
 					}
 					else
 					{
@@ -173,8 +172,7 @@ namespace Melrivik.Data.Repository
 			{
 				lock (locker)
 				{
-					int result = DbConnection.Insert(levelResult);
-					return Task.FromResult(result == 1);
+					return Task.FromResult(DbConnection.Insert(levelResult) == 1);
 				}
 			}
 			catch

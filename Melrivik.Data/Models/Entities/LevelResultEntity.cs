@@ -48,7 +48,7 @@ namespace Melrivik.Data.Models.Entities
             IncorrectAnswers = levelResult.IncorrectAnswers;
             // Percentage of correct answers: 7 correct and 3 wrong give 70. With no answers at all
             // the float division gives NaN rather than throwing.
-            Result = (float) (CorrectAnswers / (float) (CorrectAnswers + IncorrectAnswers)) * 100;
+            Result = CorrectAnswers / (float) (CorrectAnswers + IncorrectAnswers) * 100;
             Scores = levelResult.Scores;
             Date = levelResult.Date;
             UserId = userId;

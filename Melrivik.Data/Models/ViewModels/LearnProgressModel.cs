@@ -21,7 +21,7 @@ namespace Melrivik.Data.Models.ViewModels
         public LearnProgressModel(LevelResultEntity levelResult, Color progressColor)
         {
             Icon = GetIconByLearnType(levelResult.LearnType);
-            Name = GeNameByLearnType(levelResult.LearnType);
+            Name = GetNameByLearnType(levelResult.LearnType);
             ProgressColor = progressColor;
             // The result is rounded to a whole percent, for example 66.6 gives "67 %".
             ProgressText = $"{(int)Math.Round(levelResult.Result)} %";
@@ -50,7 +50,7 @@ namespace Melrivik.Data.Models.ViewModels
         /// <summary>
         /// Names must match the types handled by GetIconByLearnType so icon and label stay paired.
         /// </summary>
-        private string GeNameByLearnType(LearnType learnType)
+        private string GetNameByLearnType(LearnType learnType)
         {
             switch (learnType)
             {

@@ -33,10 +33,8 @@ namespace Melrivik.Data.Models.ViewModels
             LearnType = entity.LearnType;
             // Shows only the time of day, as in "09:05"; the date is kept separately in Date.
             Time = $"{entity.Date.Hour:00}:{entity.Date.Minute:00}";
-            // Rounded to a whole percent with no space, for example 49.5 gives "50%" under
-            // banker's rounding... Math.Round gives 50 for 49.5 only as round-half-even keeps
-            // even, so 49.5 becomes 50? No: 49.5 becomes 50 is wrong; it becomes 50 under
-            // away-from-zero and 50 under even since 50 is even.
+            // Rounded to a whole percent with no space; Math.Round rounds halves to the even
+            // number, so 49.5 gives "50%" and 48.5 gives "48%".
             ResultText = $"{(int)Math.Round(entity.Result)}%";
             SetName = entity.SetName;
             ResultColor = color;
