@@ -16,15 +16,15 @@ namespace Melrivik.Droid.Adapters
     {
         public readonly T[] _items;
 
-        private readonly LayoutInflater inflter;
+        private readonly LayoutInflater inflater;
 
         public readonly Converters.StringToIntValueConverter _stringToIntValueConverter = new Converters.StringToIntValueConverter();
 
         public AutoCompleteTextViewAdapter(Context context, T[] items)
         {
             _items = items;
-            inflter = LayoutInflater.From(context);
-            Filter = new KNoFilter(this);
+            inflater = LayoutInflater.From(context);
+            Filter = new NoFilter(this);
         }
 
         public override int Count
@@ -60,7 +60,7 @@ namespace Melrivik.Droid.Adapters
             }
 
 
-            var view = inflter.Inflate(Resource.Layout.auto_complete_text_view_item, null);
+            var view = inflater.Inflate(Resource.Layout.auto_complete_text_view_item, null);
             // An empty Guid marks an entry without a stored id, so it is shown without the class
             // icon.
             if (item.Id == System.Guid.Empty)
@@ -78,23 +78,22 @@ namespace Melrivik.Droid.Adapters
         /// Filter that ignores the typed constraint and always returns every item, so all
         /// suggestions stay visible while typing.
         /// </summary>
-        private class KNoFilter : Android.Widget.Filter
+        private class NoFilter : Android.Widget.Filter
         {
             private readonly AutoCompleteTextViewAdapter<T> _customAdapter;
 
-            public KNoFilter(AutoCompleteTextViewAdapter<T> customAdapter)
+            public NoFilter(AutoCompleteTextViewAdapter<T> customAdapter)
             {
                 _customAdapter = customAdapter;
             }
 
             protected override FilterResults PerformFiltering(ICharSequence constraint)
             {
-                var nFilterResults = new FilterResults
+                return new FilterResults
                 {
                     Values = new JavaObject<T[]>(_customAdapter._items),
                     Count = _customAdapter._items.Length
                 };
-                return nFilterResults;
             }
 
             protected override void PublishResults(ICharSequence constraint, FilterResults results)

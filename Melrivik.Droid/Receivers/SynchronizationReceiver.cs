@@ -35,8 +35,7 @@ namespace Melrivik.Droid.Receivers
                 {
                     try
                     {
-                        var result = await syncService.SyncData();
-                        return result;
+                        return await syncService.SyncData();
                     }
                     catch (Exception e)
                     {

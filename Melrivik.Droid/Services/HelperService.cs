@@ -123,7 +123,7 @@ namespace Melrivik.Droid.Services
                 {
                     // Screens at xxhdpi or denser get "large" images and everything else gets
                     // "medium". For example, 480 dpi maps to "large" and 320 dpi to "medium".
-                    _imageFolder = (int)Application.Context.Resources.DisplayMetrics.DensityDpi >= (int)Android.Util.DisplayMetricsDensity.Xxhigh ? "large" : "medium";
+                    _imageFolder = Application.Context.Resources.DisplayMetrics.DensityDpi >= Android.Util.DisplayMetricsDensity.Xxhigh ? "large" : "medium";
                 }
 
                 return _imageFolder;
@@ -221,7 +221,7 @@ namespace Melrivik.Droid.Services
             intent.AddFlags(ActivityFlags.NewTask);
 
             Context.StartActivity(intent);
-            ((Activity)MainActivity.mainActivity).Finish();
+            MainActivity.mainActivity.Finish();
             Java.Lang.Runtime.GetRuntime().Exit(0);    
         }
 

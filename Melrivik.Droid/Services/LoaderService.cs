@@ -118,7 +118,7 @@ namespace Melrivik.Droid.Services
                 {
                     var builder = new AlertDialog.Builder(Context);
                     builder.SetCancelable(isCancellable);
-                    builder.SetView((View)layout);
+                    builder.SetView(layout);
 
 
                     dialog = builder.Create();

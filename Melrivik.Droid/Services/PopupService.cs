@@ -54,7 +54,7 @@ namespace Melrivik.Droid.Services
                     popupDialog.SetButton((int)DialogButtonType.Positive, firstButtonText, (s, a) => firstButtonAction());
                     // Recolours the buttons after show, because GetButton returns null until the
                     // dialog is shown.
-                    popupDialog.SetOnShowListener(new OnShowListener((AlertDialog)popupDialog));
+                    popupDialog.SetOnShowListener(new OnShowListener(popupDialog));
 
                     if (!string.IsNullOrEmpty(secondButtonText) && secondButtonAction != null)
                     {
@@ -147,47 +147,47 @@ namespace Melrivik.Droid.Services
         /// The caller's list is changed in place while the user taps, so cancelling still leaves
         /// those changes; actionCancel must undo them if needed.
         /// </summary>
-        public void ShowCheckBoxPopup(string title, List<CheckBoxModel> filters, Action actionSave, Action actionCancel)
+        public void ShowCheckBoxPopup(string title, List<CheckBoxModel> items, Action actionSave, Action actionCancel)
         {
             var popup = new AlertDialog.Builder(CrossCurrentActivity.Current.Activity, Resource.Style.AlertDialog);
             popup.SetTitle(title);
-            popup.SetMultiChoiceItems(filters.Select(x => GetHtmlText(x.Name)).ToArray(), filters.Select(x => x.IsChecked).ToArray(), (s, e) =>
+            popup.SetMultiChoiceItems(items.Select(x => GetHtmlText(x.Name)).ToArray(), items.Select(x => x.IsChecked).ToArray(), (s, e) =>
             {
-                // e.Which is the index into the list as shown, so filters must not be reordered
+                // e.Which is the index into the list as shown, so items must not be reordered
                 // while the dialog is open.
-                var cb = filters.ElementAt(e.Which);
+                var cb = items.ElementAt(e.Which);
                 cb.IsChecked = e.IsChecked;
             });
             popup.SetPositiveButton("Zapisz", (s, e) => actionSave());
             popup.SetNegativeButton("Anuluj", (s, e) => actionCancel());
 
             var popupDialog = popup.Create();
-            popupDialog.SetOnShowListener(new OnShowListener((AlertDialog)popupDialog));
+            popupDialog.SetOnShowListener(new OnShowListener(popupDialog));
             popupDialog.Show();
         }
 
-        public void ShowRadioGroupPopup(string title, List<RadioModel> intervals, Action actionSave, Action actionCancel)
+        public void ShowRadioGroupPopup(string title, List<RadioModel> items, Action actionSave, Action actionCancel)
         {
-            var timeDialog = new AlertDialog.Builder(CrossCurrentActivity.Current.Activity, Resource.Style.AlertDialog);
-            timeDialog.SetTitle(title);
+            var popup = new AlertDialog.Builder(CrossCurrentActivity.Current.Activity, Resource.Style.AlertDialog);
+            popup.SetTitle(title);
             // FindIndex gives -1 when nothing is selected, which opens the list with no item
             // checked.
-            timeDialog.SetSingleChoiceItems(intervals.Select(x => GetHtmlText(x.Name)).ToArray(), intervals.FindIndex(x => x.IsSelected), (s, e) =>
+            popup.SetSingleChoiceItems(items.Select(x => GetHtmlText(x.Name)).ToArray(), items.FindIndex(x => x.IsSelected), (s, e) =>
             {
                 // Clearing all before setting one keeps at most one item selected.
-                for (int i = 0; i < intervals.Count; i++)
+                for (int i = 0; i < items.Count; i++)
                 {
-                    intervals[i].IsSelected = false;
+                    items[i].IsSelected = false;
                 }
 
-                var cb = intervals.ElementAt(e.Which);
+                var cb = items.ElementAt(e.Which);
                 cb.IsSelected = true;
             });
-            timeDialog.SetPositiveButton("Zapisz", (s, e) => actionSave());
-            timeDialog.SetNegativeButton("Anuluj", (s, e) => actionCancel());
+            popup.SetPositiveButton("Zapisz", (s, e) => actionSave());
+            popup.SetNegativeButton("Anuluj", (s, e) => actionCancel());
 
-            var popupDialog = timeDialog.Create();
-            popupDialog.SetOnShowListener(new OnShowListener((AlertDialog)popupDialog));
+            var popupDialog = popup.Create();
+            popupDialog.SetOnShowListener(new OnShowListener(popupDialog));
             popupDialog.Show();
         }
 

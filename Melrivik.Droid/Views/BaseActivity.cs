@@ -80,7 +80,7 @@ namespace Melrivik.Droid.Views
         /// </summary>
         protected void UpdateMenuItemColor(IMenuItem menuItem, Android.Graphics.Color color)
         {
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Q)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Q)
             {
                 if (menuItem != null)
                 {
@@ -143,7 +143,7 @@ namespace Melrivik.Droid.Views
             }
 
             InputMethodManager inputMethodManager = (InputMethodManager)GetSystemService(InputMethodService);
-            inputMethodManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, 0);
+            inputMethodManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
             CurrentFocus.ClearFocus();
         }
 

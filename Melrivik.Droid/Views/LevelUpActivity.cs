@@ -36,11 +36,11 @@ namespace Melrivik.Droid.Views
                 KonfettiView konfettiView = FindViewById<KonfettiView>(Resource.Id.konfettiView);
 
                 // Screen size is read to place the emitter across the full width.
-                DisplayMetrics displayMatrics = new DisplayMetrics();
-                this.WindowManager.DefaultDisplay.GetMetrics(displayMatrics);
+                DisplayMetrics displayMetrics = new DisplayMetrics();
+                this.WindowManager.DefaultDisplay.GetMetrics(displayMetrics);
 
-                int width = displayMatrics.WidthPixels;
-                int height = displayMatrics.HeightPixels;
+                int width = displayMetrics.WidthPixels;
+                int height = displayMetrics.HeightPixels;
 
                 konfettiView.Build()
                         .AddColors(new int[] { Color.BlueViolet, Color.Violet, Color.DarkViolet })

@@ -10,7 +10,7 @@ using Melrivik.Core.ViewModels;
 using static Melrivik.Data.Models.Enums;
 
 using MvvmCross.DroidX.RecyclerView;
-using TimerService = System.Threading.Tasks.Task;
+using Task = System.Threading.Tasks.Task;
 
 namespace Melrivik.Droid.Views
 {
@@ -66,7 +66,7 @@ namespace Melrivik.Droid.Views
                         // poll every 500 ms until it is ready.
                         while (!isEnTtsInitialized)
                         {
-                            await TimerService.Delay(500);
+                            await Task.Delay(500);
                         }
 
                         isFirstSpeakOut = false;
@@ -84,7 +84,7 @@ namespace Melrivik.Droid.Views
 
             // Brief pause so the answer sound starts before the next question is spoken; PlaySound
             // would otherwise be cut off by speech.
-            await TimerService.Delay(300);
+            await Task.Delay(300);
 
             SetNextQuestion();
         }

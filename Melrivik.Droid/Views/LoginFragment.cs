@@ -81,8 +81,8 @@ namespace Melrivik.Droid.Views
 
             signInClient = GoogleSignIn.GetClient(Activity, gso);
 
-            var signinInButton = view.FindViewById(Resource.Id.sign_in_button);
-            signinInButton.Click += SignInButton_Click;
+            var signInButton = view.FindViewById(Resource.Id.sign_in_button);
+            signInButton.Click += SignInButton_Click;
             return view;
         }
 
@@ -124,8 +124,7 @@ namespace Melrivik.Droid.Views
                     // discarded here.
                     Task.Run(async () =>
                     {
-                        var result = await ViewModel.LoginBySocialAccount(loginModel);
-                        return result;
+                        return await ViewModel.LoginBySocialAccount(loginModel);
                     });
                 }
                 else

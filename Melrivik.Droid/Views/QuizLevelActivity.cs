@@ -21,7 +21,7 @@ using static Melrivik.Data.Models.Enums;
 
 using MvvmCross.ViewModels;
 using MvvmCross.DroidX.RecyclerView;
-using TimerService = System.Threading.Tasks.Task;
+using Task = System.Threading.Tasks.Task;
 
 namespace Melrivik.Droid.Views
 {
@@ -76,7 +76,7 @@ namespace Melrivik.Droid.Views
                         // either language.
                         while (!isPlTtsInitialized || !isEnTtsInitialized)
                         {
-                            await TimerService.Delay(500);
+                            await Task.Delay(500);
                         }
 
                         isFirstSpeakOut = false;
@@ -93,7 +93,7 @@ namespace Melrivik.Droid.Views
             PlaySound(e.IsCorrect ? SoundType.Correct : SoundType.Incorrect);
 
             // Short pause so the answer sound plays before the next question is read aloud.
-            await TimerService.Delay(300);
+            await Task.Delay(300);
 
             SetNextQuestion();
         }

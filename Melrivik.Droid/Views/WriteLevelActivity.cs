@@ -9,7 +9,7 @@ using Melrivik.Core.ViewModels;
 using static Melrivik.Data.Models.Enums;
 
 using MvvmCross.DroidX.RecyclerView;
-using TimerService = System.Threading.Tasks.Task;
+using Task = System.Threading.Tasks.Task;
 
 namespace Melrivik.Droid.Views
 {
@@ -61,7 +61,7 @@ namespace Melrivik.Droid.Views
 
             if (e.IsCorrect)
             {
-                await TimerService.Delay(300);
+                await Task.Delay(300);
 
                 SetNextQuestion();
             }
