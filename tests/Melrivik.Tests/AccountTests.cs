@@ -230,6 +230,12 @@ namespace Melrivik.Tests
                 Thread.Sleep(100);
             var screen = Run("tap rewardImageView");
             Assert.Contains("toast: Otrzymales 25 monet.", screen);
+            // The fresh countdown's first tick, a second after the claim, sets its label.
+            for (var wait = 0; !screen.Contains("giftTimeText TextView \"7h 59m\"") && wait < 50; wait++)
+            {
+                Thread.Sleep(100);
+                screen = Run("screen");
+            }
             Assert.Contains("giftTimeText TextView \"7h 59m\"", screen);
             Assert.Contains("toast: Nagroda nie jest jeszcze dostępna.", Run("tap rewardImageView"));
             Assert.Contains("coinsText TextView \"225\"", Run("menu nav_shop"));
